@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class UsrSupportCard
+{
+    public int MstSupportCardId;
+    public int LimitBreak;
+}

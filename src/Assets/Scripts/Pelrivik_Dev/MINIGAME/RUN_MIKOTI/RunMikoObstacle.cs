@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class RunMikoObstacle : MonoBehaviour
+{
+    [SerializeField]
+    public int Damage = 1;
+}

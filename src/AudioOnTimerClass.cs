@@ -1,0 +1,11 @@
+using Veldarex.Ixveto.Rpg;
+using UnityEngine;
+
+namespace Unit
+{
+	public class AudioOnTimerClass : AudioClassBase
+	{
+		public float StartTiming;
+		public bool alreadyPlayed;
+	}
+}

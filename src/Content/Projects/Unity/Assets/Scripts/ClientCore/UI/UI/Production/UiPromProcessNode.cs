@@ -1,0 +1,49 @@
+#nullable enable
+
+using UnityEngine;
+using UnityEngine.UI;
+using TMPro;
+using Cysharp.Threading.Tasks;
+using UniRx;
+
+public class UiPromProcessNode : UiNodeBase
+{
+    // UIパーツの指定
+    [SerializeField] private Image BtnImage = default!;
+    [SerializeField] private Image IconImage = default!;
+    [SerializeField] private TextMeshProUGUI StrategyText = default!;
+    [SerializeField] public Button Button = default!;
+    [SerializeField] private Color ColorDefault = default!;
+    [SerializeField] private Color ColorSelected = default!;
+
+    public Params NodeInfo { get; private set; } = default!;
+
+    public class Params
+    {
+        public MstPromDirectionEntity MstPromDirectionEntity = default!;
+        public Sprite IconImage = default!;
+    }
+
+    public async UniTask<Unit> Initialize(Params nodeInfo)
+    {
+        NodeInfo = nodeInfo;
+
+        BtnImage.color = ColorDefault;    
+        StrategyText.text = NodeInfo.MstPromDirectionEntity.Name;
+
+        if (NodeInfo.IconImage == null){
+            IconImage.enabled = false;
+        }else{
+            IconImage.sprite = NodeInfo.IconImage;
+        }    
+
+        return Unit.Default;
+    }
+
+    // 色の変更
+    public async UniTask<Unit> UpdateSelectedColor(bool selected)
+    {
+        BtnImage.color = selected ? ColorSelected : ColorDefault;        
+        return Unit.Default;
+    }
+}

@@ -1,0 +1,8 @@
+namespace DG.Tweening
+{
+    public enum TMPSkewSpanMode
+    {
+        Default,
+        AsMaxSkewFactor
+    }
+}

@@ -1,0 +1,9 @@
+namespace ES3Internal
+{
+    public enum ES3FileMode
+    {
+        Read,
+        Write,
+        Append,
+    }
+}

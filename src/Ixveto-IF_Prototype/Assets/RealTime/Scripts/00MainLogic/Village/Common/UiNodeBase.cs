@@ -1,0 +1,4 @@
+using UnityEngine;
+using Sirenix.OdinInspector;
+
+public class UiNodeBase : SerializedMonoBehaviour {}

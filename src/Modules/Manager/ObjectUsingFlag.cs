@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class ObjectUsingFlag : MonoBehaviour
+{
+    public bool IsUsing;
+    private void OnDisable()
+    {
+        IsUsing = false;
+    }
+}

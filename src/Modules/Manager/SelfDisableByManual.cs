@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class SelfDisableByManual : MonoBehaviour
+{
+    public void SetDisable()
+    {
+        gameObject.SetActive(false);
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public interface IFade
+{
+    float Range { get; set; }
+}

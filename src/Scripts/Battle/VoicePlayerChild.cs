@@ -1,0 +1,10 @@
+using Unit;
+using UnityEngine;
+
+public class VoicePlayerChild : MonoBehaviour
+{
+    [SerializeField]
+    public AudioSource AudioSource;
+
+    public UnitCore UnitCore;
+}

@@ -1,0 +1,39 @@
+using Plugins.IxvetoPlugins.IxvetoUtility;
+using Enums;
+using Pooler;
+using Veldarex.Ixveto.Utility;
+using UnityEngine;
+
+namespace Unit
+{
+    public class AttackWithEffect : AttackBase {
+
+        [SerializeField] public EffectClass Effect; //攻撃エフェクト情報
+
+        private ElasticObjectPooler _elasticObjectPooler;
+
+        public override void InitPostLogic()
+        {
+            _elasticObjectPooler = ElasticObjectPooler.Instance;
+
+                      //攻撃エフェクトのプールを行う。
+            if(Effect != null && Effect.EffectPrefab != null){
+            _elasticObjectPooler.Pool(Effect.EffectPrefab, 1,true, null, 0.5f);
+            }
+        }
+
+        protected override void AttackPostLogic()
+        {
+        
+            if (Effect != null && Effect.EffectPrefab != null)
+            {
+            
+                GameObject __obj = _elasticObjectPooler.GetByObj(Effect.EffectPrefab);
+                SkillAppearPos.AdjustAll(__obj, Effect.DependsOn, Effect.OffsetPosition, Effect.Rotation, _unitCore, _unitCore.transform.position, Effect.FlipPosX, Effect.FlipPosY , Mathf.CeilToInt(_unitCore.gameObject.transform.localScale.x),  _AreaObj: null);
+                __obj.SetActive(true);
+    
+             
+            }
+        }
+    }
+}

@@ -1,0 +1,29 @@
+using Cysharp.Threading.Tasks;
+using Enums;
+
+using UnityEngine;
+
+namespace Unit
+{
+    public class Buff
+    {
+        public int BuffId;
+        public string BuffName;
+        public BuffType BuffType;
+        public float Duration;
+        public Parameter Parameter;
+        
+         public BuffIcon BuffIcon;
+
+        public Buff(int buffId, string buffName, BuffType buffType, float duration, Parameter parameter,BuffIcon buffIcon)
+        {
+            this.BuffId = buffId;
+            this.BuffName = buffName;
+            this.BuffType = buffType;
+            this.Duration = duration;
+            this.Parameter = parameter;
+            this.BuffIcon = buffIcon;
+        }
+
+    }
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+using DG.Tweening;
+
+namespace Unit
+{
+    public class AttackAndKO : AttackBase
+    {
+        protected override void AttackPostLogic()
+        {
+            _unitCore.DamageReceiver.SetState(false);
+        }
+    }
+}

@@ -1,0 +1,7 @@
+using TMPro;
+using UnityEngine;
+
+public class MiniHealthBarText : MonoBehaviour
+{
+    [SerializeField] public TextMeshProUGUI HealthText;
+}

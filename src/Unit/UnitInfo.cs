@@ -1,0 +1,13 @@
+using UnityEngine;
+
+namespace Unit
+{
+    /// ------------------------------------------------------
+    ///     ユニットの初期情報クラス
+    /// ------------------------------------------------------
+    public class UnitInfo
+    {
+        public int Level;
+        public Enums.Element Element;
+    }
+}

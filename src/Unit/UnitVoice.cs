@@ -1,0 +1,16 @@
+using UnityEngine;
+
+namespace Unit
+{
+    /// ------------------------------------------------------
+    /// <summary>
+    ///     ユニットボイスの再生ルールクラス
+    /// </summary>
+    /// ------------------------------------------------------
+    [System.Serializable]
+    public class UnitVoice
+    {
+        public AudioClip AudioClip;
+        public int PercentWeight = 1;
+    }
+}
