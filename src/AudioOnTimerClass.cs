@@ -1,7 +1,6 @@
-using Veldarex.Ixveto.Rpg;
 using UnityEngine;
 
-namespace Unit
+namespace GameModels.Unit
 {
 	public class AudioOnTimerClass : AudioClassBase
 	{

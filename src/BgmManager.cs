@@ -50,7 +50,7 @@ namespace Veldarex.Ixveto.Utility
 		/// <summary>
 		/// BGM変更
 		/// </summary>
-		public async UniTask<UniRx.Unit> ChangeBgm(int bgmId, float fadeOutTime, float waitTime)
+		public async UniTask<UniRx.Unit> ChangeBgm(int bgmId, float fadeOutTime = 0, float waitTime = 0)
 		{
 			int seq = ++FadeSeq;
 			if (CurrentBgmEntity.Id == bgmId)

@@ -2,10 +2,11 @@ using System.Collections.Generic;
 using System.Linq;
 using Cysharp.Threading.Tasks;
 using Veldarex.Ixveto.Utility;
-using Veldarex.Ixveto.Utility.Scenes;
+using static Veldarex.Ixveto.Utility.Scenes;
 using UniRx;
 using UnityEngine;
 using Random = UnityEngine.Random;
+using Unit = GameModels.Unit;
 
 public class HomeRandomEventManager : SingletonMonoBehaviour<HomeRandomEventManager> {
 
@@ -92,7 +93,7 @@ public class HomeRandomEventManager : SingletonMonoBehaviour<HomeRandomEventMana
 
 
         await UniTask.Delay(delayMsec);
-        if(SceneLoadManager.Instance.SceneParameter?.PreviousScene is Name.OpenLoadingScene or Name.LoadingScene) {
+        if(SceneLoadManager.Instance.SceneParameter?.PreviousScene is Name.Title or Name.Opening) {
             var _initialVoice = LotteryVoice(_initialVoices);
 
             if( !Unity.VisualScripting.UnityObjectUtility.IsUnityNull(_initialVoice) && !Unity.VisualScripting.UnityObjectUtility.IsUnityNull(_audioSource) ) {

@@ -53,14 +53,14 @@ namespace Veldarex.Ixveto.Utility
 			Scenes.Name nextSceneName,
 			SceneParameter sceneParameter = null,
 			bool autoOpen = true,
-			LoadingScreenName loadingScreen = LoadingScreenName.Simple,
+			LoadingScreenName loadingScreenName = LoadingScreenName.Simple,
 			FadeManager.FadePattern fadeOutPattern = FadeManager.FadePattern.Normal,
 			FadeManager.FadePattern fadeInPattern = FadeManager.FadePattern.Normal
 			)
 		{
 			if (sceneParameter == null) sceneParameter = new DefaultSceneParameter(CurrentSceneName);
 			if (IsRunning) return Unit.Default;
-			await LoadSceneAsync(nextSceneName, sceneParameter, autoOpen, loadingScreen, fadeOutPattern, fadeInPattern);
+			await LoadSceneAsync(nextSceneName, sceneParameter, autoOpen, loadingScreenName, fadeOutPattern, fadeInPattern);
 			return Unit.Default;
 		}
 

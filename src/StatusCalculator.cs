@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-namespace Unit
+namespace GameModels.Unit
 {
 	/// <summary>
 	/// ステータス計算

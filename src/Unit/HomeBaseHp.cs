@@ -2,7 +2,7 @@ using System.Text;
 using TMPro;
 using UnityEngine;
 
-namespace Unit
+namespace GameModels.Unit
 {
     public class HomebaseHp : MonoBehaviour
     {

@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 
-namespace Unit
+namespace GameModels.Unit
 {
     /// ------------------------------------------------------
     /// <summary>

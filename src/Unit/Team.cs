@@ -1,4 +1,4 @@
-namespace Unit
+namespace GameModels.Unit
 {
     public static class Team
     {

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace Unit
+namespace GameModels.Unit
 {
     /// ------------------------------------------------------
     ///     ユニットの初期情報クラス

@@ -4,7 +4,7 @@ using System.Linq;
 using Unity.VisualScripting;
 using UnityEngine;
 
-namespace Unit
+namespace GameModels.Unit
 {
     public static class PromotionModel
     {

@@ -3,7 +3,7 @@ using System.Linq;
 using Unity.VisualScripting;
 using UnityEngine;
 
-namespace Unit
+namespace GameModels.Unit
 {
     public static class ScoutModel
     {

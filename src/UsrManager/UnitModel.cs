@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Unit
+namespace GameModels.Unit
 {
     public static class UnitModel
     {

@@ -1,4 +1,4 @@
-using Unit;
+using GameModels.Unit;
 using UnityEngine;
 
 public class VoicePlayerChild : MonoBehaviour

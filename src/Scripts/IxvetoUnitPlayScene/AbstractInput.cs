@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-namespace Unit
+namespace GameModels.Unit
 {
 public class AbstractInput: MonoBehaviour
 {

@@ -1,7 +1,7 @@
 using Unity.VisualScripting;
 using UnityEngine;
 
-namespace Unit
+namespace GameModels.Unit
 {
 public class KeyboardInput : AbstractInput
 {

@@ -7,7 +7,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 using UniRx;
-using Veldarex.Ixveto.Utility.Scenes;
+using static Veldarex.Ixveto.Utility.Scenes;
 using UnityEngine.Audio;
 
 using TMPro;
@@ -53,7 +53,7 @@ public class ULPauseBattle : UiLayerWithSlide
         RetireButton.enabled = true;
         RetryButton.enabled = true;
         CloseButton.enabled = true;
-        if(SingletonMonoBehaviour<BattleSceneManager>.Instance.MstFloorEntity.FloorType != FloorType.Normal)
+        if(SingletonMonoBehaviour<BattleSceneManager>.Instance.MstFloorEntity.FloorType != Enums.FloorType.Story)
         {
             RetryButton.enabled = false;
             RetryButton.image.color = new Color(1f, 1f, 1f, 0.5f);

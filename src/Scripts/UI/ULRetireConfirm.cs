@@ -1,7 +1,7 @@
 using Cysharp.Threading.Tasks;
 
 using Veldarex.Ixveto.Utility;
-using Veldarex.Ixveto.Utility.Scenes;
+using static Veldarex.Ixveto.Utility.Scenes;
 
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -57,7 +57,7 @@ public class ULRetireConfirm : UiLayerWithSlide
 
         await UniTask.Delay(50);
 
-        SingletonMonoBehaviour<SceneLoadManager>.Instance.LoadScene(Veldarex.Ixveto.Utility.Scenes.Name.Home, fadeOut: FadeManager.FadePattern.Normal).Forget();
+        SingletonMonoBehaviour<SceneLoadManager>.Instance.LoadScene(Veldarex.Ixveto.Utility.Scenes.Name.Home, fadeOutPattern: FadeManager.FadePattern.Normal).Forget();
 
         return Unit.Default;
     }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Cysharp.Threading.Tasks;
 
 using Veldarex.Ixveto.Utility;
-using Veldarex.Ixveto.Utility.Scenes;
+using static Veldarex.Ixveto.Utility.Scenes;
 
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -18,7 +18,7 @@ public class ULUnitUnlocked : UiLayerWithSlide
 
     public int LayerNum { get; private set; }
     [SerializeField] UiNodeList UiUnitListComponent;
-    [SerializeField] Unit.AudioClass SE;
+    [SerializeField] GameModels.Unit.AudioClass SE;
 
     Param LayerParam;
     UiLayerManager UiLayerManager;

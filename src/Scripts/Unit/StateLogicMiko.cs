@@ -4,7 +4,7 @@ using System.Linq;
 using UniRx;
 using UnityEngine;
 using Spine;
-using Unit;
+using GameModels.Unit;
 
 
 public class StateLogicMiko : UnitStateLogicBase

@@ -5,7 +5,7 @@ using UnityEngine;
 /// <summary>
 /// 攻撃完了時に自死する挙動を持つStateLogic
 /// </summary>
-public class StateLogicSSRB : Unit.UnitStateLogicBase
+public class StateLogicSSRB : GameModels.Unit.UnitStateLogicBase
 {
     /// <summary>
     /// 攻撃完了時に自死

@@ -3,7 +3,8 @@ using Cysharp.Threading.Tasks;
 using UniRx;
 using UnityEngine;
 using Sirenix.OdinInspector;
-using Unit;
+using GameModels.Unit;
+using Unit = GameModels.Unit;
 
 
 /// <summary>

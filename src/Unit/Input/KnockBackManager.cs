@@ -1,7 +1,7 @@
 using DG.Tweening;
 using UnityEngine;
 
-namespace Unit
+namespace GameModels.Unit
 {
     // ノックバックを管理する
     public class KnockBackManager

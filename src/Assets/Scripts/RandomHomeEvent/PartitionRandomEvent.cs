@@ -1,6 +1,4 @@
 using Cysharp.Threading.Tasks;
-using Veldarex.Ixveto.Network;
-using Veldarex.Ixveto.UI;
 using Veldarex.Ixveto.Utility;
 using Spine;
 using System.Collections.Generic;

@@ -35,7 +35,7 @@ public class SofaRandomEvent : SerializedMonoBehaviour
         Marine,
     }
     [SerializeField]
-    private List<Unit.AudioClass> AkutanRandomVoices = new List<Unit.AudioClass>();
+    private List<GameModels.Unit.AudioClass> AkutanRandomVoices = new List<GameModels.Unit.AudioClass>();
 
     //初期配置Random
     public async UniTask<UniRx.Unit> Play()

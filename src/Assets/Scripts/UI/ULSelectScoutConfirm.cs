@@ -6,6 +6,7 @@ using TMPro;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
+using Unit = GameModels.Unit;
 
 /// <summary>
 /// セレクトスカウトの確定レイヤー

@@ -6,6 +6,7 @@ using UniRx;
 using Unity.VisualScripting;
 using UnityEngine;
 using UnityEngine.UI;
+using Unit = GameModels.Unit;
 
 public class ULSelectScoutResult : UiLayerWithSlide
 {
@@ -202,7 +203,7 @@ public class ULSelectScoutResult : UiLayerWithSlide
 
         SummontCostText.text = _mstUnitEntity.Cost.ToString();
         SummontCoolTimeText.text = _mstUnitEntity.CoolTime.ToString("F1") + localMgr.Localize("sec");
-        DpsText.text = _mstUnitEntity.AttackType == Enums.UnitAttackType.Melee ? dpsNow.ToString() : "-";
+        DpsText.text = _mstUnitEntity.AttackType == Enums.AttackType.Attack ? dpsNow.ToString() : "-";
         HpText.text = unitParameterNow.HP.ToString();
         AtkText.text = unitParameterNow.Power.ToString();
         AtkText.text += _mstUnitEntity.AtkTargetType == Enums.AttackTargetType.Multiple ? "(" + localMgr.Localize("Range") + ")" : "(" + localMgr.Localize("Single") + ")";
@@ -248,7 +249,7 @@ public class ULSelectScoutResult : UiLayerWithSlide
                 LimitBreakUpText.text = "↑ " + 1;
                 Hp_UpText.text = "↑ " + (unitParameterNow.HP - unitParameterOld.HP).ToString();
                 Atk_UpText.text = "↑ " + (unitParameterNow.Power - unitParameterOld.Power).ToString();
-                Dps_UpText.text = _mstUnitEntity.AttackType == Enums.UnitAttackType.Melee ? "↑ " + (dpsNow - dpsOld).ToString() : "";
+                Dps_UpText.text = _mstUnitEntity.AttackType == Enums.AttackType.Attack ? "↑ " + (dpsNow - dpsOld).ToString() : "";
             }
         }
 

@@ -1,6 +1,5 @@
 using Cysharp.Threading.Tasks;
 using Veldarex.Ixveto.Utility;
-using Veldarex.Ixveto.UI;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;

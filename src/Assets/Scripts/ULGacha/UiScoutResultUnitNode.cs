@@ -1,12 +1,12 @@
 using Cysharp.Threading.Tasks;
 using DG.Tweening;
-using Veldarex.Ixveto.UI;
 using Veldarex.Ixveto.Utility;
 using TMPro;
 using UniRx;
 using Unity.VisualScripting;
 using UnityEngine;
 using UnityEngine.UI;
+using Unit = GameModels.Unit;
 
 public class UiScoutResultUnitNode : UiNodeBase
 {
@@ -159,7 +159,7 @@ public class UiScoutResultUnitNode : UiNodeBase
         LimitBreakText.text = lBCnt.ToString();
         SummontCostText.text = _mstUnitEntity.Cost.ToString();
         SummontCoolTimeText.text = _mstUnitEntity.CoolTime.ToString("F1") + lm.Localize("sec");
-        DpsText.text = _mstUnitEntity.AttackType == Enums.AttackType.Atk ? dps.ToString() : "-";
+        DpsText.text = _mstUnitEntity.AttackType == Enums.AttackType.Attack ? dps.ToString() : "-";
         HpText.text = parameter.HP.ToString();
         AtkText.text = parameter.Power.ToString();
         AtkText.text += (_mstUnitEntity.AtkTargetType == Enums.AttackTargetType.Multiple) ? "(" + lm.Localize("Range") + ")" : "(" + lm.Localize("Single") + ")";
@@ -206,7 +206,7 @@ public class UiScoutResultUnitNode : UiNodeBase
             LimitBreakUpText.text = "↑ 1";
             Hp_UpText.text = "↑ " + (parameter.HP - prevParameter.HP).ToString();
             Atk_UpText.text = "↑ " + (parameter.Power - prevParameter.Power).ToString();
-            Dps_UpText.text = _mstUnitEntity.AttackType == Enums.AttackType.Atk ? "↑ " + (dps - prevDps).ToString() : "";
+            Dps_UpText.text = _mstUnitEntity.AttackType == Enums.AttackType.Attack ? "↑ " + (dps - prevDps).ToString() : "";
         }
 
         return UniRx.Unit.Default;

@@ -8,7 +8,7 @@ using Spine;
 using Event = Spine.Event;
 using Spine.Unity;
 
-namespace Unit
+namespace GameModels.Unit
 {
     public class AttackBase : SerializedMonoBehaviour
     {
@@ -228,7 +228,7 @@ namespace Unit
 
         public void AttackUpdate()
         {
-            if (_unitCore.UnitStateMachine.currState() != UnitStateMachine.State.Walk)
+            if (_unitCore.UnitStateMachine.currState() != StateBase<UnitStateMachine>.State.Walk)
                 CountDown(Time.deltaTime);
 
             AttackUpdateLogic();

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UniRx;
 
-namespace Unit
+namespace GameModels.Unit
 {
     public class BuffManager : MonoBehaviour
     {

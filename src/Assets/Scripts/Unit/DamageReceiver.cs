@@ -4,7 +4,7 @@ using Veldarex.Ixveto.Utility;
 using Cysharp.Threading.Tasks;
 using UniRx;
 
-namespace Unit
+namespace GameModels.Unit
 {
     public class DamageReceiver : MonoBehaviour
     {
@@ -261,7 +261,7 @@ namespace Unit
             }
             else if (Utility.Devide(damage.DamageNum, UnitCore.HealthManager.MaxHP.Value) >= 0.15f)
             {
-                seName = Random.value > 0.5f ? SEManager.RegularSE.HitMiddle1 : SEManager.RegularSE.HitMiddle2;
+                seName = Random.value > 0.5f ? SEManager.RegularSE.HitNormal_1 : SEManager.RegularSE.HitNormal_2;
             }
 
             if (damage.DamageAffectType == Damage.DamageAffectTypeEnum.Guarded)

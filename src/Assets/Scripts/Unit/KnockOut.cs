@@ -4,7 +4,7 @@ using Veldarex.Ixveto.Utility;
 using Sirenix.OdinInspector;
 using Cysharp.Threading.Tasks;
 using UniRx;
-namespace Unit
+namespace GameModels.Unit
 {
     public class KnockOut : SerializedMonoBehaviour
     {

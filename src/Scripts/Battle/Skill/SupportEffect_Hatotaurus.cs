@@ -3,7 +3,7 @@ using DG.Tweening;
 using Veldarex.Ixveto.Utility;
 using Spine;
 using Spine.Unity;
-using Unit;
+using GameModels.Unit;
 using UniRx;
 using UnityEngine;
 

@@ -3,7 +3,7 @@ using DG.Tweening;
 using Veldarex.Ixveto.Utility;
 using Spine;
 using Spine.Unity;
-using Unit;
+using GameModels.Unit;
 using UniRx;
 using UnityEngine;
 
@@ -46,10 +46,10 @@ public class SupportEffect_PowUp : SupportEffect_Base
         {
             var adjuestedDamage = StatusCalculator.CalcSupportCardDamage(_mstSupportCard.Power, _avgLevel);
             unit.BuffManager.AddBuff(new Buff(
-                id: 10,
-                name: "POW Buff",
-                type: Enums.BuffType.Buff,
-                time: _mstSupportCard.Duration,
+                buffId: 10,
+                buffName: "POW Buff",
+                buffType: Enums.BuffType.Buff,
+                duration: _mstSupportCard.Duration,
                 parameter: new Parameter()
                 {
                     ParameterType = Enums.ParameterType.SkillBuff,

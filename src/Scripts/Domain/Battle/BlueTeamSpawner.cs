@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text;
 using Cysharp.Threading.Tasks;
 using DG.Tweening;
-using Enums;
+using static Enums;
 using Pooler;
 using Veldarex.Ixveto.Utility;
 using TMPro;
@@ -12,7 +12,7 @@ using UniRx;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using Unit;
+using GameModels.Unit;
 using Unity.VisualScripting;
 using Debug = UnityEngine.Debug;
 
@@ -246,7 +246,7 @@ public class BlueTeamSpawner : SingletonMonoBehaviour<BlueTeamSpawner>
                 continue;
             }
 
-            var supportCardPrefab = await Resources.LoadAsync<GameObject>(Const.RESOURCE_SUPPORT_CARD_DIR + "SupportCard_" + usrSupportCard.MstSupportCardId);
+            var supportCardPrefab = (GameObject)await Resources.LoadAsync<GameObject>(Const.RESOURCE_SUPPORT_CARD_DIR + "SupportCard_" + usrSupportCard.MstSupportCardId);
 
             if (supportCardPrefab.IsUnityNull())
             {
@@ -470,7 +470,7 @@ public class BlueTeamSpawner : SingletonMonoBehaviour<BlueTeamSpawner>
             return false;
         }
 
-        if (SpawnReadyList[mstUnitId].MstUnitEntity.UnitDivision == UnitDivision.Normal)
+        if (SpawnReadyList[mstUnitId].MstUnitEntity.UnitDivision == UnitDivision.Character)
         {
             //  一体しか出せないやつ
             foreach (var u in SpawnedUnitList)

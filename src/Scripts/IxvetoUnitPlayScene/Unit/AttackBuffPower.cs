@@ -1,11 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
-using Enums;
+using static Enums;
 using Pooler;
 using Veldarex.Ixveto.Utility;
 using UnityEngine;
 
-namespace Unit
+namespace GameModels.Unit
 {
     public class AttackBuffPower : AttackBase {
         
@@ -18,8 +18,8 @@ namespace Unit
             _symphonyManager = symphonyManager;
             _seManager = SEManager.Instance;
             _elasticObjectPooler = ElasticObjectPooler.Instance;
-            this.EnemySearchArea.gameObject.layer = _unitCore.TeamColor == TeamColor.Blue ? 8 : 9;
-            this.AttackArea.gameObject.layer = _unitCore.TeamColor == TeamColor.Blue ? 9 : 8;
+            this.EnemySearchArea.gameObject.layer = _unitCore.TeamColor == TeamColor.TeamBlue ? 8 : 9;
+            this.AttackArea.gameObject.layer = _unitCore.TeamColor == TeamColor.TeamBlue ? 9 : 8;
             //攻撃エフェクトのプールを行う。
             if(BuffAreaEffect != null && BuffAreaEffect.EffectPrefab != null ){
             _elasticObjectPooler.Pool(BuffAreaEffect.EffectPrefab, 1, true, null, 0.5f);
@@ -34,13 +34,13 @@ namespace Unit
             {
             
                 GameObject __obj = _elasticObjectPooler.GetByObj(BuffAreaEffect.EffectPrefab);
-                SkillAppearPos.AdjustAll(__obj, BuffAreaEffect.DependsOn, BuffAreaEffect.OffsetPosition, BuffAreaEffect.Rotation, _unitCore, _unitCore.transform.position, BuffAreaEffect.FlipPosX, BuffAreaEffect.FlipPosY, Mathf.CeilToInt(_unitCore.gameObject.transform.localScale.x),    _AreaObj: null);
+                SkillAppearPos.AdjustAll(__obj, BuffAreaEffect.DependsOn, BuffAreaEffect.OffsetPosition, BuffAreaEffect.Rotation, _unitCore, _unitCore.transform.position, BuffAreaEffect.FlipPosX, BuffAreaEffect.FlipPosY, Mathf.CeilToInt(_unitCore.gameObject.transform.localScale.x),    parentObj: null);
                 __obj.SetActive(true);
   
             }
             switch (_unitCore.MstUnitEntity.AtkTargetType)
             {
-                case AttackTargetType.Nearest:
+                case AttackTargetType.Single:
                     var sortedTargets = SortByDistance(unitCores);
                     if (sortedTargets.Count > 0)
                     {

@@ -1,11 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
-using Enums;
+using static Enums;
 using Pooler;
 using Veldarex.Ixveto.Utility;
 using UnityEngine;
 
-namespace Unit
+namespace GameModels.Unit
 {
     public class AttackDebuffGuard : AttackBase {
         
@@ -27,7 +27,7 @@ namespace Unit
             bool hasTarget = false;
             switch (_unitCore.MstUnitEntity.AtkTargetType)
             {
-                case AttackTargetType.Nearest:
+                case AttackTargetType.Single:
                     var sortedTargets = SortByDistance(unitCores);
                     if (sortedTargets.Count > 0)
                     {
@@ -79,7 +79,7 @@ namespace Unit
               if (HitEffect != null && HitEffect.EffectPrefab != null)
             {
                 GameObject __obj = _elasticObjectPooler.GetByObj(HitEffect.EffectPrefab);
-                SkillAppearPos.AdjustAll(__obj, HitEffect.DependsOn, HitEffect.OffsetPosition, HitEffect.Rotation, _unitCore, _unitCore.transform.position, HitEffect.FlipPosX, HitEffect.FlipPosY, Mathf.CeilToInt(_unitCore.gameObject.transform.localScale.x),   _AreaObj: null, _TargetObj:targetObj);
+                SkillAppearPos.AdjustAll(__obj, HitEffect.DependsOn, HitEffect.OffsetPosition, HitEffect.Rotation, _unitCore, _unitCore.transform.position, HitEffect.FlipPosX, HitEffect.FlipPosY, Mathf.CeilToInt(_unitCore.gameObject.transform.localScale.x),   parentObj: null, targetObj:targetObj);
                 __obj.SetActive(true);
             }
         }

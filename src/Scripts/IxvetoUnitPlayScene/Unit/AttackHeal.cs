@@ -1,12 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
-using Plugins.IxvetoPlugins.IxvetoUtility;
-using Enums;
+using static Enums;
 using Pooler;
 using Veldarex.Ixveto.Utility;
 using UnityEngine;
 
-namespace Unit
+namespace GameModels.Unit
 {
     public class AttackHeal : AttackBase {
         
@@ -19,8 +18,8 @@ namespace Unit
             _seManager = SEManager.Instance;
             _elasticObjectPooler = ElasticObjectPooler.Instance;
             _symphonyManager = SymphonyManager.Instance;
-            this.EnemySearchArea.gameObject.layer = _unitCore.TeamColor == TeamColor.Blue ? 8 : 9;
-            this.AttackArea.gameObject.layer = _unitCore.TeamColor == TeamColor.Blue ? 9 : 8;
+            this.EnemySearchArea.gameObject.layer = _unitCore.TeamColor == TeamColor.TeamBlue ? 8 : 9;
+            this.AttackArea.gameObject.layer = _unitCore.TeamColor == TeamColor.TeamBlue ? 9 : 8;
                       //攻撃エフェクトのプールを行う。
             if(Effect != null && Effect.EffectPrefab != null){
             _elasticObjectPooler.Pool(Effect.EffectPrefab, 1,true, null, 0.5f);
@@ -36,7 +35,7 @@ namespace Unit
             {
             
                 GameObject __obj = _elasticObjectPooler.GetByObj(Effect.EffectPrefab);
-                SkillAppearPos.AdjustAll(__obj, Effect.DependsOn, Effect.OffsetPosition, Effect.Rotation, _unitCore, _unitCore.transform.position, Effect.FlipPosX, Effect.FlipPosY, Mathf.CeilToInt(_unitCore.gameObject.transform.localScale.x),   _AreaObj: null);
+                SkillAppearPos.AdjustAll(__obj, Effect.DependsOn, Effect.OffsetPosition, Effect.Rotation, _unitCore, _unitCore.transform.position, Effect.FlipPosX, Effect.FlipPosY, Mathf.CeilToInt(_unitCore.gameObject.transform.localScale.x),   parentObj: null);
                 __obj.SetActive(true);
   
             }
@@ -44,7 +43,7 @@ namespace Unit
             float symPowRatio = 1 + SymphonyManager.Instance.GetSymphonyBuffPower(InstrumentType.Bell);
             switch (_unitCore.MstUnitEntity.AtkTargetType)
             {
-                case AttackTargetType.Nearest:
+                case AttackTargetType.Single:
                     var sortedTargets = SortByDistance(unitCores);
                     if (sortedTargets.Count > 0)
                     {

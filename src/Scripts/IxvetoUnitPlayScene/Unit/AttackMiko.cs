@@ -4,7 +4,7 @@ using Spine;
 using Spine.Unity;
 using UnityEngine;
 
-namespace Unit
+namespace GameModels.Unit
 {
     public class AttackMiko : AttackBase {
       

@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 using Unity.VisualScripting;
-using Enums;
+using static Enums;
 using Veldarex.Ixveto.Utility;
 using UnityEngine;
 
-namespace Unit
+namespace GameModels.Unit
 {
     public class AttackMultiCollider : AttackBase {
         //技の各当たり判定のリスト
@@ -19,10 +19,10 @@ namespace Unit
             AttackCT = attackCT;
             _symphonyManager = symphonyManager;
             _seManager = SEManager.Instance;
-            this.EnemySearchArea.gameObject.layer = _unitCore.TeamColor == TeamColor.Blue ? 8 : 9;
+            this.EnemySearchArea.gameObject.layer = _unitCore.TeamColor == TeamColor.TeamBlue ? 8 : 9;
             foreach (AttackArea attackArea in AttackAreas)
             {
-                attackArea.gameObject.layer = _unitCore.TeamColor == TeamColor.Blue ? 8 : 9;
+                attackArea.gameObject.layer = _unitCore.TeamColor == TeamColor.TeamBlue ? 8 : 9;
             }
             InitPostLogic();
         }

@@ -1,11 +1,10 @@
-using Plugins.IxvetoPlugins.IxvetoUtility;
-using Enums;
+using static Enums;
 using Pooler;
 using Veldarex.Ixveto.Utility;
 using UnityEngine;
 
 
-namespace Unit
+namespace GameModels.Unit
 {
     public class AttackMultiHit : AttackWithEffect
     {

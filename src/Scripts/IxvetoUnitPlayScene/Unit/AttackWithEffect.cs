@@ -1,10 +1,9 @@
-using Plugins.IxvetoPlugins.IxvetoUtility;
-using Enums;
+using static Enums;
 using Pooler;
 using Veldarex.Ixveto.Utility;
 using UnityEngine;
 
-namespace Unit
+namespace GameModels.Unit
 {
     public class AttackWithEffect : AttackBase {
 
@@ -29,7 +28,7 @@ namespace Unit
             {
             
                 GameObject __obj = _elasticObjectPooler.GetByObj(Effect.EffectPrefab);
-                SkillAppearPos.AdjustAll(__obj, Effect.DependsOn, Effect.OffsetPosition, Effect.Rotation, _unitCore, _unitCore.transform.position, Effect.FlipPosX, Effect.FlipPosY , Mathf.CeilToInt(_unitCore.gameObject.transform.localScale.x),  _AreaObj: null);
+                SkillAppearPos.AdjustAll(__obj, Effect.DependsOn, Effect.OffsetPosition, Effect.Rotation, _unitCore, _unitCore.transform.position, Effect.FlipPosX, Effect.FlipPosY , Mathf.CeilToInt(_unitCore.gameObject.transform.localScale.x),  parentObj: null);
                 __obj.SetActive(true);
     
              

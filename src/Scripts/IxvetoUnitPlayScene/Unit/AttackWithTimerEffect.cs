@@ -1,10 +1,9 @@
-using Plugins.IxvetoPlugins.IxvetoUtility;
-using Enums;
+using static Enums;
 using Pooler;
 using Veldarex.Ixveto.Utility;
 using UnityEngine;
 
-namespace Unit
+namespace GameModels.Unit
 {
     public class AttackWithTimerEffect : AttackBase {
       
@@ -35,14 +34,14 @@ namespace Unit
 
         protected override void AttackUpdateLogic()
         {
-            if (_unitCore.UnitStateMachine.currState() != UnitStateMachine.State.Attack)
+            if (_unitCore.UnitStateMachine.currState() != StateBase<UnitStateMachine>.State.Attack)
             {
                 return;
             }
             if (Effect != null && Effect.EffectPrefab != null && !EffectCasted && AttackTimer >= EffectStart)
             {
                 GameObject __obj = _elasticObjectPooler.GetByObj(Effect.EffectPrefab);
-                SkillAppearPos.AdjustAll(__obj, Effect.DependsOn, Effect.OffsetPosition, Effect.Rotation, _unitCore, _unitCore.transform.position, Effect.FlipPosX, Effect.FlipPosY, Mathf.CeilToInt(_unitCore.gameObject.transform.localScale.x),   _AreaObj: null);
+                SkillAppearPos.AdjustAll(__obj, Effect.DependsOn, Effect.OffsetPosition, Effect.Rotation, _unitCore, _unitCore.transform.position, Effect.FlipPosX, Effect.FlipPosY, Mathf.CeilToInt(_unitCore.gameObject.transform.localScale.x),   parentObj: null);
                 __obj.SetActive(true);
                 EffectCasted = true;
             }

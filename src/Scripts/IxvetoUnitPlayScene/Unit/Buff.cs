@@ -1,9 +1,9 @@
 using Cysharp.Threading.Tasks;
-using Enums;
+using static Enums;
 
 using UnityEngine;
 
-namespace Unit
+namespace GameModels.Unit
 {
     public class Buff
     {

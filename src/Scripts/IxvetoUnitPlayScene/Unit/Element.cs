@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
-using Enums;
+using static Enums;
 using UnityEngine;
 
-namespace Unit
+namespace GameModels.Unit
 {
     public static class Element
 {

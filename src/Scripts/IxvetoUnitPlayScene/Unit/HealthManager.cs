@@ -1,7 +1,7 @@
 using UniRx;
 using UnityEngine;
 
-namespace Unit
+namespace GameModels.Unit
 {
     public class HealthManager
     {

@@ -1,7 +1,7 @@
-using Enums;
+using static Enums;
 using UnityEngine;
 
-namespace Unit
+namespace GameModels.Unit
 {
    public class UnMoveableDamageReceiver : DamageReceiver
     {

@@ -6,10 +6,10 @@ using Cysharp.Threading.Tasks;
 using Sirenix.OdinInspector;
 using UniRx;
 using Unity.VisualScripting;
-using Enums;
+using static Enums;
 using UnityEngine;
 
-namespace Unit
+namespace GameModels.Unit
 {
     //ユニットのボイスを管理する
     public class UnitVoices : SerializedMonoBehaviour

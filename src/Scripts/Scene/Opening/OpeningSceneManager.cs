@@ -1,8 +1,7 @@
 using Cysharp.Threading.Tasks;
 using DG.Tweening;
 using Veldarex.Ixveto.Utility;
-using Veldarex.Ixveto.Utility.Effects.Fade;
-using Veldarex.Ixveto.Utility.Scenes;
+using static Veldarex.Ixveto.Utility.Scenes;
 using System;
 using System.Collections.Generic;
 using TMPro;

@@ -84,7 +84,7 @@ public class ULMailDetail : UiLayerWithSlide
                 if (usrUnitData == null)
                 {
                     var newUsrUnit =
-                        Unit.UnitModel.GetUnitInitialized(_mstMailEntity.MstUnitId, true);
+                        GameModels.Unit.UnitModel.GetUnitInitialized(_mstMailEntity.MstUnitId, true);
                     saveData.UsrUnitList.Add(newUsrUnit);
                 }
                 // ユニットがもういればリミットブレイクを進める

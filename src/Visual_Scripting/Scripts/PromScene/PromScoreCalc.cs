@@ -8,7 +8,6 @@ using Veldarex.Ixveto.Utility;
 using System.Collections.Generic;
 using UniRx;
 using System;
-using Qualalin.Utility;
 using Sirenix.OdinInspector;
 
 public partial class PromScoreCalc : SerializedMonoBehaviour

@@ -7,7 +7,7 @@ using DG.Tweening;
 using TMPro;
 using Veldarex.Ixveto.Utility;
 
-using Enums;
+using static Enums;
 
 public class ULGiftResult : UiLayerWithSlide
 {
@@ -129,7 +129,7 @@ public class ULGiftResult : UiLayerWithSlide
 			{
 				// 持っていないだけなら追加する
 				saveData.UsrUnitList.Add(
-					Unit.UnitModel.GetUnitInitialized( _presentUnitEntity.Id, newUnit:true )
+					GameModels.Unit.UnitModel.GetUnitInitialized( _presentUnitEntity.Id, withTrophy:true )
 				);
 			} else if ( dat.LimitBreak < Const.UNIT_LIMITBREAK_MAX) {
 				dat.LimitBreak++;

@@ -7,7 +7,7 @@ using TMPro;
 using DG.Tweening;
 using Veldarex.Ixveto.Utility;
 
-using Enums;
+using static Enums;
 
 public class ULInputGiftCode : UiLayerWithSlide
 {

@@ -9,7 +9,7 @@ using DG.Tweening;
 using Sirenix.Serialization;
 using Veldarex.Ixveto.Utility;
 
-using Enums;
+using static Enums;
 
 public class ULStageSelect : UiLayerWithSlide
 {

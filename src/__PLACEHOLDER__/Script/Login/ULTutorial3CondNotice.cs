@@ -6,7 +6,7 @@ using TMPro;
 using DG.Tweening;
 using Veldarex.Ixveto.Utility;
 
-using Enums;
+using static Enums;
 
 public class ULTutorial3CondNotice : UiLayerWithSlide
 {

@@ -1,14 +1,12 @@
-using Const;
 using Cysharp.Threading.Tasks;
-using Enums;
+using static Enums;
 using TMPro;
 using UniRx;
 using UnityEngine;
 using UnityEngine.Playables;
 using UnityEngine.Rendering;
-using Utilities;
 
-namespace Unit
+namespace GameModels.Unit
 {
     /// <summary>
     /// ミニ体力バーの表示を行います（メニュー画面は除く）
@@ -38,10 +36,10 @@ namespace Unit
 
             // プレハブを読み込む
             string barPath = isEnemy ? "BossHpBar" : "BlueHpBar";
-            var prefab = (GameObject)await Resources.LoadAsync(Const.Const.RESOURCE_HP_BAR_DIR + barPath);
+            var prefab = (GameObject)await Resources.LoadAsync(Const.RESOURCE_HP_BAR_DIR + barPath);
             if(prefab == null)
             {
-                Debug.LogError("Couldn't load HealthBarPrefab. Path:" + Const.Const.RESOURCE_HP_BAR_DIR + barPath);
+                Debug.LogError("Couldn't load HealthBarPrefab. Path:" + Const.RESOURCE_HP_BAR_DIR + barPath);
                 IsHealthBarActive = false;
                 return default;
             }

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Sirenix.OdinInspector;
 using UnityEngine;
 
-namespace Unit
+namespace GameModels.Unit
 {
     public class ParameterManager : SerializedMonoBehaviour
     {

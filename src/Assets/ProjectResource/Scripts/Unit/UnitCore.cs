@@ -4,9 +4,9 @@ using UnityEngine;
 using UniRx;
 using Spine.Unity;
 using UnityEngine.SocialPlatforms;
-using Enums;
+using static Enums;
 
-namespace Unit
+namespace GameModels.Unit
 {
     [RequireComponent(typeof(DamageReceiver))]
     [RequireComponent(typeof(ParameterManager))]

@@ -1,8 +1,8 @@
 using UnityEngine;
-using Enums;
+using static Enums;
 using Spine;
 
-namespace Unit
+namespace GameModels.Unit
 {
     public class UnitStateLogicBase : MonoBehaviour
     {
@@ -93,7 +93,7 @@ namespace Unit
 
         public void Move()
         {
-            float speed = Const.Const.MOVEMENT_BASE * UnitCore.MstUnitEntity.WalkSpeed;
+            float speed = Const.MOVEMENT_BASE * UnitCore.MstUnitEntity.WalkSpeed;
 
             //eTeamBlueの時のみ効果を適用する
             if (UnitCore.TeamColor == TeamColor.TeamBlue)

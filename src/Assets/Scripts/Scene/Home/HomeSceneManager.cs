@@ -6,6 +6,7 @@ using Spine.Unity;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Unit = GameModels.Unit;
 
 public class HomeSceneManager : SingletonMonoBehaviour<HomeSceneManager>
 {
@@ -379,8 +380,7 @@ public class HomeSceneManager : SingletonMonoBehaviour<HomeSceneManager>
     {
         SceneLoadManager.Instance.LoadScene(Scenes.Name.Battle,
             new BattleSceneParameter(Scenes.Name.Home, floorId, stageId, withTutorial)
-            , withLoadingScreen: false
-            , loadingScreenName: SceneLoadManager.LoadingScreenName.Simple
+            , loadingScreenName: SceneLoadManager.LoadingScreenName.None
             , fadeInPattern: FadeManager.FadePattern.Normal
             , fadeOutPattern: FadeManager.FadePattern.Left
         ).Forget();
@@ -396,8 +396,7 @@ public class HomeSceneManager : SingletonMonoBehaviour<HomeSceneManager>
         SceneLoadManager.Instance.LoadScene(Scenes.Name.BattleScenario,
             new ScenarioSceneParameter(Scenes.Name.Home, floorId, stageId, stageLevel, scenarioSceneId, skipScenario,
                 withTutorial)
-            , withLoadingScreen: false
-            , loadingScreenName: SceneLoadManager.LoadingScreenName.Paper
+            , loadingScreenName: SceneLoadManager.LoadingScreenName.None
             , fadeInPattern: FadeManager.FadePattern.Normal
             , fadeOutPattern: FadeManager.FadePattern.Normal
         ).Forget();

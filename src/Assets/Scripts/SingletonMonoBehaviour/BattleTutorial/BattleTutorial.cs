@@ -31,7 +31,7 @@ public partial class BattleTutorial : SingletonMonoBehaviour<BattleTutorial>
 
     [SerializeField] public Canvas UnitCanvas;
 
-    [SerializeField] public AudioClass SummonUnitSe;
+    [SerializeField] public GameModels.Unit.AudioClass SummonUnitSe;
 
     [SerializeField] public GameObject UL_UnitList;
     //チュートリアル内容取得

@@ -20,7 +20,7 @@ public partial class BattleTutorial
             case "160-60":
                 {
                     SEManager.Instance.Play(SummonUnitSe.AudioClip, SummonUnitSe.Volume);
-                    var gameObject = await Resources.LoadAsync<GameObject>(Const.RESOURCE_UIUNIT_DIR + "UIUnit_" + Const.DANINSAN_MST_ID);
+                    var gameObject = (GameObject)await Resources.LoadAsync<GameObject>(Const.RESOURCE_UIUNIT_DIR + "UIUnit_" + Const.DANINSAN_MST_ID);
 
                     if (!gameObject.IsUnityNull())
                     {
@@ -38,7 +38,7 @@ public partial class BattleTutorial
             case "160-70":
                 {
                     SEManager.Instance.Play(SummonUnitSe.AudioClip, SummonUnitSe.Volume);
-                    var gameObject = await Resources.LoadAsync<GameObject>(Const.RESOURCE_UIUNIT_DIR + "UIUnit_" + Const.ELFRIEND_MST_ID);
+                    var gameObject = (GameObject)await Resources.LoadAsync<GameObject>(Const.RESOURCE_UIUNIT_DIR + "UIUnit_" + Const.ELFRIEND_MST_ID);
 
                     if (!gameObject.IsUnityNull())
                     {
@@ -52,7 +52,7 @@ public partial class BattleTutorial
                     await UniTask.Delay(500);
 
                     SEManager.Instance.Play(SummonUnitSe.AudioClip, SummonUnitSe.Volume);
-                    var gameObject2 = await Resources.LoadAsync<GameObject>(Const.RESOURCE_UIUNIT_DIR + "UIUnit_" + Const.ELFRIEND_ENEMY_MST_ID);
+                    var gameObject2 = (GameObject)await Resources.LoadAsync<GameObject>(Const.RESOURCE_UIUNIT_DIR + "UIUnit_" + Const.ELFRIEND_ENEMY_MST_ID);
 
                     if (!gameObject2.IsUnityNull())
                     {

@@ -56,7 +56,7 @@ public partial class BattleTutorial
             case "300-70":
                 {
                     SEManager.Instance.Play(SummonUnitSe.AudioClip, SummonUnitSe.Volume);
-                    var gameObject = await Resources.LoadAsync<GameObject>(Const.RESOURCE_UIUNIT_DIR + "UIUnit_" + Const.PEKOMON_MST_ID);
+                    var gameObject = (GameObject)await Resources.LoadAsync<GameObject>(Const.RESOURCE_UIUNIT_DIR + "UIUnit_" + Const.PEKOMON_MST_ID);
 
                     if (!gameObject.IsUnityNull())
                     {
@@ -100,7 +100,7 @@ public partial class BattleTutorial
             case "300-80":
                 {
                     SEManager.Instance.Play(SummonUnitSe.AudioClip, SummonUnitSe.Volume);
-                    var gameObject2 = await Resources.LoadAsync<GameObject>(Const.RESOURCE_UIUNIT_DIR + "UIUnit_" + Const.ELFRIEND_MST_ID);
+                    var gameObject2 = (GameObject)await Resources.LoadAsync<GameObject>(Const.RESOURCE_UIUNIT_DIR + "UIUnit_" + Const.ELFRIEND_MST_ID);
 
                     if (!gameObject2.IsUnityNull())
                     {
@@ -147,7 +147,7 @@ public partial class BattleTutorial
             case "300-90":
                 {
                     SEManager.Instance.Play(SummonUnitSe.AudioClip, SummonUnitSe.Volume);
-                    var gameObject3 = await Resources.LoadAsync<GameObject>(Const.RESOURCE_UIUNIT_DIR + "UIUnit_" + Const.DANINSAN_MST_ID);
+                    var gameObject3 = (GameObject)await Resources.LoadAsync<GameObject>(Const.RESOURCE_UIUNIT_DIR + "UIUnit_" + Const.DANINSAN_MST_ID);
 
                     if (!gameObject3.IsUnityNull())
                     {

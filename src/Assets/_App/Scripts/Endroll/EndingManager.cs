@@ -5,14 +5,12 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Veldarex.Ixveto.Utility;
-using Veldarex.Ixveto.Utility.Scenes;
-using Enums;
+using static Veldarex.Ixveto.Utility.Scenes;
+using static Enums;
 using System;
 using UniRx;
 using System.Linq;
 using UnityEngine.ResourceManagement.AsyncOperations;
-using CustomUtils;
-using CustomUtils.MasterVO;
 using Unity.VisualScripting;
 
 
@@ -85,7 +83,7 @@ public class EndingManager: SingletonMonoBehaviour <EndingManager>
         }
 
         // データ反映
-        var allUnitInfoList = Unit.UnitModel.GetUsrUnitByLevelDesc(); // ロード待ち
+        var allUnitInfoList = GameModels.Unit.UnitModel.GetUsrUnitByLevelDesc(); // ロード待ち
         foreach (var usrUnit in allUnitInfoList)
         {
             // プレハブ準備
@@ -363,7 +361,7 @@ public class EndingManager: SingletonMonoBehaviour <EndingManager>
     
     public void ToNextScene(){
         SEManager.Instance.Play(SEManager.RegularSE.Tap);
-        SceneLoadManager.Instance.LoadScene(name:Veldarex.Ixveto.Utility.Scenes.Name.Home, createBeforeCloseCb:null, autoSceneSwitching:false, loadingScreenName:SceneLoadManager.LoadingScreenName.Simple, newFadePattern: FadeManager.FadePattern.Normal, closeFadePattern:FadeManager.FadePattern.Left).Forget();
+        SceneLoadManager.Instance.LoadScene(nextSceneName:Veldarex.Ixveto.Utility.Scenes.Name.Home, autoOpen:false, loadingScreenName:SceneLoadManager.LoadingScreenName.Simple, fadeInPattern: FadeManager.FadePattern.Normal, fadeOutPattern:FadeManager.FadePattern.Left).Forget();
     }
     public void OpenConfig(){
         SEManager.Instance.Play(SEManager.RegularSE.Tap);

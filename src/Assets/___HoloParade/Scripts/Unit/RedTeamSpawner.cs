@@ -1,12 +1,13 @@
 using System.Collections.Generic;
 using System.Linq;
 using Cysharp.Threading.Tasks;
-using Enums;
+using static Enums;
 using Pooler;
 using TMPro;
 using UniRx;
 using Unity.VisualScripting;
 using UnityEngine;
+using Unit = GameModels.Unit;
 
 [RequireComponent(typeof(UnitObjectPreparator))]
 public class RedTeamSpawner : SingletonMonoBehaviour<RedTeamSpawner>
@@ -234,12 +235,12 @@ public class RedTeamSpawner : SingletonMonoBehaviour<RedTeamSpawner>
                 Level = mstStageEnemyEntity.Level,
                 Aura = aura
             };
-            spawnInfo.PreparedSeq = await this.UnitObjectPreparator.PrepareObject(mstUnitEntity.Id, spawnInfo, isUse: true);
+            spawnInfo.PreparedSeq = await this.UnitObjectPreparator.PrepareObject(mstUnitEntity.Id, spawnInfo, waitInitialize: true);
             CycleSpawnInfos.Add(mstStageEnemyEntity.Id, spawnInfo);
             SpawnCoolTimes.Add(mstStageEnemyEntity.Id, 0);
         }
         
-        SummonEffectPoolerId = ElasticObjectPooler.Pool(SummonEffectPrefab, 10, isAutoInactive:true);
+        SummonEffectPoolerId = ElasticObjectPooler.Pool(SummonEffectPrefab, 10);
         IsInitialized = true;
 
         return UniRx.Unit.Default;
@@ -316,7 +317,7 @@ public class RedTeamSpawner : SingletonMonoBehaviour<RedTeamSpawner>
         timerBonusParameter.HP = timerBonusHp;
         timerBonusParameter.Power = timerBonusPower;
 
-        spawnInfo.PreparedSeq = await this.UnitObjectPreparator.PrepareObject(spawnInfo.MstUnitEntity.Id, spawnInfo, isUse: true, timerBonusParameter);
+        spawnInfo.PreparedSeq = await this.UnitObjectPreparator.PrepareObject(spawnInfo.MstUnitEntity.Id, spawnInfo, waitInitialize: true, timerBonusParameter);
         var unit = this.UnitObjectPreparator.GetObject(spawnInfo.PreparedSeq);
 
         unit.transform.position = SpawnPosObjList[getSpawnPosSeq()].transform.position;

@@ -10,12 +10,10 @@ using UniRx.Triggers;
 using Cysharp.Threading.Tasks;
 using Cysharp.Threading.Tasks.Linq;
 using DG.Tweening;
-using Unit;
-using Veldarex.Ixveto.Comm.Request;
+using GameModels.Unit;
 using Veldarex.Ixveto.Utility;
-using Entity;
-using Utility;
 using UnityEngine.Localization.Settings;
+using Unit = GameModels.Unit;
 
 /// <summary>
 /// ユニットを編集する画面。
@@ -1050,9 +1048,9 @@ public class ULPartyUnitEdit : UiLayerWithSlide
         UnitPrevCT.text = mstUnitEntity.CoolTime.ToString("F1") + localizationService.Localize("sec");
         UnitPrevHP.text = statusData.HP.ToString();
         UnitPrevATK.text = statusData.Power.ToString();
-        UnitPrevATK.text += mstUnitEntity.AtkTargetType == Entity.Enums.AttackTargetType.Multiple ? "(" + localizationService.Localize("Range") + ")" : "(" + localizationService.Localize("Single") + ")";
+        UnitPrevATK.text += mstUnitEntity.AtkTargetType == Enums.AttackTargetType.Multiple ? "(" + localizationService.Localize("Range") + ")" : "(" + localizationService.Localize("Single") + ")";
         UnitPrevDPS.text = mstUnitEntity.AttackType switch {
-            Entity.Enums.AttackType.Consecutive => Mathf.RoundToInt(statusData.Power / mstUnitEntity.AtkDuration).ToString(),
+            Enums.AttackType.Attack => Mathf.RoundToInt(statusData.Power / mstUnitEntity.AtkDuration).ToString(),
             _ => "-",
         };
         UnitPrevDesc.text = mstUnitEntity.Description;

@@ -1,18 +1,13 @@
-using Client.PartyControl;
-using Client.Staffroll.Movie;
 using Cysharp.Threading.Tasks;
 using DG.Tweening;
-using Veldarex.Ixveto.QueueTaskRunner.Queues;
-using Veldarex.Ixveto.Scene_Ui.Hint;
 using Veldarex.Ixveto.Utility;
-using Veldarex.Ixveto.Utility.Debug;
-using Veldarex.Ixveto.Utility.Scenes;
+using static Veldarex.Ixveto.Utility.Scenes;
 using System.Collections.Generic;
 using System.Linq;
 using TMPro;
-using UI.Components;
 using UnityEngine;
 using UnityEngine.UI;
+using Unit = GameModels.Unit;
 
 public class ULStageClear : UiLayerWithSlide
 {
@@ -460,7 +455,6 @@ public class ULStageClear : UiLayerWithSlide
     {
         SEManager.Instance.Play(SEManager.RegularSE.Tap);
         SceneLoadManager.Instance.LoadScene(Scenes.Name.Staffroll
-        , NewGameFlg: true
         , loadingScreenName: SceneLoadManager.LoadingScreenName.Simple
         , fadeOutPattern: FadeManager.FadePattern.Normal
         , fadeInPattern: FadeManager.FadePattern.Normal).Forget();

@@ -1,8 +1,6 @@
-using Client.PartyControl;
 using Cysharp.Threading.Tasks;
-using Veldarex.Ixveto.Scene_Ui.Hint;
 using Veldarex.Ixveto.Utility;
-using Veldarex.Ixveto.Utility.Scenes;
+using static Veldarex.Ixveto.Utility.Scenes;
 using System.Linq;
 using TMPro;
 using UnityEngine;

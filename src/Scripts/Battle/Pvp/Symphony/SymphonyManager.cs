@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Cysharp.Threading.Tasks;
 using DG.Tweening;
-using Unit;
+using GameModels.Unit;
 using UniRx;
 using UnityEngine;
 

@@ -1,7 +1,7 @@
 using UnityEngine;
 using DG.Tweening;
 
-namespace Unit
+namespace GameModels.Unit
 {
     public class AttackAndKO : AttackBase
     {

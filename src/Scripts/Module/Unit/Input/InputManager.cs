@@ -6,7 +6,7 @@ using UniRx;
 using UniRx.Triggers;
 using Cysharp.Threading.Tasks;
 
-namespace Unit
+namespace GameModels.Unit
 {
     public class InputManager : SingletonMonoBehaviour<InputManager>
     {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Cysharp.Threading.Tasks;
-using Unit;
+using GameModels.Unit;
 using Unity.VisualScripting;
 using UniRx;
 using UnityEngine;

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Text;
 using Cysharp.Threading.Tasks;
 using DG.Tweening;
-using Enums;
+using static Enums;
 using Veldarex.Ixveto.Utility;
 using TMPro;
 using UniRx;
@@ -326,7 +326,7 @@ public class ULTalentList : UiLayerWithSlide
 			return Unit.Default;
 		}
 
-		Unit.Parameter unitParam = Unit.StatusCalculator.CalcUnitParameter(mstUnitEntity, usrUnit.Level + usrUnit.LimitBreak, usrUnit.MstAbilityIdList);
+		GameModels.Unit.Parameter unitParam = GameModels.Unit.StatusCalculator.CalcUnitParameter(mstUnitEntity, usrUnit.Level + usrUnit.LimitBreak, usrUnit.MstAbilityIdList);
 		var sb = new StringBuilder();
 		if (unitParam.BlueAttack > 0f)
 		{
@@ -464,13 +464,13 @@ public class ULTalentList : UiLayerWithSlide
 		this.UnitPrevLevel.text = usrUnit.Level.ToString();
 		this.LimitBreakBox.SetActive(usrUnit.LimitBreak > 0);
 		this.LimitBreakText.text = usrUnit.LimitBreak.ToString();
-		this.UnitPrevScore.text = Unit.StatusCalculator.CalcTotalScore(unitParam, mstUnitEntity).ToString();
+		this.UnitPrevScore.text = GameModels.Unit.StatusCalculator.CalcTotalScore(unitParam, mstUnitEntity).ToString();
 		this.UnitPrevCost.text = mstUnitEntity.Cost.ToString();
 		this.UnitPrevCT.text = mstUnitEntity.CoolTime.ToString("F1") + this._localize.Localize("sec");
 		this.UnitPrevHP.text = unitParam.HP.ToString();
 		this.UnitPrevATK.text = unitParam.Power.ToString();
 		this.UnitPrevATKType.text = "(" + (mstUnitEntity.AtkTargetType == AttackTargetType.Multiple ? _localize.Localize("Range") : _localize.Localize("Single")) + ")";
-		this.UnitPrevDPS.text = mstUnitEntity.AttackType == AttackType.OnTime ? (Mathf.RoundToInt(unitParam.Power / mstUnitEntity.AtkDuration)).ToString() : "-";
+		this.UnitPrevDPS.text = mstUnitEntity.AttackType == AttackType.Attack ? (Mathf.RoundToInt(unitParam.Power / mstUnitEntity.AtkDuration)).ToString() : "-";
 		this.UnitPrevDesc.text = mstUnitEntity.Description;
 		this.UnitPrevAura.text = sb.ToString();
 		this.UnitPrevAbility.text = abilities;

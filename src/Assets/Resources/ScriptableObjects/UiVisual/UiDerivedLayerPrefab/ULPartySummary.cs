@@ -1,11 +1,12 @@
 using Cysharp.Threading.Tasks;
-using Enums;
+using static Enums;
 using Veldarex.Ixveto.Utility;
 using System.Collections.Generic;
 using System.Linq;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
+using Unit = GameModels.Unit;
 
 public class ULPartySummary : UiLayerWithSlide
 {

@@ -8,7 +8,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Veldarex.Ixveto.Utility;
-using Veldarex.Ixveto.Utility.Scenes;
+using static Veldarex.Ixveto.Utility.Scenes;
 using TMPro;
 
 public class ULFloorSelect : UiLayerWithSlide

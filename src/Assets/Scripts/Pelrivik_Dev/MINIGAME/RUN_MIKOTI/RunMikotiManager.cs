@@ -11,7 +11,6 @@ using UniRx;
 using Veldarex.Ixveto.Utility;
 
 using MyConst = Const;
-using Enums = Veldarex.Ixveto.Utility.Enums;
 using Scenes = Veldarex.Ixveto.Utility.Scenes;
 
 using scenes=Veldarex.Ixveto.Utility.Scenes;

@@ -26,7 +26,7 @@ public class ULGainAbility : UiLayerWithSlide
     [SerializeField]
     private TextMeshProUGUI newAbilityText;
     [SerializeField]
-    private Unit.AudioClass SE;
+    private GameModels.Unit.AudioClass SE;
 
     public int LayerNum { get; private set; }
 

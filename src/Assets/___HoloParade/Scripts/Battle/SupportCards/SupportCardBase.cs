@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Cysharp.Threading.Tasks;
 using UnityEngine;
 using UniRx;
-using Unit;
+using GameModels.Unit;
 using Unity.VisualScripting;
 
 public class SupportCardBase : MonoBehaviour

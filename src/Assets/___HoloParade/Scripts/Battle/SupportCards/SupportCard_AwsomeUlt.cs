@@ -3,7 +3,7 @@ using System.Linq;
 using Cysharp.Threading.Tasks;
 using UnityEngine;
 using UniRx;
-using Unit;
+using GameModels.Unit;
 using Unity.VisualScripting;
 
 public class SupportCard_AwsomeUlt : SupportCardBase

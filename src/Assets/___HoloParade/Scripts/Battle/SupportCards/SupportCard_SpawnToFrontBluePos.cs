@@ -2,7 +2,7 @@ using System.Linq;
 using Cysharp.Threading.Tasks;
 using UnityEngine;
 using UniRx;
-using Unit;
+using GameModels.Unit;
 
 public class SupportCard_SpawnToFrontBluePos : SupportCardBase
 {

@@ -2,7 +2,7 @@ using Cysharp.Threading.Tasks;
 using Spine;
 using UnityEngine;
 using UniRx;
-using Unit;
+using GameModels.Unit;
 using Spine.Unity;
 
 [RequireComponent(typeof(BoxCollider2D))]

@@ -3,7 +3,7 @@ using UniRx;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Veldarex.Ixveto.Utility;
-using Veldarex.Ixveto.Utility.Scenes;
+using static Veldarex.Ixveto.Utility.Scenes;
 using Sirenix.OdinInspector;
 
 public class ScenarioSceneSpawner :

@@ -6,9 +6,8 @@ using System;
 using System.Collections.Generic;
 using UniRx;
 using Cysharp.Threading.Tasks;
-using Veldarex.Ixveto.Master;
 using Veldarex.Ixveto.Utility;
-using Veldarex.Ixveto.Utility.Scenes;
+using static Veldarex.Ixveto.Utility.Scenes;
 using Sirenix.OdinInspector;
 
 public class UiNodeList :

@@ -7,9 +7,8 @@ using System.Collections.Generic;
 using System.Linq;
 using UniRx;
 using Cysharp.Threading.Tasks;
-using Veldarex.Ixveto.Master;
 using Veldarex.Ixveto.Utility;
-using Veldarex.Ixveto.Utility.Scenes;
+using static Veldarex.Ixveto.Utility.Scenes;
 using Sirenix.OdinInspector;
 
 public class UiSelectableList :

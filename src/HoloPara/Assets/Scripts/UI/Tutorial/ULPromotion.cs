@@ -7,6 +7,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UniRx;
 using System.Linq;
+using Unit = GameModels.Unit;
 
 #pragma warning disable 1998
 // ReSharper disable PossibleNullReferenceException

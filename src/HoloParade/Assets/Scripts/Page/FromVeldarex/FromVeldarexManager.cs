@@ -1,9 +1,9 @@
 using Cysharp.Threading.Tasks;
 using DG.Tweening;
-using Enums;
+using static Enums;
 using Pooler;
 using Veldarex.Ixveto.Utility;
-using Veldarex.Ixveto.Utility.Scenes;
+using static Veldarex.Ixveto.Utility.Scenes;
 using System.Collections.Generic;
 using TMPro;
 using UniRx;

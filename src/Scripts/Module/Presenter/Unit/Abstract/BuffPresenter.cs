@@ -7,7 +7,7 @@ using System.Linq;
 using TMPro;
 using Sirenix.OdinInspector;
 
-namespace Unit
+namespace GameModels.Unit
 {
     public class BuffPresenter : SerializedMonoBehaviour
     {

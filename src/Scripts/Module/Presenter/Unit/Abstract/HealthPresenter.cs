@@ -6,7 +6,7 @@ using System.Linq;
 using DG.Tweening;
 using TMPro;
 
-namespace Unit
+namespace GameModels.Unit
 {
     public class HealthPresenter : MonoBehaviour
     {

@@ -6,6 +6,7 @@ using Veldarex.Ixveto.Utility;
 using UnityEngine;
 using UnityEngine.U2D;
 using UnityEngine.UI;
+using Unit = GameModels.Unit;
 
 /// <summary>
 /// プロモ用ユニット選択画面。

@@ -64,7 +64,7 @@ public class UiPartySummaryUnitNode : UiNodeBase
 
         // ステータス計算
         var parameter =
-            Unit.StatusCalculator.CalcUnitParameter(mstUnitEntity, usrUnit.Level + usrUnit.LimitBreak,
+            GameModels.Unit.StatusCalculator.CalcUnitParameter(mstUnitEntity, usrUnit.Level + usrUnit.LimitBreak,
                 usrUnit.MstAbilityIdList);
 
         // オーラVSのステータスを描画
@@ -141,7 +141,7 @@ public class UiPartySummaryUnitNode : UiNodeBase
             abilityNames += "<br>";
         }
 
-        var calcUnitScore = Unit.StatusCalculator.CalcTotalScore(parameter, mstUnitEntity);
+        var calcUnitScore = GameModels.Unit.StatusCalculator.CalcTotalScore(parameter, mstUnitEntity);
 
         CostText.text = mstUnitEntity.Cost.ToString();
         LevelText.text = usrUnit.Level.ToString();

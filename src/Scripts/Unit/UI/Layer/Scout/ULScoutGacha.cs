@@ -8,6 +8,7 @@ using Cysharp.Threading.Tasks;
 using UniRx;
 using System.Linq;
 using Spine.Unity;
+using Unit = GameModels.Unit;
 
 public class ULScoutGacha : UiLayerWithSlide
 {
@@ -188,7 +189,7 @@ public class ULScoutGacha : UiLayerWithSlide
 		UsrScout usrScout = Unit.ScoutModel.GetScoutStatus(mstScoutEntity.Id);
 		List<MstScoutUnitEntity> mstScoutUnitEntities = this.MasterDataManager.MstScoutUnit.GetEntityFromGachaId(mstScoutEntity.Id);
 		List<MstUnitEntity> MstUnitEntities = this.MasterDataManager.MstUnit.Entities
-			.Where(data => ((int)data.UnitDivision == (int)Enums.UnitDivision.Normal) || ((int)data.UnitDivision == (int)Enums.UnitDivision.Mascot))
+			.Where(data => ((int)data.UnitDivision == (int)Enums.UnitDivision.Character) || ((int)data.UnitDivision == (int)Enums.UnitDivision.Mascot))
 			.OrderByDescending(data => data.Rank)
 			.ToList();
 

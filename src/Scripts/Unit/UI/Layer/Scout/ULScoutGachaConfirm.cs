@@ -7,6 +7,7 @@ using UniRx;
 using Cysharp.Threading.Tasks;
 using UnityEngine.Rendering;
 using System.Linq;
+using Unit = GameModels.Unit;
 
 public class ULScoutGachaConfirm : UiLayerWithSlide
 {

@@ -2,7 +2,7 @@ using Cysharp.Threading.Tasks;
 using Cysharp.Threading.Tasks.Triggers;
 using DG.Tweening;
 using Veldarex.Ixveto.Utility;
-using Veldarex.Ixveto.Utility.Scenes;
+using static Veldarex.Ixveto.Utility.Scenes;
 using Spine;
 using Spine.Unity;
 using System;
@@ -14,7 +14,6 @@ using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.UI;
 using Action = System.Action;
-using Const = Veldarex.Ixveto.Utility.Const;
 using Random = System.Random;
 
 public class ULZukanUnitDetail : UiLayerWithSlide
@@ -129,7 +128,7 @@ public class ULZukanUnitDetail : UiLayerWithSlide
         CloseButton.enabled = true;
 
         bool unitOwned = saveData.UsrUnitList.FirstOrDefault(data => data.MstUnitId == _unitEntities[_unitIndex].Id) != null;
-        var unitParam = Unit.StatusCalculator.CalcUnitParameter(_unitEntities[_unitIndex], 1);
+        var unitParam = GameModels.Unit.StatusCalculator.CalcUnitParameter(_unitEntities[_unitIndex], 1);
         int dps = Mathf.RoundToInt(unitParam.Power / _unitEntities[_unitIndex].AtkDuration);
 
         UiAuraVsIconList.Initialize();
@@ -201,7 +200,7 @@ public class ULZukanUnitDetail : UiLayerWithSlide
         NameText.text = _unitEntities[_unitIndex].Name;
         SummontCostText.text = _unitEntities[_unitIndex].Cost.ToString();
         SummontCoolTimeText.text = _unitEntities[_unitIndex].CoolTime.ToString("F1") + localization.Localize("sec");
-        DpsText.text = _unitEntities[_unitIndex].AttackType == Unit.AttackType.Basic ? dps.ToString() : "-";
+        DpsText.text = _unitEntities[_unitIndex].AttackType == Enums.AttackType.Attack ? dps.ToString() : "-";
         HpText.text = unitParam.HP.ToString();
         AtkText.text = unitParam.Power.ToString();
         RarityText.text = Const.UNIT_RANK_TEXT[_unitEntities[_unitIndex].Rank];

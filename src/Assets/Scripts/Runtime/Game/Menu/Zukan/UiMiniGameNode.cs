@@ -1,5 +1,5 @@
 using Veldarex.Ixveto.Utility;
-using Veldarex.Ixveto.Utility.Scenes;
+using static Veldarex.Ixveto.Utility.Scenes;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

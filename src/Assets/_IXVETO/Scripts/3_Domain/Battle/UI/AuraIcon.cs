@@ -2,7 +2,6 @@ using Cysharp.Threading.Tasks;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
-using Enums = Utility.Enums;
 
 public class AuraIcon : MonoBehaviour
 {

@@ -3,10 +3,9 @@ using UnityEngine;
 using UnityEngine.UI;
 using UniRx;
 using TMPro;
-using Utility;
+using GameModels.Unit;
 using Cysharp.Threading.Tasks;
 using DG.Tweening;
-using Enums = Utility.Enums;
 
 public class ULFloorClear : UiLayerWithSlide
 {

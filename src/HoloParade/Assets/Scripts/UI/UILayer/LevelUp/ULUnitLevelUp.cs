@@ -7,8 +7,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using UniRx;
 
-using Enums;
-using Unit;
+using static Enums;
+using GameModels.Unit;
 
 
 public class ULUnitLevelUp : UiLayerWithSlide
@@ -214,7 +214,7 @@ public class ULUnitLevelUp : UiLayerWithSlide
 		LimitBreakText.text = _usrUnit.LimitBreak.ToString();
 		SummontCostText.text = _mstUnitEntity.Cost.ToString();
 		SummontCoolTimeText.text = _mstUnitEntity.CoolTime.ToString("F1") + l.Localize("sec");
-		DpsText.text = _mstUnitEntity.AttackType == AttackType.Melee ? beforeDps.ToString() : "-";
+		DpsText.text = _mstUnitEntity.AttackType == AttackType.Attack ? beforeDps.ToString() : "-";
 		HpText.text = nowParam.HP.ToString();
 		AtkText.text = nowParam.Power.ToString();
 		AtkText.text += _mstUnitEntity.AtkTargetType == AttackTargetType.Multiple ? "("+ l.Localize("Range") + ")" : "(" + l.Localize("Single") + ")";
@@ -254,7 +254,7 @@ public class ULUnitLevelUp : UiLayerWithSlide
 			Level_UpText.text = "+1";
 			Hp_UpText.text = "+" + (afterParam.HP - nowParam.HP).ToString();
 			Atk_UpText.text = "+" + (afterParam.Power - nowParam.Power).ToString();
-			Dps_UpText.text = _mstUnitEntity.AttackType == AttackType.Melee ? "+" + (afterDps - beforeDps).ToString() : "";
+			Dps_UpText.text = _mstUnitEntity.AttackType == AttackType.Attack ? "+" + (afterDps - beforeDps).ToString() : "";
 			ScoreUp.text = "+" + scoreUp.ToString();
 		}
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Cysharp.Threading.Tasks;
-using GameConst;
 using Veldarex.Ixveto.Utility;
 using UniRx;
 using UnityEngine;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Cysharp.Threading.Tasks;
-using GameConst;
 using GameModels;
 using Veldarex.Ixveto.Utility;
 using TMPro;
@@ -95,7 +94,7 @@ public class ULSelectScout : UiLayerWithSlide
         var gachaUnitList = MasterDataManager.MstScoutUnit.GetEntityFromGachaId(scoutEntity.Id);
 
         var unitSortedByRank = MasterDataManager.MstUnit.Entities
-            .Where(data => data.UnitDivision is Enums.UnitDivision.Sixth or Enums.UnitDivision.Mascot)
+            .Where(data => data.UnitDivision is Enums.UnitDivision.Character or Enums.UnitDivision.Mascot)
             .OrderByDescending(data => data.Rank)
             .ToList();
 
@@ -201,7 +200,7 @@ public class ULSelectScout : UiLayerWithSlide
         UnitPrevHP.text = param.HP.ToString();
         UnitPrevATK.text = param.Power.ToString();
         UnitPrevATK.text += unitEntity.AtkTargetType == Enums.AttackTargetType.Multiple ? "(" + localize.Localize("Range")+")" : "("+ localize.Localize("Single")+")";
-        UnitPrevDPS.text = unitEntity.AttackType == Enums.AttackType.Machinegun
+        UnitPrevDPS.text = unitEntity.AttackType == Enums.AttackType.Attack
             ? "-"
             : Mathf.RoundToInt((param.Power / unitEntity.AtkDuration)).ToString();
         UnitPrevDesc.text = unitEntity.Description;

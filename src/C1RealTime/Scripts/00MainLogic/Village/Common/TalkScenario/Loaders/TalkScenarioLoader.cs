@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UniRx;
 using Cysharp.Threading.Tasks;
 using Sirenix.OdinInspector;
-using Veldarex.Ixveto.Master;
 
 public class TalkScenarioLoader : SingletonMonoBehaviour<TalkScenarioLoader>
 {

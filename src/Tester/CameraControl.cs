@@ -3,7 +3,7 @@ using Unity.VisualScripting;
 using UnityEngine;
 using UnityEngine.Serialization;
 
-public class TempCameraControl : SingletonMonoBehaviour<TempCameraControl>
+public class CameraControl : SingletonMonoBehaviour<CameraControl>
 {
 
     [SerializeField] public GameObject chaseTarget;
@@ -37,6 +37,10 @@ public class TempCameraControl : SingletonMonoBehaviour<TempCameraControl>
     {
         ShakeCamera(shakeDuration,shakeStrength);
     }
+
+    public Camera GetCameraComponent() => _cameraComponent;
+
+    public float InitialCameraSize() => _initialCameraSize;
 
     protected override void Init()
     {

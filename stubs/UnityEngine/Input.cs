@@ -1,0 +1,93 @@
+// Stand-in for UnityEngine.Input (InputLegacyModule): keys, mouse buttons and position, axes, touches; fed each frame by the engine driver.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum KeyCode
+    {
+        None = 0, Backspace = 8, Tab = 9, Clear = 12, Return = 13, Pause = 19, Escape = 27, Space = 32,
+        Exclaim = 33, DoubleQuote = 34, Hash = 35, Dollar = 36, Percent = 37, Ampersand = 38, Quote = 39,
+        LeftParen = 40, RightParen = 41, Asterisk = 42, Plus = 43, Comma = 44, Minus = 45, Period = 46, Slash = 47,
+        Alpha0 = 48, Alpha1 = 49, Alpha2 = 50, Alpha3 = 51, Alpha4 = 52, Alpha5 = 53, Alpha6 = 54, Alpha7 = 55, Alpha8 = 56, Alpha9 = 57,
+        Colon = 58, Semicolon = 59, Less = 60, Equals = 61, Greater = 62, Question = 63, At = 64,
+        LeftBracket = 91, Backslash = 92, RightBracket = 93, Caret = 94, Underscore = 95, BackQuote = 96,
+        A = 97, B = 98, C = 99, D = 100, E = 101, F = 102, G = 103, H = 104, I = 105, J = 106, K = 107, L = 108, M = 109,
+        N = 110, O = 111, P = 112, Q = 113, R = 114, S = 115, T = 116, U = 117, V = 118, W = 119, X = 120, Y = 121, Z = 122,
+        Delete = 127,
+        Keypad0 = 256, Keypad1 = 257, Keypad2 = 258, Keypad3 = 259, Keypad4 = 260, Keypad5 = 261, Keypad6 = 262, Keypad7 = 263, Keypad8 = 264, Keypad9 = 265,
+        KeypadPeriod = 266, KeypadDivide = 267, KeypadMultiply = 268, KeypadMinus = 269, KeypadPlus = 270, KeypadEnter = 271, KeypadEquals = 272,
+        UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276, Insert = 277, Home = 278, End = 279, PageUp = 280, PageDown = 281,
+        F1 = 282, F2 = 283, F3 = 284, F4 = 285, F5 = 286, F6 = 287, F7 = 288, F8 = 289, F9 = 290, F10 = 291, F11 = 292, F12 = 293,
+        RightShift = 303, LeftShift = 304, RightControl = 305, LeftControl = 306, RightAlt = 307, LeftAlt = 308,
+        Mouse0 = 323, Mouse1 = 324, Mouse2 = 325, Mouse3 = 326, Mouse4 = 327, Mouse5 = 328, Mouse6 = 329,
+    }
+
+    public struct Touch
+    {
+        public Vector2 position { get; set; }
+        public Vector2 deltaPosition { get; set; }
+    }
+
+    public static class Input
+    {
+        internal static readonly HashSet<KeyCode> holds = new HashSet<KeyCode>(), taps = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
+        internal static Vector3? nextMouse;
+        internal static float nextScroll;
+        static Vector3 mouse, mouseDelta;
+        static float scroll;
+
+        internal static void NewFrame()
+        {
+            var want = new HashSet<KeyCode>(holds);
+            want.UnionWith(taps);
+            taps.Clear();
+            down.Clear();
+            up.Clear();
+            foreach (var k in want) if (!held.Contains(k)) down.Add(k);
+            foreach (var k in held) if (!want.Contains(k)) up.Add(k);
+            held.Clear();
+            held.UnionWith(want);
+            var m = nextMouse ?? mouse;
+            nextMouse = null;
+            mouseDelta = m - mouse;
+            mouse = m;
+            scroll = nextScroll;
+            nextScroll = 0f;
+        }
+
+        internal static void Reset()
+        {
+            holds.Clear(); taps.Clear(); held.Clear(); down.Clear(); up.Clear();
+            nextMouse = null; nextScroll = scroll = 0f; mouse = mouseDelta = Vector3.zero;
+        }
+
+        public static bool GetKey(KeyCode key) => held.Contains(key);
+        public static bool GetKeyDown(KeyCode key) => down.Contains(key);
+        public static bool GetKeyUp(KeyCode key) => up.Contains(key);
+        public static bool GetMouseButton(int button) => held.Contains(KeyCode.Mouse0 + button);
+        public static bool GetMouseButtonDown(int button) => down.Contains(KeyCode.Mouse0 + button);
+        public static bool GetMouseButtonUp(int button) => up.Contains(KeyCode.Mouse0 + button);
+        public static Vector3 mousePosition => mouse;
+        public static bool anyKeyDown => down.Count > 0;
+        public static int touchCount => 0;
+        public static Touch GetTouch(int index) => throw new ArgumentException("Index out of bounds.");
+
+        public static float GetAxis(string axisName)
+        {
+            switch (axisName)
+            {
+                case "Mouse ScrollWheel": return scroll;
+                case "Mouse X": return mouseDelta.x * 0.1f;
+                case "Mouse Y": return mouseDelta.y * 0.1f;
+                case "Horizontal": return Axis(KeyCode.RightArrow, KeyCode.D, KeyCode.LeftArrow, KeyCode.A);
+                case "Vertical": return Axis(KeyCode.UpArrow, KeyCode.W, KeyCode.DownArrow, KeyCode.S);
+                default: throw new ArgumentException("Input Axis " + axisName + " is not setup.");
+            }
+        }
+
+        static float Axis(KeyCode pos, KeyCode altPos, KeyCode neg, KeyCode altNeg) =>
+            (GetKey(pos) || GetKey(altPos) ? 1f : 0f) - (GetKey(neg) || GetKey(altNeg) ? 1f : 0f);
+    }
+}

@@ -1,0 +1,214 @@
+// Stand-in for UnityEngine.Resources, AsyncOperation/ResourceRequest (CoreModule) and UnityEngine.SceneManagement: assets by path (JSON master data, placeholders, host-built prefabs) and scene loading through the host's scene table.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine
+{
+    public class AsyncOperation : YieldInstruction
+    {
+        internal static readonly List<AsyncOperation> pending = new List<AsyncOperation>();
+        Action<AsyncOperation> onCompleted;
+        internal Func<AsyncOperation, bool> step;
+        internal int createdFrame;
+        bool done;
+
+        internal AsyncOperation(Func<AsyncOperation, bool> step)
+        {
+            this.step = step;
+            createdFrame = Time.frameCount;
+            pending.Add(this);
+        }
+
+        public bool isDone => done;
+        public float progress { get; internal set; }
+        public int priority { get; set; }
+        public bool allowSceneActivation { get; set; } = true;
+        public event Action<AsyncOperation> completed
+        {
+            add { if (done) value?.Invoke(this); else onCompleted += value; }
+            remove { onCompleted -= value; }
+        }
+
+        internal void Complete()
+        {
+            if (done) return;
+            progress = 1f;
+            done = true;
+            var c = onCompleted;
+            onCompleted = null;
+            try { c?.Invoke(this); }
+            catch (Exception ex) { Debug.LogException(ex); }
+        }
+
+        internal static void RunPending()
+        {
+            foreach (var op in pending.ToArray())
+            {
+                if (op.createdFrame >= Time.frameCount) continue;
+                bool finished;
+                try { finished = op.step(op); }
+                catch (Exception ex) { Debug.LogException(ex); finished = true; }
+                if (finished) { pending.Remove(op); op.Complete(); }
+            }
+        }
+    }
+
+    public class ResourceRequest : AsyncOperation
+    {
+        readonly Func<Object> load;
+        Object loaded;
+        bool hasLoaded;
+        internal ResourceRequest(Func<Object> load) : base(op => { ((ResourceRequest)op).Load(); return true; }) { this.load = load; }
+        void Load() { if (!hasLoaded) { hasLoaded = true; loaded = load(); } }
+        public Object asset { get { Load(); return loaded; } }
+    }
+
+    public static class Resources
+    {
+        internal static readonly Dictionary<(string, Type), Object> cache = new Dictionary<(string, Type), Object>();
+        static readonly Dictionary<string, Type> scriptableTypes = new Dictionary<string, Type>();
+
+        public static Object Load(string path) => Load(path, typeof(Object));
+        public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
+        public static Object Load(string path, Type systemTypeInstance)
+        {
+            var key = (path, systemTypeInstance);
+            if (cache.TryGetValue(key, out var hit) && !hit.isDestroyed) return hit;
+            var result = Find(path, systemTypeInstance);
+            if (!(result is null)) cache[key] = result;
+            return result;
+        }
+        public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
+        public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
+        public static ResourceRequest LoadAsync(string path, Type type) => new ResourceRequest(() => Load(path, type));
+        public static AsyncOperation UnloadUnusedAssets()
+        {
+            var op = new AsyncOperation(_ => true);
+            AsyncOperation.pending.Remove(op);
+            op.Complete();
+            return op;
+        }
+
+        static Object Find(string path, Type type)
+        {
+            string root = StandIn.Engine.ResourcesRoot;
+            string name = path.Substring(path.LastIndexOf('/') + 1);
+            foreach (var ext in new[] { ".json", ".txt" })
+            {
+                string file = Path.Combine(root, path + ext);
+                if (!File.Exists(file)) continue;
+                string text = File.ReadAllText(file);
+                Type soType = typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract && type != typeof(ScriptableObject) ? type : ScriptableType(name);
+                if (soType != null && type.IsAssignableFrom(soType))
+                {
+                    var so = (ScriptableObject)Activator.CreateInstance(soType, true);
+                    JsonUtility.FromJsonOverwrite(text, so);
+                    so.name = name;
+                    World.SendScriptableMessages(so);
+                    return so;
+                }
+                if (type.IsAssignableFrom(typeof(TextAsset))) return new TextAsset(text) { name = name };
+            }
+            if (type == typeof(Sprite) || type == typeof(AudioClip) || type == typeof(Texture) || type == typeof(Texture2D))
+                return StandIn.Engine.CreateBlank(type, name);
+            if (type.IsAssignableFrom(typeof(GameObject)) || typeof(Component).IsAssignableFrom(type))
+            {
+                var provider = StandIn.Engine.PrefabProvider;
+                var prefab = provider == null ? null : World.BuildAsset(() => provider(path));
+                if (prefab is null) return null;
+                if (type.IsInstanceOfType(prefab)) return prefab;
+                return prefab.GetComponent(type);
+            }
+            return null;
+        }
+
+        static Type ScriptableType(string name)
+        {
+            if (scriptableTypes.TryGetValue(name, out var t)) return t;
+            t = null;
+            foreach (var candidate in StandIn.Engine.AllTypes())
+                if (candidate.Name == name && typeof(ScriptableObject).IsAssignableFrom(candidate) && !candidate.IsAbstract) { t = candidate; break; }
+            scriptableTypes[name] = t;
+            return t;
+        }
+    }
+}
+
+namespace UnityEngine.SceneManagement
+{
+    public enum LoadSceneMode { Single = 0, Additive = 1 }
+
+    public struct Scene : IEquatable<Scene>
+    {
+        readonly int m_Handle;
+        internal Scene(int handle) { m_Handle = handle; }
+        public int handle => m_Handle;
+        public string name => World.sceneNames.TryGetValue(handle, out var n) ? n : handle == World.DontDestroyScene ? "DontDestroyOnLoad" : null;
+        public bool isLoaded => World.sceneNames.ContainsKey(handle);
+        public bool IsValid() => handle != 0;
+        public int rootCount => GetRootGameObjects().Length;
+        public GameObject[] GetRootGameObjects()
+        {
+            var roots = new List<GameObject>();
+            foreach (var go in World.objects)
+                if (!go.isDestroyed && go.sceneHandle == handle && go.transform.parent is null) roots.Add(go);
+            return roots.ToArray();
+        }
+        public static bool operator ==(Scene a, Scene b) => a.handle == b.handle;
+        public static bool operator !=(Scene a, Scene b) => a.handle != b.handle;
+        public bool Equals(Scene o) => handle == o.handle;
+        public override bool Equals(object o) => o is Scene s && Equals(s);
+        public override int GetHashCode() => handle;
+    }
+
+    public static class SceneManager
+    {
+        public static Scene GetActiveScene() => new Scene(World.activeScene);
+        public static Scene GetSceneByName(string name)
+        {
+            foreach (var kv in World.sceneNames) if (kv.Value == name) return new Scene(kv.Key);
+            return new Scene(0);
+        }
+
+        public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
+        public static void LoadScene(string sceneName, LoadSceneMode mode) => LoadSceneAsync(sceneName, mode);
+        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
+        {
+            bool loaded = false;
+            return new AsyncOperation(op =>
+            {
+                if (op.progress < 0.9f) { op.progress = 0.9f; return false; }
+                if (!op.allowSceneActivation) return false;
+                if (!loaded) { loaded = true; LoadNow(sceneName, mode); }
+                return true;
+            });
+        }
+
+        internal static void LoadNow(string sceneName, LoadSceneMode mode)
+        {
+            int handle = ++World.lastScene;
+            World.sceneNames[handle] = sceneName;
+            int previousActive = World.activeScene;
+            World.activeScene = handle;
+            if (mode == LoadSceneMode.Single)
+                foreach (var old in new List<int>(World.sceneNames.Keys))
+                    if (old != handle)
+                    {
+                        World.UnloadScene(old);
+                        World.sceneNames.Remove(old);
+                    }
+            var builder = StandIn.Engine.SceneBuilder;
+            try
+            {
+                if (builder != null) World.Build(() => builder(sceneName));
+            }
+            finally
+            {
+                if (mode == LoadSceneMode.Additive) World.activeScene = previousActive;
+            }
+        }
+    }
+}
