@@ -61,7 +61,18 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = ~(1 << IgnoreRaycastLayer);
         static readonly HashSet<(Collider2D a, Collider2D b)> contacts = new HashSet<(Collider2D, Collider2D)>();
 
+        // The project's layer collision matrix (Project Settings > Physics 2D); the host sets it as the game's settings had it.
+        static readonly uint[] ignored = new uint[32];
+
         internal static void Reset() => contacts.Clear();
+
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        {
+            if (ignore) { ignored[layer1] |= 1u << layer2; ignored[layer2] |= 1u << layer1; }
+            else { ignored[layer1] &= ~(1u << layer2); ignored[layer2] &= ~(1u << layer1); }
+        }
+
+        public static bool GetIgnoreLayerCollision(int layer1, int layer2) => (ignored[layer1] & (1u << layer2)) != 0;
 
         static List<Collider2D> ActiveColliders()
         {
@@ -88,6 +99,7 @@ namespace UnityEngine
                 for (int j = i + 1; j < cols.Count; j++)
                 {
                     if (!cols[i].isTrigger && !cols[j].isTrigger) continue;
+                    if (GetIgnoreLayerCollision(cols[i].gameObject.layer, cols[j].gameObject.layer)) continue;
                     if (bodies[i] is null && bodies[j] is null) continue;
                     if (!(bodies[i] is null) && ReferenceEquals(bodies[i], bodies[j])) continue;
                     if (!Overlap(bounds[i], bounds[j])) continue;
