@@ -102,7 +102,7 @@ namespace UnityEngine
             objects.Add(go);
             if (assetDepth > 0) { go.sceneHandle = NoScene; go.isAsset = true; }
             else go.sceneHandle = activeScene;
-            if (pendingDepth > 0) { go.pending = true; pendingObjects.Add(go); }
+            if (pendingDepth > 0 && !go.isAsset) { go.pending = true; pendingObjects.Add(go); }
         }
 
         internal static bool Live(GameObject go) => !go.isAsset && !go.pending && !go.isDestroyed;

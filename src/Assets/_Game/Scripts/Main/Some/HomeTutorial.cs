@@ -219,9 +219,9 @@ public class HomeTutorial : SingletonMonoBehaviour<HomeTutorial>
             case Enums.Tutorial.HomeInitial:
                 RayCastBlockImage.gameObject.SetActive(true);
                 RayCastBlockImage.color = new Color(0f, 0f, 0f, 1f);
-                await Task.Delay(1000);
+                await UniTask.Delay(1000);
                 RayCastBlockImage.DOFade(0f, 4f);
-                await Task.Delay(2000);
+                await UniTask.Delay(2000);
 
                 break;
 
