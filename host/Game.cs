@@ -19,7 +19,7 @@ namespace HoloParade.Host
     public sealed class Game : IDisposable
     {
         const int SettleFrames = 6;
-        public const string Commands = "click NAME [N], type NAME TEXT, slide NAME VALUE, select NAME INDEX, toggle NAME, key KEY, mouse X Y, tap, wait SECONDS, show, quit";
+        public const string Commands = "click NAME [N], type NAME TEXT, slide NAME VALUE, select NAME INDEX, toggle NAME, key KEY [SECONDS], mouse X Y, tap, wait SECONDS, show, quit";
 
         readonly List<string> log = new List<string>();
         bool quit;
@@ -80,6 +80,14 @@ namespace HoloParade.Host
                     case "toggle": return Input<Toggle>(Arg(1), t => t.OnPointerClick(LeftClick()), t => t.name + " is " + (t.isOn ? "on" : "off"));
                     case "key":
                         if (!Enum.TryParse<KeyCode>(Arg(1), true, out var key)) return "Unknown key: " + words[1];
+                        if (words.Length > 2)
+                        {
+                            float seconds = Number(words[2]);
+                            Engine.HoldKey(key, true);
+                            Engine.RunFor(seconds);
+                            Engine.HoldKey(key, false);
+                            return Settle("held " + key + " for " + words[2] + " s");
+                        }
                         Engine.PressKey(key);
                         return Settle("pressed " + key);
                     case "mouse":
@@ -188,6 +196,10 @@ namespace HoloParade.Host
             var images = UnityEngine.Object.FindObjectsOfType<Image>()
                 .Where(i => i.IsActive() && i.color.a > 0f && i.GetComponent<Selectable>() == null).Select(i => i.name);
             if (images.Any()) sb.Append("images: ").AppendLine(string.Join(", ", images));
+            var spines = UnityEngine.Object.FindObjectsOfType<Spine.Unity.SkeletonAnimation>().Where(k => k.AnimationState != null)
+                .Select(k => k.name + "=" + string.Join("+", Enumerable.Range(0, 128).Select(i => k.AnimationState.GetCurrent(i)?.Animation.Name).Where(n => n != null)))
+                .Where(x => !x.EndsWith("="));
+            if (spines.Any()) sb.Append("animations: ").AppendLine(string.Join(", ", spines));
             return sb.ToString().TrimEnd();
         }
 

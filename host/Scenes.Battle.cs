@@ -31,9 +31,19 @@ namespace HoloParade.Host
 
         // ---- Home side: floor, stage and tour select ----
 
-        static void FloorSelect(ULFloorSelect layer) => FloorList(layer, Layer<ULFloorSelect>(TourSelect));
+        // The story variant leads to the tour variant; each shows only its own mode switch.
+        static void FloorSelect(ULFloorSelect layer)
+        {
+            FloorList(layer, Layer<ULFloorSelect>(TourSelect));
+            Serialized.Get<Button>(layer, "ToStoryModeButton").gameObject.SetActive(false);
+        }
 
-        static void TourSelect(ULFloorSelect layer) => FloorList(layer, null);
+        static void TourSelect(ULFloorSelect layer)
+        {
+            FloorList(layer, null);
+            UnityEngine.Object.DestroyImmediate(layer.ToTourModeButton.gameObject);
+            layer.ToTourModeButton = null;
+        }
 
         static void FloorList(ULFloorSelect layer, GameObject tour)
         {
@@ -98,7 +108,7 @@ namespace HoloParade.Host
             New<RegularObjectPooler>("RegularObjectPooler", ("DamagePopupPrefab", pop));
             New<BattleCenterCutIn>("BattleCenterCutIn");
 
-            var partyEdit = Layer<ULPartyUnitEdit>();
+            var partyEdit = Layer<ULPartyUnitEdit>(PartyEdit);
             New<BattleSceneManager>("BattleSceneManager",
                 ("ULStageClearPrefab", Layer<ULStageClear>(c => StageClear(c, false))), ("ULTourStageClearPrefab", Layer<ULStageClear>(c => StageClear(c, true))),
                 ("ULStageFailPrefab", Layer<ULStageFail>(null, ("ULPartyEditPrefab", partyEdit))),
@@ -153,7 +163,7 @@ namespace HoloParade.Host
             var symphony = New<SymphonyManager>("SymphonyManager", ("instIconPrefabDictionary", icons));
             Serialized.Set(symphony._symphonyIcons, "slotObjList", 8);
 
-            var tutorial = New<BattleTutorial>("BattleTutorial", ("SummonUnitSe", new AudioClass()), ("UL_UnitList", Layer<ULTalentList>()));
+            var tutorial = New<BattleTutorial>("BattleTutorial", ("SummonUnitSe", new AudioClass()), ("UL_UnitList", Layer<ULTalentList>(TalentList)));
             var talk = tutorial.TalkScenarioModule;
             talk.imageIconDictionary = FaceIcons();
             talk.talkBoxContainer.AddComponent<RectTransform>();

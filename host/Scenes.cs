@@ -25,8 +25,9 @@ namespace HoloParade.Host
                 case "Opening": Opening(); break;
                 case "Home": Home(); break;
                 case "Battle": Battle(); break;
-                case "Staffroll": case "IsogeMikochi": SceneBasics(true); break;
-                case "FromVeldarex": SceneBasics(false); break;
+                case "Staffroll": Staffroll(); break;
+                case "IsogeMikochi": IsogeMikochi(); break;
+                case "FromVeldarex": FromVeldarex(); break;
                 default: break;
             }
             return null;
@@ -89,22 +90,20 @@ namespace HoloParade.Host
             New(camera.AddComponent<HomeCameraControl>(), ("chaseTarget", new GameObject("CameraTarget")));
             SceneBasics(true);
 
-            var partyEdit = Layer<ULPartyUnitEdit>();
+            var partyEdit = Layer<ULPartyUnitEdit>(PartyEdit);
             var home = New<HomeSceneManager>("HomeSceneManager",
-                ("ULTrophyPrefab", Layer<ULTrophy>()), ("ULPartyEditPrefab", partyEdit), ("ULFloorSelectPrefab", Layer<ULFloorSelect>()),
-                ("ULTalentListPrefab", Layer<ULTalentList>()), ("ULScoutGachaPrefab", Layer<ULScoutGacha>()), ("ULGameListPrefab", Layer<ULMiniGameList>()),
-                ("ULPromotionPrefab", Layer<ULPromotion>()), ("ULZukanUnitPrefab", Layer<ULZukanUnit>()), ("ULConfigPrefab", Layer<ULConfig>(Config)),
-                ("ULInputGiftCodePrefab", Layer<ULInputGiftCode>()), ("ULMailBoxPrefab", Layer<ULMailList>()),
-                ("UL_GachaResultPrefab", Layer<ULScoutResult>()), ("UL_QuitGameConfirmPrefab", Layer<ULQuitGameConfirm>()));
+                ("ULTrophyPrefab", Layer<ULTrophy>(Trophy)), ("ULPartyEditPrefab", partyEdit), ("ULFloorSelectPrefab", Layer<ULFloorSelect>(FloorSelect)),
+                ("ULTalentListPrefab", Layer<ULTalentList>(TalentList)), ("ULScoutGachaPrefab", Layer<ULScoutGacha>(ScoutGacha)), ("ULGameListPrefab", Layer<ULMiniGameList>(MiniGames)),
+                ("ULPromotionPrefab", Layer<ULPromotion>(Promotion)), ("ULZukanUnitPrefab", Layer<ULZukanUnit>(Zukan)), ("ULConfigPrefab", Layer<ULConfig>(Config)),
+                ("ULInputGiftCodePrefab", Layer<ULInputGiftCode>(GiftCode)), ("ULMailBoxPrefab", Layer<ULMailList>(MailList)),
+                ("UL_GachaResultPrefab", Layer<ULScoutResult>(ScoutResult)), ("UL_QuitGameConfirmPrefab", Layer<ULQuitGameConfirm>()));
             foreach (var mark in new[] { home.NewMailIcon, home.NewTrophyIcon, home.PRPointCircle }) mark.AddComponent<Image>();
             Parent(home.CanvasLeftTop, home.PlayerLevelText, home.PlayerNameText, home.ExpBar);
             Parent(home.CanvasRightTop, home.HoloCoinText, home.ScoutTicketText, home.MailBoxButton, home.NewMailIcon, home.TrophyButton, home.NewTrophyIcon,
                 home.DictButton, home.ConfigButton, home.GiftCodeButton, home.QuitGameButton);
             Parent(home.CanvasBottom, home.ParadeButton, home.PartyEditButton, home.UnitListButton, home.ScoutButton, home.GameButton, home.PromButton, home.PRPointCircle);
             Parent(home.PRPointCircle, home.PRPointText);
-            home.GachaMovie.skeletonDataAsset.Define("animation", 6f);
-            foreach (var hidden in new Component[] { home.GachaMovie, home.GachaMovieSkipBtn }) hidden.gameObject.SetActive(false);
-            home.GachaEffect.SetActive(false);
+            GachaMovie(home);
 
             var tutorial = New<HomeTutorial>("HomeTutorial", ("ULPartyControlPrefab", partyEdit));
             var talk = tutorial.TalkScenarioModule;
@@ -119,46 +118,7 @@ namespace HoloParade.Host
             talk.skipConfirmDialog.SetActive(false);
             tutorial.TapFingerCenter.TapImageObj.SetActive(false);
 
-            var sofa = Add<SofaRandomEvent>("_sofaRandomEvent");
-            New(sofa, ("_upaAkutanCollider", sofa.gameObject.AddComponent<BoxCollider2D>()));
-            var events = New<HomeRandomEventManager>("HomeRandomEventManager", ("_sofaRandomEvent", sofa), ("_initialVoices", 2), ("_regularVoices", 3));
-            Parent(events, sofa);
-            Animations(events._nodokaRandomEvent.NodokaChanSkeletonAnimation, ("Standby", 3f), ("Standby_AshiBurabura", 4f), ("Standby_Sleeping", 2f))
-                .Define("Standby_SleepFall", 2f, ("NodokaSleep", 1.5f)).Define("Standby_WakeUp", 1.5f, ("NodokaWokeUp", 0.5f));
-            events._nodokaRandomEvent.NodokaAbsentObj.SetActive(false);
-            Animations(events._partitionRandomEvent.PartitionSkeletonAnimation, ("Default", 4f), ("OkaKoro", 3f), ("Mio", 3f), ("Mio_SleepStart", 1.5f),
-                ("Mio_SleepLoop", 2f), ("Mio_WakeUp", 1.5f)).Define("OkaKoro_Hoeru", 2f, ("KoroneWaon", 0.6f));
-            Animations(events._AchanRandomEvent.AchanSkeletonAnimation, ("Standby_Home", 4f), ("Standby_Nobi", 3f), ("Mouth/Nico", 1f));
-            Animations(events._sofaRandomEvent.SkeletonAnimation, ("Default", 4f), ("ShishiLamy", 4f), ("BotanFaceEyeOpen", 1f), ("UpaAkutan", 3f),
-                ("UpaAkutanPush", 1f), ("Marine", 5f));
-            Animations(events._frontSpaceRandomEvent.SkeletonAnimation, ("Default", 4f), ("Gura", 4f));
-
-            var poster = Add<Poster>("Poster");
-            poster.transform.position = new Vector3(6f, 2f, 0f);
-            poster.gameObject.AddComponent<BoxCollider2D>();
-            Serialized.Fill(poster);
-        }
-
-        // ---- layer prefabs ----
-
-        // The settings layer: volume sliders in the mixer's range (-80 dB … 0 dB), language and screen-mode choices, inspector-wired handlers.
-        static void Config(ULConfig config)
-        {
-            foreach (var (slider, handler) in new[] { ("MasterSlider", "ChangeMasterVol"), ("BgmSlider", "ChangeBgmVol"), ("SeSlider", "ChangeSeVol"), ("VoiceSlider", "ChangeVoiceVol") })
-            {
-                var s = Serialized.Get<Slider>(config, slider);
-                s.minValue = -10f;
-                s.maxValue = 0f;
-                PersistentListeners.Add(s.onValueChanged, config, handler);
-            }
-            Options(Serialized.Get<TMP_Dropdown>(config, "LangDropdown"), config, "ChangeLang", "日本語", "English", "Bahasa Indonesia");
-            Options(Serialized.Get<TMP_Dropdown>(config, "ScreenDropdown"), config, "ChangeScreenMode", "Full Screen", "Window");
-        }
-
-        static void Options(TMP_Dropdown dropdown, UnityEngine.Object target, string handler, params string[] options)
-        {
-            dropdown.AddOptions(options.ToList());
-            PersistentListeners.Add(dropdown.onValueChanged, target, handler);
+            Room();
         }
 
         // ---- building blocks ----

@@ -130,10 +130,10 @@ public static class Const
     public const float PR_UNIT_L_SIZE = 2.0f;   // 当たり判定の高さがこれ以上なら L 枠
     public const float PR_UNIT_M_SIZE = 1.2f;   // これ以上なら M 枠、未満は S 枠
 
-    // バズイベント発生確率（イベントフェーズ毎）
+    // バズイベント発生確率（イベントフェーズ毎）。フェーズ0は投稿そのもの（必ず発生、Id 1 は通常投稿）
     public static readonly Dictionary<int, float> PR_BUZZ_EVENT_PERCENT = new Dictionary<int, float>
     {
-        { 0, 0.3f }, { 1, 0.2f }, { 2, 0.1f }, { 3, 0.05f },
+        { 0, 1f }, { 1, 0.2f }, { 2, 0.1f }, { 3, 0.05f },
     };
 
     // プロセスID（MstPromDirection）→ ローカライズキー

@@ -40,8 +40,9 @@ namespace Veldarex.Ixveto.Utility
 		public override async UniTask<Unit> ToVisible()
 		{
 			gameObject.SetActive(true);
+			var seq = _slideSeq + 1;
 			await Slide(SlideDistance, 0f);
-			if (this == null) return Unit.Default;
+			if (this == null || seq != _slideSeq) return Unit.Default; // 表示し終える前に閉じられた
 			await ToVisiblePostLogic();
 			return Unit.Default;
 		}

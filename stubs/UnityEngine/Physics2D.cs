@@ -16,6 +16,8 @@ namespace UnityEngine
     public class BoxCollider2D : Collider2D
     {
         public Vector2 size { get; set; } = Vector2.one;
+        // A box scaled (or sized) to nothing has no area and touches nothing, as Box2D makes no shape of it.
+        internal bool Flat { get { var s = transform.lossyScale; return size.x * s.x == 0f || size.y * s.y == 0f; } }
         internal override Bounds WorldBounds()
         {
             var min = new Vector3(float.MaxValue, float.MaxValue, 0f);
@@ -81,7 +83,7 @@ namespace UnityEngine
             {
                 if (go.isDestroyed || !World.Live(go) || !go.activeInHierarchy) continue;
                 foreach (var c in go.components)
-                    if (c is Collider2D col && col.enabled) list.Add(col);
+                    if (c is Collider2D col && col.enabled && !(col is BoxCollider2D box && box.Flat)) list.Add(col);
             }
             return list;
         }

@@ -16,7 +16,7 @@ namespace GameModels.Unit
 
         public void KnockBack(float knockBackPower)
         {
-            float dir = UnitCore.TeamColor == Enums.TeamColor.TeamRed ? -1f : 1f;
+            float dir = UnitCore.TeamColor == Enums.TeamColor.TeamRed ? 1f : -1f;
             float dstX = UnitCore.transform.position.x - knockBackPower * dir;
             float duration = 1f;
             sequence?.Kill();

@@ -200,7 +200,7 @@ public class ULSelectScout : UiLayerWithSlide
         UnitPrevHP.text = param.HP.ToString();
         UnitPrevATK.text = param.Power.ToString();
         UnitPrevATK.text += unitEntity.AtkTargetType == Enums.AttackTargetType.Multiple ? "(" + localize.Localize("Range")+")" : "("+ localize.Localize("Single")+")";
-        UnitPrevDPS.text = unitEntity.AttackType == Enums.AttackType.Attack
+        UnitPrevDPS.text = unitEntity.AttackType != Enums.AttackType.Attack
             ? "-"
             : Mathf.RoundToInt((param.Power / unitEntity.AtkDuration)).ToString();
         UnitPrevDesc.text = unitEntity.Description;
