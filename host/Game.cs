@@ -43,6 +43,7 @@ namespace HoloParade.Host
             Engine.SetPersistentDataPath(saveDir);
             Engine.SceneBuilder = Scenes.Build;
             Engine.PrefabProvider = Scenes.Prefab;
+            Engine.AssetType = path => path.StartsWith(Const.RESOURCE_BGM_DIR) ? typeof(AudioClip) : null;
             Engine.Boot();
             var loop = UnityEngine.LowLevel.PlayerLoop.GetDefaultPlayerLoop();
             Cysharp.Threading.Tasks.PlayerLoopHelper.Initialize(ref loop);

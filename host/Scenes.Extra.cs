@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Pooler;
-using Spine.Unity;
 using TMPro;
 using UnityEngine;
 using UnityEngine.StandIn;

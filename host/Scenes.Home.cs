@@ -17,7 +17,7 @@ namespace HoloParade.Host
 
         static void MailList(ULMailList layer)
         {
-            Serialized.Get<UiNodeList>(layer, "UiUnitListComponent").NodePrefab = HubNode<UiMailListNode>(node =>
+            Serialized.Get<UiNodeList>(layer, "UiUnitListComponent").NodePrefab = ListNode<UiMailListNode>(node =>
             {
                 Serialized.Get<GameObject>(node, "NewMailIcon").AddComponent<Image>().name = "UnreadIcon";
                 Serialized.Get<GameObject>(node, "PresentIcon").AddComponent<Image>();
@@ -29,9 +29,9 @@ namespace HoloParade.Host
 
         static void Trophy(ULTrophy layer)
         {
-            Serialized.Get<UiNodeList>(layer, "UiTrophyPlyrLvBnsListComponent").NodePrefab = HubNode<UiTrophyPlyrLvBnsNode>(TrophyMask);
-            Serialized.Get<UiNodeList>(layer, "UiTrophyStgBnsListComponent").NodePrefab = HubNode<UiTrophyStgBnsNode>(TrophyMask);
-            Serialized.Get<UiNodeList>(layer, "UiTrophyCollectBnsListComponent").NodePrefab = HubNode<UiTrophyCollectBnsNode>(TrophyMask);
+            Serialized.Get<UiNodeList>(layer, "UiTrophyPlyrLvBnsListComponent").NodePrefab = ListNode<UiTrophyPlyrLvBnsNode>(TrophyMask);
+            Serialized.Get<UiNodeList>(layer, "UiTrophyStgBnsListComponent").NodePrefab = ListNode<UiTrophyStgBnsNode>(TrophyMask);
+            Serialized.Get<UiNodeList>(layer, "UiTrophyCollectBnsListComponent").NodePrefab = ListNode<UiTrophyCollectBnsNode>(TrophyMask);
         }
 
         // The mask over a bonus not reached yet.
@@ -77,14 +77,14 @@ namespace HoloParade.Host
 
         static void Zukan(ULZukanUnit layer)
         {
-            Serialized.Get<UiNodeList>(layer, "UiUnitListComponent").NodePrefab = HubNode<UiZukanUnitNode>();
+            Serialized.Get<UiNodeList>(layer, "UiUnitListComponent").NodePrefab = ListNode<UiZukanUnitNode>();
             Serialized.Set(layer, "ULZukanUnitDetailPrefab", Layer<ULZukanUnitDetail>(ZukanDetail));
         }
 
         // The snow dome viewer: its seasons' animations, and its camera on a child of its own (closing the layer resets it).
         static void ZukanDetail(ULZukanUnitDetail layer)
         {
-            Serialized.Get<UiNodeList>(layer, "UiAuraVsIconList").NodePrefab = HubNode<UiAuraIconNode>();
+            Serialized.Get<UiNodeList>(layer, "UiAuraVsIconList").NodePrefab = ListNode<UiAuraIconNode>();
             Serialized.Get<SkeletonGraphic>(layer, "SnowDomeAnim").skeletonDataAsset
                 .Define("0_Awake", 1.5f).Define("0_Loop", 3f).Define("1_GlassKiraKira", 2f).Define("2_Loop", 4f);
             Child<SnowDomeCamera>(layer, "SnowDomeCamera");
@@ -136,15 +136,5 @@ namespace HoloParade.Host
         // An object of the scene being built (not yet awake, so FindObjectOfType does not see it).
         static T InScene<T>() where T : Component => UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects()
             .Select(go => go.GetComponentInChildren<T>(true)).FirstOrDefault(c => c != null);
-
-        // A list node prefab: the node component on a UI root, its fields filled (buttons with their image).
-        static GameObject HubNode<T>(Action<T> setup = null) where T : UiNodeBase => Engine.BuildAsset(() =>
-        {
-            var go = new GameObject(typeof(T).Name);
-            go.AddComponent<RectTransform>();
-            var node = New(go.AddComponent<T>());
-            setup?.Invoke(node);
-            return go;
-        });
     }
 }

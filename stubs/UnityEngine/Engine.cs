@@ -14,6 +14,8 @@ namespace UnityEngine.StandIn
     {
         public static Func<string, GameObject> SceneBuilder;
         public static Func<string, GameObject> PrefabProvider;
+        // The asset database's answer for a path loaded without a type (e.g. an audio file): its type, or null.
+        public static Func<string, Type> AssetType;
         public static Action<string> OpenUrl;
         public static bool QuitRequested;
         public static bool EchoLogs = true;

@@ -95,6 +95,7 @@ namespace UnityEngine
         {
             string root = StandIn.Engine.ResourcesRoot;
             string name = path.Substring(path.LastIndexOf('/') + 1);
+            if (type == typeof(Object) && StandIn.Engine.AssetType?.Invoke(path) is Type known) type = known;
             foreach (var ext in new[] { ".json", ".txt" })
             {
                 string file = Path.Combine(root, path + ext);
