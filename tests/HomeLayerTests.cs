@@ -194,8 +194,8 @@ public class HomeLayerTests
         for (int seed = 0; seed < 80 && (s == null || !s.Show().Contains("SofaSkeletonAnimation=UpaAkutan")); seed++)
         {
             s?.Dispose();
-            UnityEngine.Random.InitState(seed);
-            s = Home(null, 10, 20, 30);
+            Session.Seed = seed;
+            try { s = Home(null, 10, 20, 30); } finally { Session.Seed = 1; }
         }
         using var session = s;
         var anims = Line(s.Show(), "animations: ");

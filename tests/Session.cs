@@ -13,10 +13,12 @@ sealed class Session : IDisposable
 {
     public readonly string Save = Path.Combine(Path.GetTempPath(), "holoparade-test-" + Guid.NewGuid().ToString("N"));
     public readonly Game Game = new Game(echo: false);
+    public static int Seed = 1;
 
-    // With data, the save folder starts with that save, as if the player had played before.
+    // With data, the save folder starts with that save, as if the player had played before. The game's draws start from one seed.
     public Session(UsrSaveData data = null)
     {
+        UnityEngine.Random.InitState(Seed);
         if (data != null)
         {
             Engine.SetPersistentDataPath(Save);
