@@ -376,6 +376,7 @@ namespace HoloParade.Host
             }));
             foreach (var pos in new[] { "TicketGetBoxPosSingle", "TicketGetBoxPosMulti1", "TicketGetBoxPosMulti2" })
                 Serialized.Get<GameObject>(layer, pos).AddComponent<RectTransform>();
+            Serialized.Get<Button>(layer, "EndrollButton").gameObject.SetActive(false);
             if (!tour) Serialized.Get<Button>(layer, "NextButton").gameObject.SetActive(false);
         }
 

@@ -67,7 +67,7 @@ namespace HoloParade.Host
             Serialized.Fill(se);
         }
 
-        // What every later scene holds: its mixer and, where layers open, its UI layer stack. The scenes' own objects come with their jobs.
+        // What every scene after the title holds besides its own objects: its mixer and, where layers open, its UI layer stack.
         static void SceneBasics(bool layers)
         {
             if (layers) New<UiLayerManager>("UiLayerManager");

@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
+using Cysharp.Threading.Tasks;
 using GameModels.Unit;
+using Veldarex.Ixveto.Utility;
 using Xunit;
 
 // J5–J11: floor and stage select, the parade battle, its pause, tutorials, clear and failure, and the tour, played through the host's commands.
@@ -267,10 +269,17 @@ public class BattleTests
 
         show = Fight(s, 200, "T R E");
         Assert.Contains("layers: ULStageClear", show);
-        Assert.Contains("NextButton", show);
         s.Do("click NextButton", "wait 5");
         Assert.Equal(Mst.MstStage.GetEntityFromId(1020).StageName, Text(s, "StageNameText"));
         Assert.Contains("layers: ULStageFail", Fight(s, 400, ""));
+        s.Do("click RetryButton", "wait 5");
+        Assert.Equal(first.StageName, Text(s, "StageNameText"));
+
+        // A win of the floor's last stage (as Next from the one before loads it) offers no Next; Retry restarts from the first.
+        SceneLoadManager.Instance.LoadScene(Scenes.Name.Battle, new BattleSceneParameter(Scenes.Name.Battle, 101, 1040)).Forget();
+        s.Do("wait 5");
+        Assert.Contains("layers: ULStageClear", Fight(s, 200));
+        Assert.Equal("No active button named NextButton. Try: show", s.Do("click OkButton", "wait 2", "click NextButton"));
         s.Do("click RetryButton", "wait 5");
         Assert.Equal(first.StageName, Text(s, "StageNameText"));
     }

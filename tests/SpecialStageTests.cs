@@ -16,12 +16,25 @@ public class SpecialStageTests
 
     static UsrStageStatus Status(UsrSaveData save, int stage) => save.UsrStages.UsrStageStatusList.Single(x => x.MstStageId == stage);
 
-    [Fact]
-    public void J30_TheEndingParadesOwnUnitsRollsCreditsAndFireworksThenSavesItsClearAndGoesHome()
+    // The ending from its stage in the list, or from the Endroll button of the last story stage's first clear.
+    [Theory, InlineData(false), InlineData(true)]
+    public void J30_TheEndingParadesOwnUnitsRollsCreditsAndFireworksThenSavesItsClearAndGoesHome(bool fromClearScreen)
     {
-        var data = Played.Upto(Const.STAGE_ID_TEMPLAST_STORY_STAGE);
+        var data = Played.Upto(fromClearScreen ? Const.STAGE_ID_BEFORE_TEMPLAST_STORY_STAGE : Const.STAGE_ID_TEMPLAST_STORY_STAGE);
+        foreach (var u in data.UsrUnitList) u.Level = 60;
         using var s = Played.AtHome(data);
-        ChooseStage(s, 4, 6);
+        if (fromClearScreen)
+        {
+            ChooseStage(s, 4, 5);
+            for (int t = 0; t < 200 && !s.Show().Contains("EndrollButton"); t += 2) s.Do("key T", "key R", "key E", "wait 2");
+            var clear = s.Do("wait 2", "click OkButton", "wait 2", "show");
+            Assert.Contains("layers: ULStageClear", clear);
+            Assert.DoesNotContain("RetryButton", clear);
+            data = s.Saved();
+            Assert.Contains(Const.STAGE_ID_TEMPLAST_STORY_STAGE, data.UsrStages.UsrStageFirstCleared);
+            s.Do("click EndrollButton");
+        }
+        else ChooseStage(s, 4, 6);
         var show = s.Do("wait 3", "show");
         Assert.StartsWith("scene: Staffroll", show);
         Assert.Contains("ProdStaffText1: Production: Veldarex", show);
