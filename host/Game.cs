@@ -27,7 +27,7 @@ namespace HoloParade.Host
         public IReadOnlyList<string> Log => log;
         public bool Ended => quit || Engine.QuitRequested;
 
-        public Game(bool echo = true)
+        public Game(bool echo)
         {
             Engine.EchoLogs = echo;
             Engine.Logged += log.Add;
@@ -161,16 +161,12 @@ namespace HoloParade.Host
 
         string Type(string name, string text)
         {
-            if (Active<TMP_InputField>(name).FirstOrDefault() != null)
-                return Input<TMP_InputField>(name, f => { f.ActivateInputField(); f.text = text; f.DeactivateInputField(); }, f => f.name + " = \"" + f.text + "\"");
-            return Input<InputField>(name, f => { f.text = text; f.onEndEdit.Invoke(f.text); }, f => f.name + " = \"" + f.text + "\"");
+            return Input<TMP_InputField>(name, f => { f.ActivateInputField(); f.text = text; f.DeactivateInputField(); }, f => f.name + " = \"" + f.text + "\"");
         }
 
         string Select(string name, int index)
         {
-            if (Active<TMP_Dropdown>(name).FirstOrDefault() != null)
-                return Input<TMP_Dropdown>(name, d => d.value = index, d => d.name + " = " + d.value + Option(d.options.ElementAtOrDefault(d.value)?.text));
-            return Input<Dropdown>(name, d => d.value = index, d => d.name + " = " + d.value + Option(d.options.ElementAtOrDefault(d.value)?.text));
+            return Input<TMP_Dropdown>(name, d => d.value = index, d => d.name + " = " + d.value + Option(d.options.ElementAtOrDefault(d.value)?.text));
         }
 
         static string Option(string text) => text == null ? "" : " (" + text + ")";
@@ -209,9 +205,7 @@ namespace HoloParade.Host
             Slider x => x.name + "=" + x.value.ToString(CultureInfo.InvariantCulture),
             Toggle x => x.name + "=" + (x.isOn ? "on" : "off"),
             TMP_InputField x => x.name + "=\"" + x.text + "\"",
-            InputField x => x.name + "=\"" + x.text + "\"",
             TMP_Dropdown x => x.name + "=" + x.value + Option(x.options.ElementAtOrDefault(x.value)?.text),
-            Dropdown x => x.name + "=" + x.value + Option(x.options.ElementAtOrDefault(x.value)?.text),
             _ => null,
         };
 

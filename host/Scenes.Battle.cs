@@ -13,7 +13,7 @@ using Veldarex.Ixveto.Utility;
 
 namespace HoloParade.Host
 {
-    // The parade: floor and stage select layers, the Battle scene, and the Resources prefabs a battle loads by path
+    // The parade: floor and stage select layers, the Battle scene, and the Resources prefabs loaded by path
     // (units, support cards, HP bars, fields, effects, cut-in units), each built from its master data row.
     public static partial class Scenes
     {
@@ -70,8 +70,7 @@ namespace HoloParade.Host
         {
             var go = new GameObject(typeof(T).Name);
             go.AddComponent<RectTransform>();
-            var b = new GameObject(button).AddComponent<Button>();
-            b.gameObject.AddComponent<Image>();
+            var b = Named<Button>(button);
             b.transform.SetParent(go.transform, false);
             var node = New(go.AddComponent<T>(), ("Button", b));
             setup?.Invoke(node);
@@ -87,13 +86,12 @@ namespace HoloParade.Host
         {
             PhysicsLayers();
             SceneBasics(true);
-            var camera = new GameObject("Main Camera") { tag = "MainCamera" };
-            camera.transform.position = new Vector3(-6f, 0f, -10f);
-            camera.AddComponent<Camera>().orthographicSize = 5.4f;
+            var camera = MainCamera(new Vector3(-6f, 0f, -10f));
+            camera.orthographicSize = 5.4f;
             var target = new GameObject("CameraTarget");
             target.transform.position = new Vector3(-6f, 0f, 0f);
             target.transform.localScale = new Vector3(5.4f, 5.4f, 1f);
-            New(camera.AddComponent<CameraControl>(), ("chaseTarget", target));
+            New(camera.gameObject.AddComponent<CameraControl>(), ("chaseTarget", target));
             New<CameraParallax>("CameraParallax");
             New<UnitVoiceManager>("UnitVoiceManager");
             New<ElasticObjectPooler>("ElasticObjectPooler");
@@ -130,9 +128,8 @@ namespace HoloParade.Host
                 b.transform.SetParent(blue.transform, false);
                 supButtons.Add(New(b.gameObject.AddComponent<SupportCardButton>(), ("Button", b)));
             }
-            var auraNode = Engine.BuildAsset(() => New<UiAuraIconNode>("UiAuraIconNode").gameObject);
             var auraList = Child<UiNodeList>(blue, "UiAuraVsIconList");
-            auraList.NodePrefab = auraNode;
+            auraList.NodePrefab = AuraNode();
             New(blue, ("UnitObjectPreparator", blue.GetComponent<UnitObjectPreparator>()), ("SpawnPosObjList", SpawnPoints(blue, -1f)),
                 ("_unitButtons", unitButtons), ("_supButtons", supButtons), ("UiAuraVsIconList", auraList),
                 ("BaseUnitCore", SceneUnit(blue, "BlueBase", new Vector3(0f, BlueBaseY, 0f))), ("SubFlagUnitCore", SceneUnit(blue, "BlueSubFlag", Vector3.zero)),
@@ -164,15 +161,9 @@ namespace HoloParade.Host
             Serialized.Set(symphony._symphonyIcons, "slotObjList", 8);
 
             var tutorial = New<BattleTutorial>("BattleTutorial", ("SummonUnitSe", new AudioClass()), ("UL_UnitList", Layer<ULTalentList>(TalentList)));
-            var talk = tutorial.TalkScenarioModule;
-            talk.imageIconDictionary = FaceIcons();
+            var talk = TalkBox(tutorial.TalkScenarioModule);
             talk.talkBoxContainer.AddComponent<RectTransform>();
-            Parent(talk.talkBoxContainer, talk.talkTextUi, talk.nameTextContainer, talk.faceIconContainer, talk.ArrowObj);
-            Parent(talk.nameTextContainer, talk.nameTextUi);
-            Parent(talk.faceIconContainer, talk.faceIcon);
-            Parent(talk.skipConfirmDialog, talk.skipCancelButton, talk.skipDetermineButton);
             foreach (var hidden in new Component[] { talk, tutorial.Arrow, tutorial.TapFingerScreenBottom, tutorial.BackgroundMaskImage }) hidden.gameObject.SetActive(false);
-            talk.skipConfirmDialog.SetActive(false);
         }
 
         static T Named<T>(string name) where T : Selectable
@@ -208,7 +199,8 @@ namespace HoloParade.Host
 
         // ---- Resources prefabs built by path ----
 
-        static GameObject BattlePrefab(string path)
+        // The prefabs the game loads from Resources by path.
+        public static GameObject Prefab(string path)
         {
             int slash = path.IndexOf('/');
             if (slash < 0) return null;
@@ -360,20 +352,8 @@ namespace HoloParade.Host
             Serialized.Set(layer, "ULFloorClearPrefab", floorClear);
             Serialized.Set(layer, "ULTourFloorClearPrefab", floorClear);
             Serialized.Set(layer, "ULUnitUnlockedPrefab", Layer<ULUnitUnlocked>(u =>
-                Serialized.Get<UiNodeList>(u, "UiUnitListComponent").NodePrefab = Engine.BuildAsset(() =>
-                {
-                    var node = new GameObject("UiUnitNode");
-                    node.AddComponent<RectTransform>();
-                    New(node.AddComponent<UiUnitNode>());
-                    return node;
-                }), ("SE", new AudioClass())));
-            Serialized.Set(layer, "UiTicketGetBoxPrefab", Engine.BuildAsset(() =>
-            {
-                var box = new GameObject("UiTicketGetBox");
-                box.AddComponent<RectTransform>();
-                New(box.AddComponent<UiTicketGetBox>());
-                return box;
-            }));
+                Serialized.Get<UiNodeList>(u, "UiUnitListComponent").NodePrefab = UnitNode(), ("SE", new AudioClass())));
+            Serialized.Set(layer, "UiTicketGetBoxPrefab", ListNode<UiTicketGetBox>());
             foreach (var pos in new[] { "TicketGetBoxPosSingle", "TicketGetBoxPosMulti1", "TicketGetBoxPosMulti2" })
                 Serialized.Get<GameObject>(layer, pos).AddComponent<RectTransform>();
             Serialized.Get<Button>(layer, "EndrollButton").gameObject.SetActive(false);
@@ -384,13 +364,7 @@ namespace HoloParade.Host
         {
             Serialized.Set(layer, "RetryConfirmPrefab", Layer<ULRetryConfirm>());
             Serialized.Set(layer, "RetireConfirmPrefab", Layer<ULRetireConfirm>());
-            foreach (var (slider, handler) in new[] { ("MasterSlider", "ChangeMasterVol"), ("BgmSlider", "ChangeBgmVol"), ("SeSlider", "ChangeSeVol"), ("VoiceSlider", "ChangeVoiceVol") })
-            {
-                var s = Serialized.Get<Slider>(layer, slider);
-                s.minValue = -10f;
-                s.maxValue = 0f;
-                PersistentListeners.Add(s.onValueChanged, layer, handler);
-            }
+            VolumeSliders(layer, 0f);
         }
     }
 }

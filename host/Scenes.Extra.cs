@@ -44,9 +44,9 @@ namespace HoloParade.Host
             Serialized.Set(layer, "PromProcessImages", images);
             Serialized.Set(layer, "UiPromUnitList", desks);
             Desks(Serialized.Get<List<UiPromUnit>>(layer, "UiPromUnitList"));
-            Serialized.Get<UiNodeList>(layer, "UiHolotterListComponent").NodePrefab = PromNode<UiPromHolotterNode>(null);
-            Serialized.Get<UiNodeList>(layer, "UiStrategyListComponent").NodePrefab = PromNode<UiPromStrategyNode>(n => Choice(n, "StrategyButton"));
-            Serialized.Get<UiNodeList>(layer, "UiProcessListComponent").NodePrefab = PromNode<UiPromProcessNode>(n =>
+            Serialized.Get<UiNodeList>(layer, "UiHolotterListComponent").NodePrefab = ListNode<UiPromHolotterNode>();
+            Serialized.Get<UiNodeList>(layer, "UiStrategyListComponent").NodePrefab = ListNode<UiPromStrategyNode>(n => Choice(n, "StrategyButton"));
+            Serialized.Get<UiNodeList>(layer, "UiProcessListComponent").NodePrefab = ListNode<UiPromProcessNode>(n =>
             {
                 Choice(n, "ProcessButton");
                 Serialized.Get<TextMeshProUGUI>(n, "StrategyText").name = "ProcessText";
@@ -62,24 +62,18 @@ namespace HoloParade.Host
             var calc = Serialized.Get<PromScoreCalc>(layer, "PromScoreCalc");
             Serialized.Set(calc, "UiPromUnitList", desks);
             Desks(Serialized.Get<List<UiPromUnit>>(calc, "UiPromUnitList"));
-            Serialized.Get<UiNodeList>(calc, "UiHolotterListComponent").NodePrefab = PromNode<UiPromHolotterNode>(null);
-            var talk = Serialized.Get<TalkScenarioModule>(calc, "TalkScenarioModule");
-            talk.imageIconDictionary = FaceIcons();
-            Parent(talk.talkBoxContainer, talk.talkTextUi, talk.nameTextContainer, talk.faceIconContainer, talk.ArrowObj);
-            Parent(talk.nameTextContainer, talk.nameTextUi);
-            Parent(talk.faceIconContainer, talk.faceIcon);
-            Parent(talk.skipConfirmDialog, talk.skipCancelButton, talk.skipDetermineButton);
+            Serialized.Get<UiNodeList>(calc, "UiHolotterListComponent").NodePrefab = ListNode<UiPromHolotterNode>();
+            var talk = TalkBox(Serialized.Get<TalkScenarioModule>(calc, "TalkScenarioModule"));
             foreach (var unused in new Component[] { talk.screenButton, talk.skipButton }) unused.gameObject.SetActive(false);
-            talk.skipConfirmDialog.SetActive(false);
 
             var monitor = Serialized.Get<PromMyTweetMonitor>(layer, "PromMyTweetMonitor");
-            Serialized.Get<UiNodeList>(monitor, "UiHolotterListComponent").NodePrefab = PromNode<UiPromMyHolotterNode>(null);
+            Serialized.Get<UiNodeList>(monitor, "UiHolotterListComponent").NodePrefab = ListNode<UiPromMyHolotterNode>();
             Serialized.Get<GameObject>(monitor, "SerifBox").SetActive(false);
             Parent(Serialized.Get<GameObject>(monitor, "SerifBox"), Serialized.Get<TextMeshProUGUI>(monitor, "SerifText"));
             Serialized.Get<Button>(monitor, "SkipRequestButton").name = "SkipButton";
 
             Serialized.Set(layer, "UL_PromUnitSelectPrefab", Layer<ULPromUnitList>(list =>
-                Serialized.Get<UiNodeList>(list, "UiUnitListComponent").NodePrefab = PromNode<UiPromUnitNode>(n =>
+                Serialized.Get<UiNodeList>(list, "UiUnitListComponent").NodePrefab = ListNode<UiPromUnitNode>(n =>
                 {
                     n.SelectUnitButton.name = "SelectUnitButton";
                     Marks(n, "FireObj", "TiredObj");
@@ -112,15 +106,6 @@ namespace HoloParade.Host
             Serialized.Set(node, "ColorSelected", new Color(1f, 0.8f, 0.2f, 1f));
         }
 
-        static GameObject PromNode<T>(Action<T> setup) where T : UiNodeBase => Engine.BuildAsset(() =>
-        {
-            var go = new GameObject(typeof(T).Name);
-            go.AddComponent<RectTransform>();
-            var node = New(go.AddComponent<T>());
-            setup?.Invoke(node);
-            return go;
-        });
-
         // ---- the IsogeMikochi scene: the runner ----
 
         // Layers: Miko runs on 12 and jumps on 13; obstacles lie on 14, which the jump passes over; coins stay on the default layer.
@@ -131,11 +116,9 @@ namespace HoloParade.Host
         static void IsogeMikochi()
         {
             Physics2D.IgnoreLayerCollision(ObstacleLayer, JumpLayer, true);
-            New<UiLayerManager>("UiLayerManager");
-            var mixer = New<MixerManager>("MixerManager").Mixer;
-            var camera = new GameObject("Main Camera") { tag = "MainCamera" };
-            camera.transform.position = new Vector3(0f, 0f, -10f);
-            camera.AddComponent<Camera>();
+            SceneBasics(true);
+            var mixer = InScene<MixerManager>().Mixer;
+            MainCamera(new Vector3(0f, 0f, -10f));
             New<ElasticObjectPooler>("ElasticObjectPooler");
             Serialized.Get<TextMeshProUGUI>(New<BattleCenterCutIn>("BattleCenterCutIn"), "Text").name = "CutInText";
 
@@ -214,15 +197,12 @@ namespace HoloParade.Host
         // The runner's result: the score, the high score, the coins and one node per score bonus.
         static void RunnerClear(ULMikoRunClear layer)
         {
-            Serialized.Get<UiNodeList>(layer, "NodeList").NodePrefab = Engine.BuildAsset(() =>
+            Serialized.Get<UiNodeList>(layer, "NodeList").NodePrefab = ListNode<UiMikoRunHighScoreBnsNode>(node =>
             {
-                var node = New<UiMikoRunHighScoreBnsNode>("UiMikoRunHighScoreBnsNode");
-                node.gameObject.AddComponent<RectTransform>();
                 Serialized.Get<TextMeshProUGUI>(node, "ScoreText").name = "BonusScore";
                 Serialized.Get<TextMeshProUGUI>(node, "TicketNumText").name = "BonusTickets";
                 Label(Serialized.Get<GameObject>(node, "GetTextObj").transform, "GotNowText", "GET!");
                 Label(Serialized.Get<GameObject>(node, "ReceivedMaskObj").transform, "ReceivedText", "Received");
-                return node.gameObject;
             });
         }
 
@@ -230,13 +210,7 @@ namespace HoloParade.Host
         {
             Serialized.Set(layer, "RetireConfirmPrefab", Layer<ULMikoRunRetireConfirm>());
             Serialized.Set(layer, "_mixer", mixer);
-            foreach (var (slider, handler) in new[] { ("MasterSlider", "ChangeMasterVol"), ("BgmSlider", "ChangeBgmVol"), ("SeSlider", "ChangeSeVol"), ("VoiceSlider", "ChangeVoiceVol") })
-            {
-                var s = Serialized.Get<Slider>(layer, slider);
-                s.minValue = -10f;
-                s.maxValue = 0f;
-                PersistentListeners.Add(s.onValueChanged, layer, handler);
-            }
+            VolumeSliders(layer, 0f);
         }
 
         // ---- special stages: the developer message (FromVeldarex) and the ending (Staffroll) ----
@@ -262,8 +236,7 @@ namespace HoloParade.Host
                 pages[i].transform.SetParent(box.transform, false);
                 pages[i].AddComponent<TextMeshProUGUI>().text = DevMessagePages[i];
             }
-            var twitter = new GameObject("TwitterButton").AddComponent<Button>();
-            twitter.gameObject.AddComponent<Image>();
+            var twitter = Named<Button>("TwitterButton");
             PersistentListeners.Add(twitter.onClick, manager, "OpenVeldarexTwitter");
         }
 
@@ -296,9 +269,7 @@ namespace HoloParade.Host
         // What both special stages' scenes hold: a camera, the effect pool, fireworks (that go out by themselves) and where they rise.
         static void SpecialScene(out List<GameObject> fireworks, out List<GameObject> positions)
         {
-            var camera = new GameObject("Main Camera") { tag = "MainCamera" };
-            camera.transform.position = new Vector3(0f, 0f, -10f);
-            camera.AddComponent<Camera>();
+            MainCamera(new Vector3(0f, 0f, -10f));
             New<ElasticObjectPooler>("ElasticObjectPooler");
             fireworks = new[] { "Hanabi1", "Hanabi2" }.Select(name => Engine.BuildAsset(() => New<SelfDisableByTimer>(name, ("selfdisable_in", 1.5f)).gameObject)).ToList();
             positions = Enumerable.Range(0, 3).Select(i =>

@@ -54,13 +54,7 @@ namespace HoloParade.Host
         // choices, inspector-wired handlers.
         static void Config(ULConfig config)
         {
-            foreach (var (slider, handler) in new[] { ("MasterSlider", "ChangeMasterVol"), ("BgmSlider", "ChangeBgmVol"), ("SeSlider", "ChangeSeVol"), ("VoiceSlider", "ChangeVoiceVol") })
-            {
-                var s = Serialized.Get<Slider>(config, slider);
-                s.minValue = -10f;
-                s.maxValue = 5f;
-                PersistentListeners.Add(s.onValueChanged, config, handler);
-            }
+            VolumeSliders(config, 5f);
             var mixer = InScene<MixerManager>();
             if (mixer != null) Serialized.Set(config, "_mixer", mixer.Mixer);
             Options(Serialized.Get<TMP_Dropdown>(config, "LangDropdown"), config, "ChangeLang", "日本語", "English", "Bahasa Indonesia");

@@ -92,13 +92,16 @@ namespace HoloParade.Host
 
         static void ScoutResult(ULScoutResult layer)
         {
-            Lists(layer, ("_uiNodeListComponent", ListNode<UiScoutResultUnitNode>(n =>
-            {
-                Lists(n, ("UiAuraVsIconList", AuraNode()));
-                Serialized.Get<GameObject>(n, "NewTextObj").AddComponent<Image>();
-                Into(n, "LimitBreakBox", "LimitBreakText");
-            })));
+            Lists(layer, ("_uiNodeListComponent", ListNode<UiScoutResultUnitNode>(DrawnUnit)));
             Serialized.Get<GameObject>(layer, "NoelMilkBox").AddComponent<Image>();
+        }
+
+        // A drawn unit: its aura icons, its "new" mark and its limit-break box.
+        static void DrawnUnit(Component unit)
+        {
+            Lists(unit, ("UiAuraVsIconList", AuraNode()));
+            Serialized.Get<GameObject>(unit, "NewTextObj").AddComponent<Image>();
+            Into(unit, "LimitBreakBox", "LimitBreakText");
         }
 
         static void SelectScout(ULSelectScout layer)
@@ -107,12 +110,7 @@ namespace HoloParade.Host
             Serialized.Set(layer, "ULScoutSelectConfirmPrefab", Layer<ULSelectScoutConfirm>(c =>
             {
                 Serialized.Get<GameObject>(c, "Mask").SetActive(false);
-                Serialized.Set(c, "UL_GachaResultPrefab", Layer<ULSelectScoutResult>(r =>
-                {
-                    Lists(r, ("UiAuraVsIconList", AuraNode()));
-                    Serialized.Get<GameObject>(r, "NewTextObj").AddComponent<Image>();
-                    Into(r, "LimitBreakBox", "LimitBreakText");
-                }));
+                Serialized.Set(c, "UL_GachaResultPrefab", Layer<ULSelectScoutResult>(DrawnUnit));
             }));
             Into(layer, "UnitPrevBox", "UnitPrevUnitContainer", "UniPrevRankText", "UnitPrevName", "UnitPrevLevel", "UnitPrevCost", "UnitPrevCT",
                 "UnitPrevHP", "UnitPrevATK", "UnitPrevDPS", "UnitPrevDesc", "UnitPrevInstrumentIcon", "UiAuraVsIconList", "UnitPrevGuardIcon",

@@ -33,9 +33,6 @@ namespace HoloParade.Host
             return null;
         }
 
-        // Resources prefab paths (the title, opening and home load none by path).
-        public static GameObject Prefab(string path) => BattlePrefab(path);
-
         // ---- scenes ----
 
         static void Title()
@@ -84,9 +81,7 @@ namespace HoloParade.Host
 
         static void Home()
         {
-            var camera = new GameObject("Main Camera") { tag = "MainCamera" };
-            camera.transform.position = new Vector3(0f, 0f, -10f);
-            camera.AddComponent<Camera>();
+            var camera = MainCamera(new Vector3(0f, 0f, -10f)).gameObject;
             New(camera.AddComponent<HomeCameraControl>(), ("chaseTarget", new GameObject("CameraTarget")));
             SceneBasics(true);
 
@@ -106,16 +101,10 @@ namespace HoloParade.Host
             GachaMovie(home);
 
             var tutorial = New<HomeTutorial>("HomeTutorial", ("ULPartyControlPrefab", partyEdit));
-            var talk = tutorial.TalkScenarioModule;
-            talk.imageIconDictionary = FaceIcons();
-            Parent(talk.talkBoxContainer, talk.talkTextUi, talk.nameTextContainer, talk.faceIconContainer, talk.ArrowObj);
-            Parent(talk.nameTextContainer, talk.nameTextUi);
-            Parent(talk.faceIconContainer, talk.faceIcon);
-            Parent(talk.skipConfirmDialog, talk.skipCancelButton, talk.skipDetermineButton);
+            var talk = TalkBox(tutorial.TalkScenarioModule);
             // The four images only mark where the tutorial points (the Parade, party, scout and promotion buttons).
             foreach (var hidden in new Component[] { talk, tutorial.Arrow, tutorial.TapFingerCenter, tutorial.RayCastBlockImage,
                 tutorial.BattleImage, tutorial.HenseiImage, tutorial.GachaImage, tutorial.PromotionImage }) hidden.gameObject.SetActive(false);
-            talk.skipConfirmDialog.SetActive(false);
             tutorial.TapFingerCenter.TapImageObj.SetActive(false);
 
             Room();
@@ -170,6 +159,37 @@ namespace HoloParade.Host
             var texts = Resources.Load<MstTutorialText>(Const.RESOURCE_MST_DIR + "MstTutorialText");
             var ids = texts == null ? Enumerable.Empty<int>() : texts.Entities.Select(e => e.IconId).Where(id => id > 0).Distinct();
             return ids.ToDictionary(id => id, id => Blank<Sprite>("FaceIcon_" + id));
+        }
+
+        // A tutorial's talk box: its face icons, its parts under their boxes, the skip dialog closed.
+        static TalkScenarioModule TalkBox(TalkScenarioModule talk)
+        {
+            talk.imageIconDictionary = FaceIcons();
+            Parent(talk.talkBoxContainer, talk.talkTextUi, talk.nameTextContainer, talk.faceIconContainer, talk.ArrowObj);
+            Parent(talk.nameTextContainer, talk.nameTextUi);
+            Parent(talk.faceIconContainer, talk.faceIcon);
+            Parent(talk.skipConfirmDialog, talk.skipCancelButton, talk.skipDetermineButton);
+            talk.skipConfirmDialog.SetActive(false);
+            return talk;
+        }
+
+        static Camera MainCamera(Vector3 position)
+        {
+            var camera = new GameObject("Main Camera") { tag = "MainCamera" };
+            camera.transform.position = position;
+            return camera.AddComponent<Camera>();
+        }
+
+        // The four volume sliders of a settings or pause layer, from -10 (-80 dB) to max, wired to the layer's handlers.
+        static void VolumeSliders(Component layer, float max)
+        {
+            foreach (var (slider, handler) in new[] { ("MasterSlider", "ChangeMasterVol"), ("BgmSlider", "ChangeBgmVol"), ("SeSlider", "ChangeSeVol"), ("VoiceSlider", "ChangeVoiceVol") })
+            {
+                var s = Serialized.Get<Slider>(layer, slider);
+                s.minValue = -10f;
+                s.maxValue = max;
+                PersistentListeners.Add(s.onValueChanged, layer, handler);
+            }
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -23,22 +24,9 @@ public static class Const
     public const string RESOURCE_KNOCKOUT_EFFECT = "KnockOutEffect";
     public const string RESOURCE_BGM_DIR = "Bgm/";                      // MstBgmEntity.FileName
 
-    public static readonly Dictionary<Enums.VsAuraType, string> AURA_VS_ICON_PATH = new Dictionary<Enums.VsAuraType, string>
-    {
-        { Enums.VsAuraType.None, "UI/AuraVsIcon/AuraVs_None" },
-        { Enums.VsAuraType.BlueAttack, "UI/AuraVsIcon/AuraVs_BlueAttack" },
-        { Enums.VsAuraType.BlueDefense, "UI/AuraVsIcon/AuraVs_BlueDefense" },
-        { Enums.VsAuraType.BlueKnock, "UI/AuraVsIcon/AuraVs_BlueKnock" },
-        { Enums.VsAuraType.RedAttack, "UI/AuraVsIcon/AuraVs_RedAttack" },
-        { Enums.VsAuraType.RedDefense, "UI/AuraVsIcon/AuraVs_RedDefense" },
-        { Enums.VsAuraType.RedKnock, "UI/AuraVsIcon/AuraVs_RedKnock" },
-        { Enums.VsAuraType.BlackAttack, "UI/AuraVsIcon/AuraVs_BlackAttack" },
-        { Enums.VsAuraType.BlackDefense, "UI/AuraVsIcon/AuraVs_BlackDefense" },
-        { Enums.VsAuraType.BlackKnock, "UI/AuraVsIcon/AuraVs_BlackKnock" },
-        { Enums.VsAuraType.GoldAttack, "UI/AuraVsIcon/AuraVs_GoldAttack" },
-        { Enums.VsAuraType.GoldDefense, "UI/AuraVsIcon/AuraVs_GoldDefense" },
-        { Enums.VsAuraType.GoldKnock, "UI/AuraVsIcon/AuraVs_GoldKnock" },
-    };
+    public static readonly Dictionary<Enums.VsAuraType, string> AURA_VS_ICON_PATH =   // UI/AuraVsIcon/AuraVs_{VsAuraType}
+        ((Enums.VsAuraType[])System.Enum.GetValues(typeof(Enums.VsAuraType)))
+        .ToDictionary(type => type, type => "UI/AuraVsIcon/AuraVs_" + type);
     #endregion
 
     #region ステージID（MstStage）

@@ -36,27 +36,7 @@ namespace Veldarex.Ixveto.Utility
 		/// </summary>
 		public async UniTask<Unit> FadeOut(float duration, FadePattern pattern)
 		{
-			_tween?.Kill();
-			FadeImage.gameObject.SetActive(true);
-			var rect = FadeImage.rectTransform;
-
-			switch (pattern)
-			{
-				case FadePattern.Left:
-					// 左端を基準に右へ伸ばす
-					SetAlpha(1f);
-					rect.pivot = new Vector2(0f, 0.5f);
-					rect.localScale = new Vector3(0f, 1f, 1f);
-					_tween = rect.DOScaleX(1f, duration);
-					break;
-				case FadePattern.Normal:
-				default:
-					rect.localScale = Vector3.one;
-					_tween = FadeImage.DOFade(1f, duration);
-					break;
-			}
-
-			await _tween;
+			await StartFade(duration, pattern, true);
 			return Unit.Default;
 		}
 
@@ -64,6 +44,25 @@ namespace Veldarex.Ixveto.Utility
 		/// 覆いを外す（明転）
 		/// </summary>
 		public async UniTask<Unit> FadeIn(float duration, FadePattern pattern)
+		{
+			var tween = StartFade(duration, pattern, false);
+			await tween;
+
+			// 別のフェードに切り替わっていなければ覆いを片付ける
+			if (_tween == tween)
+			{
+				_tween = null;
+				SetAlpha(0f);
+				var rect = FadeImage.rectTransform;
+				rect.localScale = Vector3.one;
+				rect.pivot = new Vector2(0.5f, 0.5f);
+				FadeImage.gameObject.SetActive(false);
+			}
+			return Unit.Default;
+		}
+
+		// cover: true で覆う / false で覆いを外す
+		private Tween StartFade(float duration, FadePattern pattern, bool cover)
 		{
 			_tween?.Kill();
 			FadeImage.gameObject.SetActive(true);
@@ -73,32 +72,20 @@ namespace Veldarex.Ixveto.Utility
 			switch (pattern)
 			{
 				case FadePattern.Left:
-					// 右端を基準に縮め、左から画面を見せる
+					// 覆う時は左端を基準に右へ伸ばし、外す時は右端を基準に縮めて左から画面を見せる
 					SetAlpha(1f);
-					rect.pivot = new Vector2(1f, 0.5f);
-					rect.localScale = Vector3.one;
-					tween = rect.DOScaleX(0f, duration);
+					rect.pivot = new Vector2(cover ? 0f : 1f, 0.5f);
+					rect.localScale = new Vector3(cover ? 0f : 1f, 1f, 1f);
+					tween = rect.DOScaleX(cover ? 1f : 0f, duration);
 					break;
 				case FadePattern.Normal:
 				default:
 					rect.localScale = Vector3.one;
-					tween = FadeImage.DOFade(0f, duration);
+					tween = FadeImage.DOFade(cover ? 1f : 0f, duration);
 					break;
 			}
 			_tween = tween;
-
-			await tween;
-
-			// 別のフェードに切り替わっていなければ覆いを片付ける
-			if (_tween == tween)
-			{
-				_tween = null;
-				SetAlpha(0f);
-				rect.localScale = Vector3.one;
-				rect.pivot = new Vector2(0.5f, 0.5f);
-				FadeImage.gameObject.SetActive(false);
-			}
-			return Unit.Default;
+			return tween;
 		}
 
 		private void SetAlpha(float alpha)

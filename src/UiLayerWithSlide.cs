@@ -11,9 +11,9 @@ namespace Veldarex.Ixveto.Utility
 	/// </summary>
 	public abstract class UiLayerWithSlide : UiLayer
 	{
-		// スライド量（右からスライドイン、右へスライドアウト）。0 でスライドなし
-		[SerializeField] protected float SlideDistance = 160f;
-		[SerializeField] protected float SlideDuration = 0.15f;
+		// スライド量（右からスライドイン、右へスライドアウト）
+		private const float SLIDE_DISTANCE = 160f;
+		private const float SLIDE_DURATION = 0.15f;
 
 		private Vector3 _basePosition;
 		private int _slideSeq;
@@ -41,7 +41,7 @@ namespace Veldarex.Ixveto.Utility
 		{
 			gameObject.SetActive(true);
 			var seq = _slideSeq + 1;
-			await Slide(SlideDistance, 0f);
+			await Slide(SLIDE_DISTANCE, 0f);
 			if (this == null || seq != _slideSeq) return Unit.Default; // 表示し終える前に閉じられた
 			await ToVisiblePostLogic();
 			return Unit.Default;
@@ -50,7 +50,7 @@ namespace Veldarex.Ixveto.Utility
 		public override async UniTask<Unit> ToInvisible()
 		{
 			await ToInvisiblePreLogic();
-			await Slide(0f, SlideDistance);
+			await Slide(0f, SLIDE_DISTANCE);
 			if (this == null) return Unit.Default;
 			gameObject.SetActive(false);
 			return Unit.Default;
@@ -88,9 +88,9 @@ namespace Veldarex.Ixveto.Utility
 		{
 			var seq = ++_slideSeq;
 			var elapsed = 0f;
-			while (elapsed < SlideDuration)
+			while (elapsed < SLIDE_DURATION)
 			{
-				SetSlideOffset(Mathf.Lerp(fromOffset, toOffset, elapsed / SlideDuration));
+				SetSlideOffset(Mathf.Lerp(fromOffset, toOffset, elapsed / SLIDE_DURATION));
 				await UniTask.Yield();
 				if (this == null || seq != _slideSeq) return;
 				elapsed += Time.unscaledDeltaTime;

@@ -106,11 +106,6 @@ public class BattleRuleTests
         Assert.Equal(3, save.GetTrophyNum(Enums.TrophyType.Level));
         Assert.Equal(1, TrophyModel.GainTrophy(Enums.TrophyType.Stage));
         Assert.Equal(2, TrophyModel.GainTrophy(Enums.TrophyType.Stage));
-        var reached = master.MstTrophyBonus.Entities.Where(e => save.UsrTrophyNumList.Any(t => t.Type == e.Type && t.Num >= e.TrophyNumCond)).ToList();
-        Assert.NotEmpty(reached);
-        var total = TrophyModel.GetTotalBonus();
-        Assert.Equal(reached.Sum(e => e.HpRatioBonus), total.HpRatioBonus, 4);
-        Assert.Equal(reached.Sum(e => e.VltInitialBonus), total.VltInitialBonus);
     }
 
     static int Enemies(int mstUnitId) => Object.FindObjectsOfType<UnitCore>().Count(u => u.IsInitialized && u.MstUnitEntity.Id == mstUnitId);

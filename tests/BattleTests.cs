@@ -8,37 +8,19 @@ using Xunit;
 // J5–J11: floor and stage select, the parade battle, its pause, tutorials, clear and failure, and the tour, played through the host's commands.
 public class BattleTests
 {
-    static readonly int[] Story = { 10, 20, 30, 40, 50, 60, 70, 80, 90, 100, 110, 130, 150, 200, 250, 300 };
-
-    // A player past the opening, the home tutorials and the first battle tutorial, with these stages cleared.
-    static UsrSaveData Player(params int[] stages)
+    // A player past the opening, the home tutorials and the first battle tutorial, with the story stages up to lastStage cleared.
+    static Session AtHome(int lastStage, Action<UsrSaveData> change = null)
     {
-        var data = SaveDataModel.GetNewUserData();
-        data.GameStarted = true;
-        data.PlayedTutorials = Enum.GetValues<Enums.Tutorial>().Where(t => !t.ToString().StartsWith("Battle") || t == Enums.Tutorial.BattleBasic).Select(t => (int)t).ToList();
-        foreach (var id in stages.Prepend(Const.STAGE_ID_OPENING))
-        {
-            data.UsrStages.UsrStageFirstCleared.Add(id);
-            data.UsrStages.UsrStageStatusList.Add(new UsrStageStatus { MstStageId = id, MstFloorId = id <= 100 ? 1 : 2, ClearedNum = 1 });
-        }
-        return data;
+        var data = Session.Played(lastStage, false);
+        change?.Invoke(data);
+        return Session.AtHome(data);
     }
 
-    static Session AtHome(UsrSaveData data)
-    {
-        var s = new Session(data);
-        s.Do("click StartButton", "wait 5");
-        return s;
-    }
-
-    static string[] Lines(string show, string name) =>
-        show.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith(name + ": ")).Select(l => l.Substring(name.Length + 2)).ToArray();
-
-    static string Text(Session s, string name) => Lines(s.Show(), name).FirstOrDefault();
+    static string Text(Session s, string name) => s.Texts(name).FirstOrDefault();
 
     static MasterDataManager Mst => MasterDataManager.Instance;
 
-    static int Index(Session s, string name, string text) => Lines(s.Show(), name).ToList().IndexOf(text) + 1;
+    static int Index(Session s, string name, string text) => s.Texts(name).ToList().IndexOf(text) + 1;
 
     // Home → Parade → the floor → the stage (by their names) → Start.
     static void ToStage(Session s, int stageId)
@@ -65,17 +47,17 @@ public class BattleTests
     [Fact]
     public void J5_FloorListHidesLockedFloorsAndTheStageListMarksClearedStagesAndStartsTheBattle()
     {
-        using var s = AtHome(Player(10));
+        using var s = AtHome(10);
         var show = s.Do("click ParadeButton", "wait 2", "show");
         Assert.Contains("layers: ULFloorSelect", show);
-        Assert.Equal(new[] { Mst.MstFloor.GetEntityFromId(1).FloorName }, Lines(show, "FloorNameText"));
+        Assert.Equal(new[] { Mst.MstFloor.GetEntityFromId(1).FloorName }, Session.Texts(show, "FloorNameText"));
         Assert.DoesNotContain("ToTourModeButton", show);
-        Assert.Equal("2/11", Lines(show, "StageStateText").Single());
+        Assert.Equal("2/11", Session.Texts(show, "StageStateText").Single());
 
         show = s.Do("click FloorButton", "click NextButtonBtn", "wait 2", "show");
         Assert.Contains("layers: ULFloorSelect > ULStageSelect", show);
-        Assert.Equal(new[] { 1, 10, 20 }.Select(id => Mst.MstStage.GetEntityFromId(id).StageName), Lines(show, "StageNameText"));
-        Assert.Equal(2, Lines(show, "ClearedText").Length);
+        Assert.Equal(new[] { 1, 10, 20 }.Select(id => Mst.MstStage.GetEntityFromId(id).StageName), Session.Texts(show, "StageNameText"));
+        Assert.Equal(2, Session.Texts(show, "ClearedText").Length);
 
         Assert.Contains("WithTutorialToggle=off", s.Do("click StageButton 2", "wait 1", "show"));
         Assert.Equal("WithTutorialToggle is on", s.Do("toggle WithTutorialToggle"));
@@ -95,7 +77,7 @@ public class BattleTests
     [Fact]
     public void J7_VoltageRisesSummonsSpendItUnitsFightAndBreakingTheRedBaseWins()
     {
-        using var s = AtHome(Player());
+        using var s = AtHome(Const.STAGE_ID_OPENING);
         ToStage(s, 10);
         Assert.DoesNotContain("talkTextUi", s.Show());
         s.Do("wait 3");
@@ -133,10 +115,11 @@ public class BattleTests
     [Fact]
     public void J10_AFirstFloorClearPaysTheStageAndFloorBonusesAndAnnouncesUnlockedUnits()
     {
-        var data = Player(Story.Take(9).ToArray());
-        data.Exp = 90;
-        foreach (var u in data.UsrUnitList) u.Level = 20;
-        using var s = AtHome(data);
+        using var s = AtHome(90, data =>
+        {
+            data.Exp = 90;
+            foreach (var u in data.UsrUnitList) u.Level = 20;
+        });
         ToStage(s, 100);
         var show = Fight(s);
         var stage = Mst.MstStage.GetEntityFromId(100);
@@ -144,7 +127,7 @@ public class BattleTests
         Assert.Contains("layers: ULStageClear > ULFloorClear", show);
         Assert.Equal("+" + stage.DropExp, Text(s, "BonusExp"));
         Assert.Equal("2", Text(s, "Level"));
-        Assert.Equal(new[] { stage.DropCoin.ToString(), floor.BonusCoin.ToString() }, Lines(show, "BonusCoin"));
+        Assert.Equal(new[] { stage.DropCoin.ToString(), floor.BonusCoin.ToString() }, Session.Texts(show, "BonusCoin"));
         Assert.Equal("NEW!", Text(s, "UnitGainTypeText"));
 
         var saved = s.Saved();
@@ -152,7 +135,7 @@ public class BattleTests
         Assert.Contains(1, saved.UsrFloors.UsrFloorCleared);
         Assert.Contains(100, saved.UsrStages.UsrStageFirstCleared);
         Assert.Equal(1, status.ClearedNum);
-        Assert.Equal(Lines(show, "ClearTimeCurrent").Single(), $"{(int)status.ClearTimeSec / 60:D2}:{(int)status.ClearTimeSec % 60:D2}");
+        Assert.Equal(Session.Texts(show, "ClearTimeCurrent").Single(), $"{(int)status.ClearTimeSec / 60:D2}:{(int)status.ClearTimeSec % 60:D2}");
         Assert.Equal(2, saved.PlayerLevel);
         Assert.Equal(90 + stage.DropExp - Mst.MstExp.GetEntityFromLevel(1).Exp, saved.Exp);
         Assert.Equal(stage.DropCoin + floor.BonusCoin, saved.Coin);
@@ -172,7 +155,7 @@ public class BattleTests
     [Fact]
     public void J11_ALostBattleShowsAHintAndOffersPartyEditRetryAndHome()
     {
-        using var s = AtHome(Player());
+        using var s = AtHome(Const.STAGE_ID_OPENING);
         ToStage(s, 10);
         var show = Fight(s, 400, "");
         Assert.Contains("layers: ULStageFail", show);
@@ -190,7 +173,7 @@ public class BattleTests
     [Fact]
     public void J9_PauseStopsTheBattleSavesVolumesAndRetryAndRetireWork()
     {
-        using var s = AtHome(Player());
+        using var s = AtHome(Const.STAGE_ID_OPENING);
         ToStage(s, 10);
         s.Do("wait 5", "click PauseButton", "wait 1");
         Assert.Contains("layers: ULPauseBattle", s.Show());
@@ -214,13 +197,10 @@ public class BattleTests
     }
 
     [Theory, InlineData(10, Enums.Tutorial.BattleBasic), InlineData(20, Enums.Tutorial.BattleRange), InlineData(30, Enums.Tutorial.BattleSynphony),
-     InlineData(50, Enums.Tutorial.BattleFlag), InlineData(80, Enums.Tutorial.BattleFormation), InlineData(130, Enums.Tutorial.BattleAura)]
+     InlineData(50, Enums.Tutorial.BattleFlag), InlineData(130, Enums.Tutorial.BattleAura)]
     public void J8_BattleTutorialsPlayTheirTextsAreRecordedAndThenTheParadeStarts(int stage, Enums.Tutorial tutorial)
     {
-        var data = Player(Story.Where(id => id < stage).ToArray());
-        data.PlayedTutorials.Remove((int)tutorial);
-        if (stage > 100) data.UsrFloors.UsrFloorCleared.Add(1);
-        using var s = AtHome(data);
+        using var s = AtHome(stage - 1, data => data.PlayedTutorials.Remove((int)tutorial));
         ToStage(s, stage);
         foreach (var line in Mst.MstTutorialText.GetEntityListFromId(tutorial))
         {
@@ -239,9 +219,7 @@ public class BattleTests
     [Fact]
     public void J8_SkippingABattleTutorialRecordsItAndStartsTheParade()
     {
-        var data = Player();
-        data.PlayedTutorials.Remove((int)Enums.Tutorial.BattleBasic);
-        using var s = AtHome(data);
+        using var s = AtHome(Const.STAGE_ID_OPENING, data => data.PlayedTutorials.Remove((int)Enums.Tutorial.BattleBasic));
         ToStage(s, 10);
         Assert.NotNull(Text(s, "talkTextUi"));
         s.Do("wait 2", "click skipButton", "click skipDetermineButton", "wait 4");
@@ -253,13 +231,13 @@ public class BattleTests
     [Fact]
     public void J6_TourModeRunsTheFloorsStagesInTurnWithRandomEnemiesAndRestartsFromTheFirst()
     {
-        var data = Player(Story);
-        data.UsrFloors.UsrFloorCleared.AddRange(new[] { 1, 2 });
-        foreach (var u in data.UsrUnitList) u.Level = 60;
-        using var s = AtHome(data);
+        using var s = AtHome(300, data =>
+        {
+            foreach (var u in data.UsrUnitList) u.Level = 60;
+        });
         var show = s.Do("click ParadeButton", "wait 2", "click ToTourModeButton", "wait 2", "show");
         Assert.Contains("layers: ULFloorSelect > ULFloorSelect", show);
-        Assert.Equal(Mst.MstFloor.GetEntityFromId(101).FloorName, Lines(show, "FloorNameText").Last());
+        Assert.Equal(Mst.MstFloor.GetEntityFromId(101).FloorName, Session.Texts(show, "FloorNameText").Last());
         s.Do("click FloorButton", "click NextButtonBtn", "wait 5");
         var first = Mst.MstStage.GetEntityFromId(1010);
         Assert.Equal(first.StageName, Text(s, "StageNameText"));

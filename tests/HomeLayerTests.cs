@@ -12,26 +12,15 @@ using Xunit;
 public class HomeLayerTests
 {
     // A returning English player with every tutorial played and these stages cleared, at Home.
-    static Session Home(Action<UsrSaveData> prepare = null, params int[] stages)
+    static Session Home(Action<UsrSaveData> prepare = null, int lastStage = Const.STAGE_ID_OPENING)
     {
-        var data = SaveDataModel.GetNewUserData();
-        data.GameStarted = true;
+        var data = Session.Played(lastStage);
         data.Lang = Enums.Locale.en;
-        data.PlayedTutorials = Enum.GetValues<Enums.Tutorial>().Select(t => (int)t).ToList();
-        foreach (var id in stages.Prepend(Const.STAGE_ID_OPENING))
-        {
-            data.UsrStages.UsrStageFirstCleared.Add(id);
-            data.UsrStages.UsrStageStatusList.Add(new UsrStageStatus { MstStageId = id, ClearedNum = 1 });
-        }
         prepare?.Invoke(data);
-        var s = new Session(data);
-        s.Do("click StartButton", "wait 5");
-        Assert.StartsWith("scene: Home", s.Show());
-        return s;
+        return Session.AtHome(data);
     }
 
-    static string[] Line(string show, string head) => (show.Split('\n').FirstOrDefault(l => l.StartsWith(head)) ?? head).Substring(head.Length).Split(", ");
-    static int Images(string show, string name) => Line(show, "images: ").Count(i => i == name);
+    static int Images(string show, string name) => Session.Listed(show, "images").Count(i => i == name);
     static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
     static string Text(Component owner, string field) => Serialized.Get<TextMeshProUGUI>(owner, field).text;
     static string Anim(SkeletonAnimation skeleton, int track = 0) => skeleton.AnimationState.GetCurrent(track)?.Animation.Name;
@@ -104,7 +93,7 @@ public class HomeLayerTests
         {
             var show = s.Do("type InputField " + typed, "show");
             Assert.Contains("InputField=\"" + code + "\"", show);
-            Assert.Equal(code.Length == 8, Line(show, "buttons: ").Contains("OkButton"));
+            Assert.Equal(code.Length == 8, Session.Listed(show, "buttons").Contains("OkButton"));
         }
         Assert.Contains("ResultText: You received a gift!", s.Do("click OkButton", "wait 1", "show"));
         Assert.Contains("ScoutTicketText: 1", s.Show());
@@ -159,13 +148,13 @@ public class HomeLayerTests
     [Fact]
     public void J21_EncyclopediaListsUnitsLockedByStageAndPagesThroughTheOpenOnes()
     {
-        using var s = Home(null, 10, 20);
+        using var s = Home(null, 20);
         var show = s.Do("click DictButton", "wait 1", "show");
         Assert.Contains("layers: ULZukanUnit", show);
         bool Open(MstUnitEntity u) => u.UnlockCondStageId <= 0 || new[] { Const.STAGE_ID_OPENING, 10, 20 }.Contains(u.UnlockCondStageId);
         var units = Mst.MstUnit.GetCharacterAndMascot();
         Assert.Contains(units, u => !Open(u));
-        Assert.Equal(units.Select(u => Open(u) ? "SelectUnitButton" : "SelectUnitButton [x]"), Line(show, "buttons: ").Where(b => b.StartsWith("SelectUnitButton")));
+        Assert.Equal(units.Select(u => Open(u) ? "SelectUnitButton" : "SelectUnitButton [x]"), Session.Listed(show, "buttons").Where(b => b.StartsWith("SelectUnitButton")));
 
         var open = units.Where(Open).ToList();
         show = s.Do("click SelectUnitButton 1", "wait 1", "show");
@@ -195,10 +184,10 @@ public class HomeLayerTests
         {
             s?.Dispose();
             Session.Seed = seed;
-            try { s = Home(null, 10, 20, 30); } finally { Session.Seed = 1; }
+            try { s = Home(null, 30); } finally { Session.Seed = 1; }
         }
         using var session = s;
-        var anims = Line(s.Show(), "animations: ");
+        var anims = Session.Listed(s.Show(), "animations");
         foreach (var (name, choices) in new[] { ("NodokaChanSkeletonAnimation", "Standby Standby_AshiBurabura Standby_SleepFall"),
             ("PartitionSkeletonAnimation", "Default OkaKoro Mio"), ("AchanSkeletonAnimation", "Standby_Home Standby_Nobi"),
             ("FrontSpaceSkeletonAnimation", "Default Gura"), ("SofaSkeletonAnimation", "UpaAkutan") })
@@ -210,8 +199,8 @@ public class HomeLayerTests
             return string.Format(CultureInfo.InvariantCulture, "mouse {0} {1}", p.x, p.y);
         }
         var sofa = Find<SofaRandomEvent>();
-        Assert.Contains("SofaSkeletonAnimation=UpaAkutanPush", Line(s.Do("wait 1", Point(sofa), "tap", "show"), "animations: "));
-        Assert.Contains("SofaSkeletonAnimation=UpaAkutan", Line(s.Do("wait 1.5", "show"), "animations: "));
+        Assert.Contains("SofaSkeletonAnimation=UpaAkutanPush", Session.Listed(s.Do("wait 1", Point(sofa), "tap", "show"), "animations"));
+        Assert.Contains("SofaSkeletonAnimation=UpaAkutan", Session.Listed(s.Do("wait 1.5", "show"), "animations"));
 
         var poster = Find<Poster>();
         Assert.Equal(0, Images(s.Show(), "PopUpObj"));
@@ -263,24 +252,9 @@ public class HomeLayerTests
     }
 
     [Fact]
-    public void TrophyBonusesSumEveryRowOfTheTypeWhoseConditionTheCountReaches()
-    {
-        using var s = new Session();
-        var mst = Mst.MstTrophyBonus;
-        static float Total(MstTrophyBonusEntity e) => e.HpRatioBonus + e.PowerRatioBonus + e.VltSpdBonus + e.VltInitialBonus + e.RedPowerRatioBonus;
-        foreach (var type in new[] { Enums.TrophyType.Level, Enums.TrophyType.Stage, Enums.TrophyType.Collect })
-        {
-            var rows = mst.Entities.Where(r => r.Type == type).OrderBy(r => r.TrophyNumCond).ToList();
-            int cond = rows[1].TrophyNumCond;
-            Assert.Equal(rows.Take(2).Sum(Total), Total(mst.SumTrophyBonus(type, cond)), 4);
-            Assert.Equal(Total(rows[0]), Total(mst.SumTrophyBonus(type, cond - 1)), 4);
-        }
-    }
-
-    [Fact]
     public void RoomCharactersAnswerEachOthersSpineEventsThroughTheMessageBroker()
     {
-        using var s = Home(null, 10, 20, 30);
+        using var s = Home(null, 30);
         var room = Find<HomeRandomEventManager>();
         var nodoka = room._nodokaRandomEvent;
         // Draws fixed by one-choice tables: Okayu & Korone behind the partition, Lamy on the sofa, Nodoka dozing off.

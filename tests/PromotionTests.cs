@@ -17,7 +17,7 @@ public class PromotionTests
 
     static string Comma(int n) => n.ToString("#,0", System.Globalization.CultureInfo.InvariantCulture);
 
-    static int Buttons(string show, string name) => show.Split('\n').First(l => l.StartsWith("buttons:")).Substring(9).Split(", ").Count(b => b == name);
+    static int Buttons(string show, string name) => Session.Listed(show, "buttons").Count(b => b == name);
 
     // A unit's process skill as the desk list shows it: tired halves it, fired up adds half.
     static int Skill(UsrSaveData data, int usrUnitId, float mark = 1f)
@@ -31,11 +31,11 @@ public class PromotionTests
     [Fact]
     public void J25_ADesksChangeListsUnseatedUnitsWithSkillAndMarksAndChoosingSeatsAndSavesIt()
     {
-        var data = Played.Upto(Const.STAGE_ID_UNLOCK_GAME);
+        var data = Session.Played(Const.STAGE_ID_UNLOCK_GAME, false);
         data.UsrUnitList.Add(new UsrUnit { UsrUnitId = 4, MstUnitId = 1003, Level = 5, MstAbilityIdList = new List<int>() });
         data.UsrUnitList.Add(new UsrUnit { UsrUnitId = 5, MstUnitId = 1010, Level = 3, LimitBreak = 1, MstAbilityIdList = new List<int>() });
         (data.PromTiredUnits, data.PromFireUnits) = (new List<int> { 3 }, new List<int> { 4 });
-        using var s = Played.AtHome(data);
+        using var s = Session.AtHome(data);
         var room = s.Do("click PromButton", "wait 2", "show");
         Assert.Equal(2, Buttons(room, "ChangeUnitButton"));
         var list = s.Do("click ChangeUnitButton 1", "wait 1", "show");
@@ -56,9 +56,9 @@ public class PromotionTests
     [Fact]
     public void J26_UpgradeOpensADeskForItsCostOnlyWhenTheNextRoomExistsItsStageIsClearedAndCoinsSuffice()
     {
-        var data = Played.Upto(Const.STAGE_ID_UNLOCK_GAME);
+        var data = Session.Played(Const.STAGE_ID_UNLOCK_GAME, false);
         data.Coin = 5000;
-        using (var s = Played.AtHome(data))
+        using (var s = Session.AtHome(data))
         {
             var next = M.MstPromRoomLevel.GetEntityFromId(2);
             var room = s.Do("click PromButton", "wait 2", "show");
@@ -72,9 +72,9 @@ public class PromotionTests
             Assert.Equal(2, s.Saved().PromRoomLevel);
             Assert.Contains("GradeUpButtonButton [x]", s.Do("click CloseButton", "wait 1", "click PromButton", "wait 2", "show"));
         }
-        data = Played.Upto(Const.STAGE_ID_UNLOCK_PROMOTION);
+        data = Session.Played(Const.STAGE_ID_UNLOCK_PROMOTION, false);
         data.Coin = 5000;
-        using (var s = Played.AtHome(data))
+        using (var s = Session.AtHome(data))
         {
             var cond = M.MstStage.GetEntityFromId(M.MstPromRoomLevel.GetEntityFromId(2).CondStageId);
             Assert.Contains("CondStageNameText: " + cond.StageName, s.Do("click PromButton", "wait 2", "show"));
@@ -86,9 +86,9 @@ public class PromotionTests
     [Fact]
     public void J27_StartRunsTheScoreTheSkippableMonitorAndTheResultSavesTheGainsAndSpendsThePoint()
     {
-        var data = Played.Upto(Const.STAGE_ID_UNLOCK_GAME);
+        var data = Session.Played(Const.STAGE_ID_UNLOCK_GAME, false);
         data.PromPoint = 2;
-        using var s = Played.AtHome(data);
+        using var s = Session.AtHome(data);
         Assert.Equal(3, Lines(s.Do("click PromButton", "wait 2", "show"), "BodyText").Length);
         Assert.Equal("StartPromButton is not interactable", s.Do("click StrategyButton 3", "click StartPromButton"));
         Assert.Equal("clicked StartPromButton", s.Do("click ProcessButton 2", "click StartPromButton"));
@@ -119,7 +119,7 @@ public class PromotionTests
     [Fact]
     public void PromotionModelGivesProcessesByInstrumentSkillByStatusTargetsByProgressAndSeasonalTweetsAndPhaseEvents()
     {
-        using var s = Played.AtHome(Played.Upto(Const.STAGE_ID_UNLOCK_GAME));
+        using var s = Session.AtHome(Session.Played(Const.STAGE_ID_UNLOCK_GAME, false));
         var byProcess = Enum.GetValues<Enums.InstrumentType>().GroupBy(PromotionModel.GetUnitProcessId).OrderBy(g => g.Key).Select(g => g.Key + ":" + string.Join(",", g));
         Assert.Equal("7:Trombone,Bell 8:Trumpet,Horn,Euphonium 9:Sax,SnareDrum,BassDrum 10:None,Flute,Tuba,Cymbal", string.Join(" ", byProcess));
         var mst = M.MstUnit.GetEntityFromId(1010);
@@ -152,7 +152,7 @@ public class PromotionTests
     [Fact]
     public void PromScoreCalcTotalsEachProcessFromItsDesksFinalScores()
     {
-        using var s = Played.AtHome(Played.Upto(Const.STAGE_ID_UNLOCK_GAME));
+        using var s = Session.AtHome(Session.Played(Const.STAGE_ID_UNLOCK_GAME, false));
         s.Do("click PromButton", "wait 2");
         var calc = UnityEngine.Object.FindObjectOfType<ULPromotion>().GetComponentInChildren<PromScoreCalc>(true);
         var mst = M.MstUnit.GetEntityFromId(1000);
@@ -180,10 +180,10 @@ public class PromotionTests
         var results = new List<string>();
         foreach (var seed in new[] { 1234, 1234, 99 })
         {
-            var data = Played.Upto(Const.STAGE_ID_UNLOCK_GAME);
+            var data = Session.Played(Const.STAGE_ID_UNLOCK_GAME, false);
             data.PromPoint = 1;
             data.PromRandSeed = seed;
-            using var s = Played.AtHome(data);
+            using var s = Session.AtHome(data);
             var tweets = string.Join("|", Lines(s.Do("click PromButton", "wait 2", "show"), "BodyText"));
             s.Do("click StrategyButton 2", "click ProcessButton 3", "click StartPromButton");
             var saved = s.Saved();

@@ -15,7 +15,7 @@ public class ScoutTests
     [Theory, InlineData(true, 1), InlineData(false, 2)]
     public void J17_ScoutDrawsTwoPlaysTheMovieAndKeepsTheChosenOne(bool skip, int keep)
     {
-        using var s = Player.Home(Player.Save(d => { d.ScoutTicket = 1; d.LevResetPtGetRemain = 1; d.ScoutNumForLimit = 4; }));
+        using var s = Session.AtHome(Player.Save(d => { d.ScoutTicket = 1; d.LevResetPtGetRemain = 1; d.ScoutNumForLimit = 4; }));
         s.Do("click ScoutButton", "wait 2");
         Assert.Contains("layers: ULScoutGacha", s.Show());
         foreach (var (name, text) in new[] { ("GachaName", MasterDataManager.Instance.MstScout.GetEntityFromId(1).Name), ("RankPercentR", "70%"), ("RankPercentSR", "25%"), ("RankPercentSSR", "5%"),
@@ -55,7 +55,7 @@ public class ScoutTests
     [Fact]
     public void J18_SelectableScoutGivesTheChosenUnitForAStockedTicketUpToTheLimitBreakCap()
     {
-        using var s = Player.Home(Player.Save(d =>
+        using var s = Session.AtHome(Player.Save(d =>
         {
             d.UsrScouts.Add(new UsrScout { MstScoutId = 1, SelectableTicketStock = 2 });
             d.UsrUnitList.Add(new UsrUnit { UsrUnitId = 5, MstUnitId = 1022, Level = 1, LimitBreak = Const.UNIT_LIMITBREAK_MAX, MstAbilityIdList = new List<int>() });
@@ -63,7 +63,7 @@ public class ScoutTests
         s.Do("click ScoutButton", "wait 2", "click SelectableScoutButton", "wait 1");
         Assert.Contains("layers: ULSelectScout", s.Show());
         int listed = MasterDataManager.Instance.MstScoutUnit.GetEntityFromGachaId(1).Select(u => u.UnitId).Distinct().Count();
-        Assert.Equal(listed, s.Show().Split(", ").Count(b => b.StartsWith("SelectUnitButton")));
+        Assert.Equal(listed, Session.Listed(s.Show(), "buttons").Count(b => b.StartsWith("SelectUnitButton")));
         Assert.Equal("GachaButton is not interactable", s.Do("click GachaButton"));
 
         s.Do("click SelectUnitButton 1", "wait 1");  // Pekora, not owned yet

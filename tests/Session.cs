@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.Json;
 using HoloParade.Host;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -35,6 +36,47 @@ sealed class Session : IDisposable
     }
 
     public string Show() => Game.Run("show");
+
+    // The texts of that name on the screen, in order.
+    public string[] Texts(string name) => Texts(Show(), name);
+
+    public static string[] Texts(string show, string name) =>
+        show.Split('\n').Where(l => l.StartsWith("  " + name + ": ")).Select(l => l.Substring(name.Length + 4)).ToArray();
+
+    // The items of one of the lists `show` ends with (buttons, inputs, bars, images, animations); none without that line.
+    public static string[] Listed(string show, string list) =>
+        show.Split('\n').Where(l => l.StartsWith(list + ": ")).SelectMany(l => l.Substring(list.Length + 2).Split(", ")).ToArray();
+
+    static readonly (int id, int floor, bool key)[] Story = JsonDocument.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "MstData", "MstStage.json")))
+        .RootElement.GetProperty("Entities").EnumerateArray().Select(e => (e.GetProperty("Id").GetInt32(), e.GetProperty("FloorId").GetInt32(), e.GetProperty("KeyStage").GetBoolean()))
+        .Where(x => x.Item1 < 1000).ToArray();
+
+    // A player past the opening who has cleared every story stage up to lastStage (and the floors whose key stages those are).
+    // Without allTutorials the runner's tutorial and the battle tutorials after the first are still to come.
+    public static UsrSaveData Played(int lastStage, bool allTutorials = true)
+    {
+        var data = SaveDataModel.GetNewUserData();
+        data.GameStarted = true;
+        data.PlayedTutorials = Enum.GetValues<Enums.Tutorial>()
+            .Where(t => allTutorials || t == Enums.Tutorial.BattleBasic || t != Enums.Tutorial.MiniGameRunMikoti && !t.ToString().StartsWith("Battle"))
+            .Select(t => (int)t).ToList();
+        foreach (var (id, floor, _) in Story.Where(x => x.id <= lastStage))
+        {
+            data.UsrStages.UsrStageFirstCleared.Add(id);
+            data.UsrStages.UsrStageStatusList.Add(new UsrStageStatus { MstStageId = id, MstFloorId = floor, ClearedNum = 1 });
+        }
+        data.UsrFloors.UsrFloorCleared.AddRange(Story.GroupBy(x => x.floor).Where(f => f.All(x => !x.key || x.id <= lastStage)).Select(f => f.Key));
+        return data;
+    }
+
+    // Title → Start → Home with that save.
+    public static Session AtHome(UsrSaveData data)
+    {
+        var s = new Session(data);
+        s.Do("click StartButton", "wait 5");
+        Assert.StartsWith("scene: Home", s.Show());
+        return s;
+    }
 
     public void Restart() => Game.Start(Save);
 

@@ -20,9 +20,9 @@ public class SpecialStageTests
     [Theory, InlineData(false), InlineData(true)]
     public void J30_TheEndingParadesOwnUnitsRollsCreditsAndFireworksThenSavesItsClearAndGoesHome(bool fromClearScreen)
     {
-        var data = Played.Upto(fromClearScreen ? Const.STAGE_ID_BEFORE_TEMPLAST_STORY_STAGE : Const.STAGE_ID_TEMPLAST_STORY_STAGE);
+        var data = Session.Played(fromClearScreen ? Const.STAGE_ID_BEFORE_TEMPLAST_STORY_STAGE : Const.STAGE_ID_TEMPLAST_STORY_STAGE, false);
         foreach (var u in data.UsrUnitList) u.Level = 60;
-        using var s = Played.AtHome(data);
+        using var s = Session.AtHome(data);
         if (fromClearScreen)
         {
             ChooseStage(s, 4, 5);
@@ -67,8 +67,8 @@ public class SpecialStageTests
     [Fact]
     public void J31_TheDeveloperMessagePagesForwardAndBackSavesItsClearAndGoesHome()
     {
-        var data = Played.Upto(Const.STAGE_ID_ENDROLL);
-        using var s = Played.AtHome(data);
+        var data = Session.Played(Const.STAGE_ID_ENDROLL, false);
+        using var s = Session.AtHome(data);
         ChooseStage(s, 4, 7);
         var show = s.Do("wait 3", "show");
         Assert.StartsWith("scene: FromVeldarex", show);
@@ -94,7 +94,7 @@ public class SpecialStageTests
     [Fact]
     public void J2_ChoosingTheOpeningStageReplaysTheOpeningAndReturnsHome()
     {
-        using var s = Played.AtHome(Played.Upto(Const.STAGE_ID_UNLOCK_GAME));
+        using var s = Session.AtHome(Session.Played(Const.STAGE_ID_UNLOCK_GAME, false));
         ChooseStage(s, 1, 1);
         Assert.StartsWith("scene: Opening", s.Do("wait 3", "show"));
         Assert.Contains("TextList0:", s.Do("wait 5", "show"));
@@ -108,8 +108,8 @@ public class SpecialStageTests
     [Fact]
     public void ASpecialStagePaysItsFirstClearTicketsAndTrophyOnlyOnce()
     {
-        var data = Played.Upto(Const.STAGE_ID_ENDROLL);
-        using var s = Played.AtHome(data);
+        var data = Session.Played(Const.STAGE_ID_ENDROLL, false);
+        using var s = Session.AtHome(data);
         int ticket = MasterDataManager.Instance.MstStage.GetEntityFromId(Const.STAGE_ID_DEV_MESSAGE).FirstBonusTicket;
         Assert.True(ticket > 0);
         for (int visit = 1; visit <= 2; visit++)

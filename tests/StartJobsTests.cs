@@ -46,29 +46,20 @@ public class StartJobsTests
     [Fact]
     public void J3_HomeShowsTheSavedPlayerAndTheButtonsItsClearedStagesUnlock()
     {
-        var data = SaveDataModel.GetNewUserData();
-        data.GameStarted = true;
+        var data = Session.Played(20);
         data.PlayerName = "Pekora";
         data.PlayerLevel = 2;
         data.Exp = 30;
         data.Coin = 12345;
         data.ScoutTicket = 7;
         data.HaveNewTrophyBonus = true;
-        data.PlayedTutorials = Enum.GetValues<Enums.Tutorial>().Select(t => (int)t).ToList();
-        foreach (var id in new[] { Const.STAGE_ID_OPENING, 10, 20 })
-        {
-            data.UsrStages.UsrStageFirstCleared.Add(id);
-            data.UsrStages.UsrStageStatusList.Add(new UsrStageStatus { MstStageId = id, ClearedNum = 1 });
-        }
-        using var s = new Session(data);
-        s.Do("click StartButton", "wait 5");
+        using var s = Session.AtHome(data);
         var show = s.Show();
-        Assert.StartsWith("scene: Home", show);
         foreach (var text in new[] { "PlayerNameText: Pekora", "PlayerLevelText: 2", "HoloCoinText: 12,345", "ScoutTicketText: 7" })
             Assert.Contains(text, show);
         float exp = Math.Min(1f, 30f / MasterDataManager.Instance.MstExp.GetEntityFromLevel(2).Exp);
         Assert.Equal(exp, HomeSceneManager.Instance.ExpBar.Value, 3);
-        var buttons = show.Split('\n').First(l => l.StartsWith("buttons:")).Substring(9).Split(", ");
+        var buttons = Session.Listed(show, "buttons");
         foreach (var shown in new[] { "ParadeButton", "PartyEditButton", "UnitListButton", "MailBoxButton", "TrophyButton" }) Assert.Contains(shown, buttons);
         foreach (var hidden in new[] { "ScoutButton", "GameButton", "PromButton" }) Assert.DoesNotContain(hidden, buttons);
         Assert.Contains("NewTrophyIcon", show);

@@ -13,14 +13,7 @@ static class Player
 {
     public static UsrSaveData Save(Action<UsrSaveData> change = null)
     {
-        var data = SaveDataModel.GetNewUserData();
-        data.GameStarted = true;
-        data.PlayedTutorials = Enum.GetValues<Enums.Tutorial>().Select(t => (int)t).ToList();
-        foreach (var id in new[] { Const.STAGE_ID_OPENING, 10, 20, 30 })
-        {
-            data.UsrStages.UsrStageFirstCleared.Add(id);
-            data.UsrStages.UsrStageStatusList.Add(new UsrStageStatus { MstStageId = id, ClearedNum = 1 });
-        }
+        var data = Session.Played(30);
         data.UsrUnitList.Add(new UsrUnit { UsrUnitId = 4, MstUnitId = 1010, Level = 9, MstAbilityIdList = new List<int>() });
         data.UsrSupportCards.Add(new UsrSupportCard { MstSupportCardId = 7001 });
         data.Coin = 20000;
@@ -28,17 +21,6 @@ static class Player
         change?.Invoke(data);
         return data;
     }
-
-    public static Session Home(UsrSaveData data)
-    {
-        var s = new Session(data);
-        s.Do("click StartButton", "wait 5");
-        return s;
-    }
-
-    // The texts of that name on the screen, in order.
-    public static string[] Texts(this Session s, string name) =>
-        s.Show().Split('\n').Where(l => l.StartsWith("  " + name + ": ")).Select(l => l.Substring(name.Length + 4)).ToArray();
 
     public static string Text(this Session s, string name) => Assert.Single(s.Texts(name));
 
@@ -59,7 +41,7 @@ public class UnitsTests
     [Fact]
     public void J12_PartyEditAddsReordersReplacesAndRemovesUnitsAndCardsAndSwitchesParties()
     {
-        using var s = Player.Home(Player.Save(d => d.UsrUnitList.Add(new UsrUnit { UsrUnitId = 5, MstUnitId = 1011, Level = 1, MstAbilityIdList = new List<int>() })));
+        using var s = Session.AtHome(Player.Save(d => d.UsrUnitList.Add(new UsrUnit { UsrUnitId = 5, MstUnitId = 1011, Level = 1, MstAbilityIdList = new List<int>() })));
         s.Do("click PartyEditButton", "wait 2");
         Assert.Contains("layers: ULPartyUnitEdit", s.Show());
         Assert.Equal(Player.PartyScore(s.Saved()).ToString(), s.Text("PartScoreText"));
@@ -98,7 +80,7 @@ public class UnitsTests
     [Fact]
     public void J13_PartySummaryShowsTheCurrentPartyScoreCardsAndTrophyBonus()
     {
-        using var s = Player.Home(Player.Save(d => d.PlayerName = "Pekora"));
+        using var s = Session.AtHome(Player.Save(d => d.PlayerName = "Pekora"));
         s.Do("click PartyEditButton", "wait 2", "click PartySummaryBtn", "wait 1");
         Assert.Contains("layers: ULPartyUnitEdit > ULPartySummary", s.Show());
         var save = s.Saved();
@@ -115,9 +97,9 @@ public class UnitsTests
     [Fact]
     public void J14_UnitListPreviewsOwnedUnitsAndCardsAndOpensLevelUp()
     {
-        using var s = Player.Home(Player.Save(d => { d.UsrUnitList[3].LimitBreak = 2; d.UsrUnitList[3].MstAbilityIdList.Add(1); }));
+        using var s = Session.AtHome(Player.Save(d => { d.UsrUnitList[3].LimitBreak = 2; d.UsrUnitList[3].MstAbilityIdList.Add(1); }));
         s.Do("click UnitListButton", "wait 2");
-        Assert.Equal(4, s.Show().Split(", ").Count(b => b.StartsWith("SelectUnitButton")));
+        Assert.Equal(4, Session.Listed(s.Show(), "buttons").Count(b => b.StartsWith("SelectUnitButton")));
         Assert.DoesNotContain("UnitLevelUpBtn", s.Show());
         s.Do("click SelectUnitButton 4", "wait 1");
         var unit = s.Saved().UsrUnitList[3];
@@ -140,7 +122,7 @@ public class UnitsTests
     [Fact]
     public void J15_LevelUpPaysCoinsAndAtAnAbilityLevelPutsTheDrawnAbilityInAnOpenSlot()
     {
-        using var s = Player.Home(Player.Save(d => d.Coin = 600));
+        using var s = Session.AtHome(Player.Save(d => d.Coin = 600));
         s.Do("click UnitListButton", "wait 2", "click SelectUnitButton 4", "wait 1", "click UnitLevelUpBtn", "wait 1");
         Assert.Equal("500", s.Texts("HoloCoinText").Last());
         s.Do("click LevelupButtonBtn", "wait 1");
@@ -161,7 +143,7 @@ public class UnitsTests
     [Fact]
     public void J16_LevelResetRefundsEveryLevelsCoinsClearsAbilitiesAndSpendsThePoint()
     {
-        using var s = Player.Home(Player.Save(d => { d.LevResetPt = 1; d.UsrUnitList[3].MstAbilityIdList.Add(1); }));
+        using var s = Session.AtHome(Player.Save(d => { d.LevResetPt = 1; d.UsrUnitList[3].MstAbilityIdList.Add(1); }));
         s.Do("click UnitListButton", "wait 2", "click SelectUnitButton 1", "wait 1", "click UnitLevelUpBtn", "wait 1");
         Assert.Equal("LevelResetButton is not interactable", s.Do("click LevelResetButton"));  // level 1: nothing to reset
         s.Do("click CloseButton", "wait 1", "click SelectUnitButton 4", "wait 1", "click UnitLevelUpBtn", "wait 1", "click LevelResetButton", "wait 1");
@@ -221,7 +203,7 @@ public class UnitsTests
     [Fact]
     public void GainedAbilityGoesToAnOpenSlotAndSameTypeReplacesItsOwnSlot()
     {
-        using var s = Player.Home(Player.Save(d => { d.UsrUnitList[3].Level = 20; d.UsrUnitList[3].MstAbilityIdList.Add(1); }));
+        using var s = Session.AtHome(Player.Save(d => { d.UsrUnitList[3].Level = 20; d.UsrUnitList[3].MstAbilityIdList.Add(1); }));
         var talentList = Serialized.Get<GameObject>(HomeSceneManager.Instance, "ULTalentListPrefab").GetComponent<ULTalentList>();
         var levelUp = Serialized.Get<GameObject>(talentList, "ULUnitLevelUpPrefab").GetComponent<ULUnitLevelUp>();
         var gain = Serialized.Get<GameObject>(levelUp, "ULGainAbilityPrefab");
@@ -254,7 +236,6 @@ public class UnitsTests
         using var s = new Session();
         var table = MasterDataManager.Instance.MstUnitLevel;
         Assert.Equal(0, table.GetTotalCoinCost(1));
-        Assert.Equal(table.GetEntityFromId(1).CoinCost, table.GetTotalCoinCost(2));
         for (int level = 2; level <= Const.UNIT_LEVEL_MAX; level++)
             Assert.Equal(table.GetTotalCoinCost(level - 1) + table.GetEntityFromId(level - 1).CoinCost, table.GetTotalCoinCost(level));
         Assert.All(Enumerable.Range(1, Const.UNIT_LEVEL_MAX - 1), level => Assert.True(table.GetEntityFromId(level).CoinCost > 0));

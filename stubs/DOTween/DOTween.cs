@@ -342,11 +342,10 @@ namespace DG.Tweening.Core
 
     public class TweenerCore<T1, T2, TPlugOptions> : Tweener where TPlugOptions : struct
     {
-        public T1 startValue;
-        public T2 endValue;
-        public TPlugOptions plugOptions;
-        public DOGetter<T1> getter;
-        public DOSetter<T1> setter;
+        readonly DOGetter<T1> getter;
+        readonly DOSetter<T1> setter;
+        readonly T2 endValue;
+        T1 startValue;
         internal UnityEngine.Object target;
         readonly Func<T1, T2, float, T1> evaluate;
         readonly Func<T1, T2, T2> addRelative;

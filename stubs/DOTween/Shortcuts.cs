@@ -94,9 +94,9 @@ namespace DG.Tweening
         public static TweenerCore<Vector3, Vector3, VectorOptions> DOScale(this TMP_Text target, float endValue, float duration) =>
             ShortcutTweens.Vector(target, () => target.transform.localScale, v => target.transform.localScale = v, new Vector3(endValue, endValue, endValue), duration);
 
-        public static TweenerCore<string, string, StringOptions> DOText(this TMP_Text target, string endValue, float duration, bool richTextEnabled = true) =>
+        public static TweenerCore<string, string, StringOptions> DOText(this TMP_Text target, string endValue, float duration) =>
             new TweenerCore<string, string, StringOptions>(() => target.text, v => target.text = v, endValue ?? "", duration, target,
-                (a, b, t) => ShortcutTweens.Reveal(a, b, t, richTextEnabled), (a, b) => (a ?? "") + b);
+                ShortcutTweens.Reveal, (a, b) => (a ?? "") + b);
     }
 
     static class ShortcutTweens
@@ -163,12 +163,13 @@ namespace DG.Tweening
             return 4f * u * (1f - u);
         }
 
-        public static string Reveal(string from, string to, float t, bool richText)
+        // Rich-text tags are revealed whole.
+        public static string Reveal(string from, string to, float t)
         {
             from = from ?? "";
             if (t >= 1f) return to;
             int n = Mathf.Clamp(Mathf.RoundToInt(to.Length * t), 0, to.Length);
-            if (richText && n > 0)
+            if (n > 0)
             {
                 int open = to.LastIndexOf('<', n - 1);
                 int close = open < 0 ? -1 : to.IndexOf('>', open);

@@ -11,5 +11,5 @@ public class ProgressBarPro : MonoBehaviour
         set => m_value = Mathf.Clamp01(value);
     }
 
-    public void SetValue(float value, bool skipAnimation = false) => Value = value;
+    public void SetValue(float value) => Value = value;
 }

@@ -12,8 +12,7 @@ namespace Sirenix.OdinInspector
     public class TableColumnWidthAttribute : Attribute
     {
         public int Width;
-        public bool Resizable;
-        public TableColumnWidthAttribute(int width, bool resizable = true) { Width = width; Resizable = resizable; }
+        public TableColumnWidthAttribute(int width) { Width = width; }
     }
 }
 

@@ -1,4 +1,4 @@
-// Stand-in for spine-csharp (Esoteric Software): AnimationState, TrackEntry, Event, EventData, Skeleton, SkeletonData, Animation.
+// Stand-in for spine-csharp (Esoteric Software): AnimationState, TrackEntry, Event, EventData, Skeleton, Animation.
 using System;
 using System.Collections.Generic;
 
@@ -19,7 +19,7 @@ namespace Spine
         }
 
         public string Name { get; }
-        public float Duration { get; set; }
+        public float Duration { get; }
         public override string ToString() => Name;
     }
 
@@ -27,54 +27,16 @@ namespace Spine
     {
         public EventData(string name) { Name = name ?? throw new ArgumentNullException(nameof(name)); }
         public string Name { get; }
-        public int Int { get; set; }
-        public float Float { get; set; }
-        public string String { get; set; }
         internal float Time { get; set; }
         public override string ToString() => Name;
     }
 
     public class Event
     {
-        public Event(float time, EventData data)
-        {
-            Data = data ?? throw new ArgumentNullException(nameof(data));
-            Time = time;
-            Int = data.Int;
-            Float = data.Float;
-            String = data.String;
-        }
+        internal Event(EventData data) { Data = data; }
 
         public EventData Data { get; }
-        public float Time { get; }
-        public int Int { get; set; }
-        public float Float { get; set; }
-        public string String { get; set; }
         public override string ToString() => Data.Name;
-    }
-
-    public class SkeletonData
-    {
-        readonly Unity.SkeletonDataAsset asset;
-
-        internal SkeletonData(Unity.SkeletonDataAsset asset) { this.asset = asset; }
-
-        public string Name => asset.name;
-
-        public Animation FindAnimation(string animationName)
-        {
-            if (animationName == null) throw new ArgumentNullException(nameof(animationName));
-            foreach (var a in asset.animations)
-            {
-                if (a == null || a.name != animationName) continue;
-                var events = new List<EventData>();
-                if (a.events != null)
-                    foreach (var e in a.events)
-                        events.Add(new EventData(e.name) { Time = e.time, Int = e.intValue, Float = e.floatValue, String = e.stringValue });
-                return new Animation(a.name, a.duration, events);
-            }
-            return null;
-        }
     }
 
     public class Skin
@@ -100,23 +62,19 @@ namespace Spine
         internal float trackEnd = float.MaxValue;
         internal bool applied;
 
-        internal TrackEntry(int trackIndex, Animation animation, bool loop)
+        internal TrackEntry(Animation animation, bool loop)
         {
-            TrackIndex = trackIndex;
             Animation = animation;
             Loop = loop;
         }
 
         public Animation Animation { get; }
-        public int TrackIndex { get; }
-        public bool Loop { get; set; }
-        public float TimeScale { get; set; } = 1f;
-        public float Delay { get; set; }
-        public float TrackTime { get; set; }
+        public bool Loop { get; }
+        internal float Delay { get; set; }
+        internal float TrackTime { get; set; }
         public float MixDuration { get; set; }
-        public bool IsComplete => TrackTime >= Animation.Duration;
 
-        public event AnimationState.TrackEntryDelegate Start, End, Complete;
+        public event AnimationState.TrackEntryDelegate Complete;
         public event AnimationState.TrackEntryEventDelegate Event;
 
         internal float TrackComplete
@@ -133,8 +91,6 @@ namespace Spine
             }
         }
 
-        internal void OnStart() => Start?.Invoke(this);
-        internal void OnEnd() => End?.Invoke(this);
         internal void OnComplete() => Complete?.Invoke(this);
         internal void OnEvent(Event e) => Event?.Invoke(this, e);
 
@@ -148,12 +104,12 @@ namespace Spine
 
         public const float DefaultDuration = 1f;
 
-        readonly Func<SkeletonData> data;
+        readonly Func<Unity.SkeletonDataAsset> asset;
         readonly List<TrackEntry> tracks = new List<TrackEntry>();
         readonly Queue<Action> queue = new Queue<Action>();
         bool draining;
 
-        internal AnimationState(Func<SkeletonData> data) { this.data = data; }
+        internal AnimationState(Func<Unity.SkeletonDataAsset> asset) { this.asset = asset; }
 
         public float TimeScale { get; set; } = 1f;
 
@@ -164,16 +120,14 @@ namespace Spine
 
         TrackEntry SetAnimation(int trackIndex, Animation animation, bool loop)
         {
-            var entry = new TrackEntry(trackIndex, animation, loop);
-            EndCurrent(trackIndex);
+            var entry = new TrackEntry(animation, loop);
             SetCurrent(trackIndex, entry);
-            Drain();
             return entry;
         }
 
         public TrackEntry AddAnimation(int trackIndex, string animationName, bool loop, float delay)
         {
-            var entry = new TrackEntry(trackIndex, Find(animationName), loop);
+            var entry = new TrackEntry(Find(animationName), loop);
             var last = GetCurrent(trackIndex);
             while (last?.next != null) last = last.next;
             if (last == null)
@@ -186,7 +140,6 @@ namespace Spine
                 last.next = entry;
                 entry.Delay = delay <= 0f ? Math.Max(delay + last.TrackComplete, 0f) : delay;
             }
-            Drain();
             return entry;
         }
 
@@ -200,15 +153,10 @@ namespace Spine
 
         public void ClearTrack(int trackIndex)
         {
-            EndCurrent(trackIndex);
-            Drain();
+            if (GetCurrent(trackIndex) != null) tracks[trackIndex] = null;
         }
 
-        public void ClearTracks()
-        {
-            for (int i = 0; i < tracks.Count; i++) EndCurrent(i);
-            Drain();
-        }
+        public void ClearTracks() => tracks.Clear();
 
         public void Update(float delta)
         {
@@ -217,7 +165,7 @@ namespace Spine
             {
                 var entry = tracks[i];
                 if (entry == null) continue;
-                float d = delta * entry.TimeScale;
+                float d = delta;
                 if (entry.Delay > 0f)
                 {
                     entry.Delay -= d;
@@ -230,21 +178,14 @@ namespace Spine
                     var next = entry.next;
                     float used = Math.Max(0f, next.Delay - entry.TrackTime);
                     Advance(entry, used);
-                    d = (d - used) / entry.TimeScale * next.TimeScale;
+                    d -= used;
                     entry.next = null;
                     next.Delay = 0f;
-                    var ended = entry;
-                    queue.Enqueue(ended.OnEnd);
                     tracks[i] = next;
-                    queue.Enqueue(next.OnStart);
                     entry = next;
                 }
                 Advance(entry, d);
-                if (entry.next == null && entry.TrackTime >= entry.trackEnd)
-                {
-                    tracks[i] = null;
-                    queue.Enqueue(entry.OnEnd);
-                }
+                if (entry.next == null && entry.TrackTime >= entry.trackEnd) tracks[i] = null;
             }
             Drain();
         }
@@ -252,23 +193,14 @@ namespace Spine
         Animation Find(string animationName)
         {
             if (animationName == null) throw new ArgumentNullException(nameof(animationName));
-            return data?.Invoke()?.FindAnimation(animationName) ?? new Animation(animationName, DefaultDuration);
+            var a = asset();
+            return (a != null ? a.FindAnimation(animationName) : null) ?? new Animation(animationName, DefaultDuration);
         }
 
         void SetCurrent(int trackIndex, TrackEntry entry)
         {
             while (tracks.Count <= trackIndex) tracks.Add(null);
             tracks[trackIndex] = entry;
-            queue.Enqueue(entry.OnStart);
-        }
-
-        void EndCurrent(int trackIndex)
-        {
-            var current = GetCurrent(trackIndex);
-            if (current == null) return;
-            current.next = null;
-            tracks[trackIndex] = null;
-            queue.Enqueue(current.OnEnd);
         }
 
         void Advance(TrackEntry entry, float d)
@@ -282,14 +214,14 @@ namespace Spine
             float duration = animation.Duration;
             if (duration <= 0f)
             {
-                if (low < 0f) foreach (var e in animation.events) Fire(entry, e, e.Time);
+                if (low < 0f) foreach (var e in animation.events) Fire(entry, e);
                 if (low < 0f || entry.Loop) queue.Enqueue(entry.OnComplete);
                 return;
             }
             if (!entry.Loop)
             {
                 foreach (var e in animation.events)
-                    if (e.Time > low && e.Time <= to && e.Time <= duration) Fire(entry, e, e.Time);
+                    if (e.Time > low && e.Time <= to && e.Time <= duration) Fire(entry, e);
                 if (low < duration && to >= duration) queue.Enqueue(entry.OnComplete);
                 return;
             }
@@ -299,14 +231,14 @@ namespace Spine
             {
                 float start = cycle * duration;
                 foreach (var e in animation.events)
-                    if (start + e.Time > low && start + e.Time <= to) Fire(entry, e, e.Time);
+                    if (start + e.Time > low && start + e.Time <= to) Fire(entry, e);
                 if (start + duration > low && start + duration <= to) queue.Enqueue(entry.OnComplete);
             }
         }
 
-        void Fire(TrackEntry entry, EventData data, float time)
+        void Fire(TrackEntry entry, EventData data)
         {
-            var e = new Event(time, data);
+            var e = new Event(data);
             queue.Enqueue(() => entry.OnEvent(e));
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for spine-unity (Esoteric Software): SkeletonDataAsset, SkeletonRenderer, SkeletonAnimation, SkeletonGraphic.
+// Stand-in for spine-unity (Esoteric Software): SkeletonDataAsset, SkeletonAnimation, SkeletonGraphic.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -23,13 +23,9 @@ namespace Spine.Unity
         {
             public string name;
             public float time;
-            public int intValue;
-            public float floatValue;
-            public string stringValue;
         }
 
         public List<AnimationInfo> animations = new List<AnimationInfo>();
-        [NonSerialized] SkeletonData skeletonData;
 
         public SkeletonDataAsset Define(string animationName, float duration, params (string name, float time)[] events)
         {
@@ -40,122 +36,80 @@ namespace Spine.Unity
             return this;
         }
 
-        public SkeletonData GetSkeletonData(bool quiet) => skeletonData ?? (skeletonData = new SkeletonData(this));
-    }
-
-    static class SkeletonSource
-    {
-        public static Func<SkeletonData> Of(Func<SkeletonDataAsset> asset) => () =>
+        internal Animation FindAnimation(string animationName)
         {
-            var a = asset();
-            return a != null ? a.GetSkeletonData(true) : null;
-        };
+            foreach (var a in animations)
+            {
+                if (a == null || a.name != animationName) continue;
+                var events = new List<EventData>();
+                if (a.events != null)
+                    foreach (var e in a.events) events.Add(new EventData(e.name) { Time = e.time });
+                return new Animation(a.name, a.duration, events);
+            }
+            return null;
+        }
     }
 
-    public class SkeletonRenderer : MonoBehaviour
+    public class SkeletonAnimation : MonoBehaviour
     {
         public SkeletonDataAsset skeletonDataAsset;
-        public string initialSkinName;
-        [NonSerialized] public Skeleton skeleton;
-
-        public Skeleton Skeleton
-        {
-            get { Initialize(false); return skeleton; }
-        }
-
-        public virtual void Initialize(bool overwrite)
-        {
-            if (skeleton != null && !overwrite) return;
-            skeleton = new Skeleton();
-            if (!string.IsNullOrEmpty(initialSkinName)) skeleton.SetSkin(initialSkinName);
-        }
-
-        public virtual void Awake() => Initialize(false);
-
-        // Drawing the skeleton is left out; nothing is rendered.
-        public virtual void LateUpdate() { }
-    }
-
-    public class SkeletonAnimation : SkeletonRenderer
-    {
-        [NonSerialized] public AnimationState state;
         public float timeScale = 1f;
-        public bool loop;
-        [SerializeField] protected string _animationName;
+        [NonSerialized] public Skeleton skeleton;
+        [NonSerialized] public AnimationState state;
 
         public AnimationState AnimationState
         {
-            get { Initialize(false); return state; }
+            get { Initialize(); return state; }
         }
 
-        public string AnimationName
+        void Initialize()
         {
-            get
-            {
-                var current = state?.GetCurrent(0);
-                return current != null ? current.Animation.Name : _animationName;
-            }
-            set
-            {
-                _animationName = value;
-                if (state == null) return;
-                if (string.IsNullOrEmpty(value)) state.ClearTrack(0);
-                else state.SetAnimation(0, value, loop);
-            }
+            if (state != null) return;
+            skeleton = new Skeleton();
+            state = new AnimationState(() => skeletonDataAsset);
         }
 
-        public override void Initialize(bool overwrite)
-        {
-            if (state != null && skeleton != null && !overwrite) return;
-            base.Initialize(overwrite);
-            state = new AnimationState(SkeletonSource.Of(() => skeletonDataAsset));
-            if (!string.IsNullOrEmpty(_animationName)) state.SetAnimation(0, _animationName, loop);
-        }
+        void Awake() => Initialize();
 
         void Update() => Update(Time.deltaTime);
 
-        public virtual void Update(float deltaTime)
+        public void Update(float deltaTime)
         {
-            Initialize(false);
+            Initialize();
             state.Update(deltaTime * timeScale);
         }
+
+        // Drawing the skeleton is left out; nothing is rendered.
+        public void LateUpdate() { }
     }
 
     public class SkeletonGraphic : MaskableGraphic
     {
         public SkeletonDataAsset skeletonDataAsset;
-        public string initialSkinName;
-        public string startingAnimation;
-        public bool startingLoop;
-        public float timeScale = 1f;
         [NonSerialized] Skeleton skeleton;
         [NonSerialized] AnimationState state;
 
         public Skeleton Skeleton
         {
-            get { Initialize(false); return skeleton; }
+            get { Initialize(); return skeleton; }
         }
 
         public AnimationState AnimationState
         {
-            get { Initialize(false); return state; }
+            get { Initialize(); return state; }
         }
 
-        public void Initialize(bool overwrite)
+        void Initialize()
         {
-            if (state != null && !overwrite) return;
+            if (state != null) return;
             skeleton = new Skeleton();
-            if (!string.IsNullOrEmpty(initialSkinName)) skeleton.SetSkin(initialSkinName);
-            state = new AnimationState(SkeletonSource.Of(() => skeletonDataAsset));
-            if (!string.IsNullOrEmpty(startingAnimation)) state.SetAnimation(0, startingAnimation, startingLoop);
+            state = new AnimationState(() => skeletonDataAsset);
         }
 
-        void Update() => Update(Time.deltaTime);
-
-        public virtual void Update(float deltaTime)
+        void Update()
         {
-            Initialize(false);
-            state.Update(deltaTime * timeScale);
+            Initialize();
+            state.Update(Time.deltaTime);
         }
     }
 }

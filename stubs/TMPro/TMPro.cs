@@ -33,93 +33,55 @@ namespace TMPro
 
     public class TMP_InputField : Selectable
     {
-        [System.Serializable] public class SubmitEvent : UnityEvent<string> { }
         [System.Serializable] public class OnChangeEvent : UnityEvent<string> { }
 
         string m_Text = "";
-        SubmitEvent m_OnEndEdit = new SubmitEvent();
         OnChangeEvent m_OnValueChanged = new OnChangeEvent();
 
-        public TMP_Text textComponent { get; set; }
-        public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
         public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-        public bool isFocused { get; private set; }
-
-        public string text { get => m_Text; set => SetText(value, true); }
-        public void SetTextWithoutNotify(string input) => SetText(input, false);
-
-        void SetText(string value, bool sendCallback)
+        public string text
         {
-            value = value ?? "";
-            if (m_Text == value) return;
-            m_Text = value;
-            if (textComponent != null) textComponent.text = m_Text;
-            if (sendCallback) m_OnValueChanged.Invoke(m_Text);
+            get => m_Text;
+            set
+            {
+                value = value ?? "";
+                if (m_Text == value) return;
+                m_Text = value;
+                m_OnValueChanged.Invoke(m_Text);
+            }
         }
 
-        public void ActivateInputField()
-        {
-            if (!IsActive() || !IsInteractable()) return;
-            isFocused = true;
-        }
-
-        public void DeactivateInputField()
-        {
-            if (!isFocused) return;
-            isFocused = false;
-            m_OnEndEdit.Invoke(m_Text);
-        }
+        // Focus only routes keyboard typing to the field; the text is set directly.
+        public void ActivateInputField() { }
+        public void DeactivateInputField() { }
     }
 
     public class TMP_Dropdown : Selectable
     {
         [System.Serializable] public class DropdownEvent : UnityEvent<int> { }
 
-        [System.Serializable]
-        public class OptionData
-        {
-            public string text;
-            public Sprite image;
-            public OptionData() { }
-            public OptionData(string text) { this.text = text; }
-            public OptionData(string text, Sprite image) { this.text = text; this.image = image; }
-        }
+        [System.Serializable] public class OptionData { public string text; }
 
         List<OptionData> m_Options = new List<OptionData>();
         int m_Value;
         DropdownEvent m_OnValueChanged = new DropdownEvent();
 
-        public TMP_Text captionText { get; set; }
-        public List<OptionData> options { get => m_Options; set { m_Options = value; RefreshShownValue(); } }
+        public List<OptionData> options { get => m_Options; set => m_Options = value; }
         public DropdownEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-        public int value { get => m_Value; set => Set(value, true); }
-        public void SetValueWithoutNotify(int input) => Set(input, false);
-
-        void Set(int input, bool sendCallback)
+        public int value
         {
-            if (input == m_Value || m_Options.Count == 0) return;
-            m_Value = Mathf.Clamp(input, 0, m_Options.Count - 1);
-            RefreshShownValue();
-            if (sendCallback) m_OnValueChanged.Invoke(m_Value);
-        }
-
-        public void RefreshShownValue()
-        {
-            if (captionText == null) return;
-            captionText.text = m_Value >= 0 && m_Value < m_Options.Count ? m_Options[m_Value].text ?? "" : "";
+            get => m_Value;
+            set
+            {
+                if (value == m_Value || m_Options.Count == 0) return;
+                m_Value = Mathf.Clamp(value, 0, m_Options.Count - 1);
+                m_OnValueChanged.Invoke(m_Value);
+            }
         }
 
         public void AddOptions(List<string> options)
         {
-            foreach (var o in options) m_Options.Add(new OptionData(o));
-            RefreshShownValue();
-        }
-
-        public void ClearOptions()
-        {
-            m_Options.Clear();
-            m_Value = 0;
-            RefreshShownValue();
+            foreach (var o in options) m_Options.Add(new OptionData { text = o });
         }
     }
 }

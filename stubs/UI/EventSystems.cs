@@ -12,34 +12,15 @@ namespace UnityEngine.EventSystems
     {
         static readonly List<EventSystem> systems = new List<EventSystem>();
 
-        public static EventSystem current
-        {
-            get => systems.Count > 0 ? systems[0] : null;
-            set
-            {
-                int i = systems.IndexOf(value);
-                if (i < 0) return;
-                systems.RemoveAt(i);
-                systems.Insert(0, value);
-            }
-        }
+        public static EventSystem current => systems.Count > 0 ? systems[0] : null;
 
         protected virtual void OnEnable() { if (!systems.Contains(this)) systems.Add(this); }
         protected virtual void OnDisable() => systems.Remove(this);
     }
 
-    public abstract class AbstractEventData
+    public class BaseEventData
     {
-        protected bool m_Used;
-        public virtual bool used => m_Used;
-        public virtual void Use() => m_Used = true;
-        public virtual void Reset() => m_Used = false;
-    }
-
-    public class BaseEventData : AbstractEventData
-    {
-        protected readonly EventSystem m_EventSystem;
-        public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
+        public BaseEventData(EventSystem eventSystem) { }
     }
 
     public class PointerEventData : BaseEventData
@@ -48,17 +29,12 @@ namespace UnityEngine.EventSystems
 
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
-        public Vector2 position { get; set; }
         public InputButton button { get; set; }
     }
-
-    public enum MoveDirection { Left = 0, Up = 1, Right = 2, Down = 3, None = 4 }
 
     public class AxisEventData : BaseEventData
     {
         public AxisEventData(EventSystem eventSystem) : base(eventSystem) { }
-        public Vector2 moveVector { get; set; }
-        public MoveDirection moveDir { get; set; }
     }
 
     public interface IEventSystemHandler { }

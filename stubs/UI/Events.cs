@@ -12,17 +12,12 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
     public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
 
-    public enum UnityEventCallState { Off = 0, EditorAndRuntime = 1, RuntimeOnly = 2 }
-
-    // A call wired in the scene/prefab data: a method on a target object, with the event's arguments or one fixed argument.
+    // A call wired in the scene/prefab data: a method on a target object, taking the event's arguments or none.
     [Serializable]
     internal sealed class PersistentCall
     {
         public Object target;
         public string methodName;
-        public bool hasArgument;
-        public object argument;
-        public UnityEventCallState callState = UnityEventCallState.RuntimeOnly;
     }
 
     [Serializable]
@@ -38,14 +33,6 @@ namespace UnityEngine.Events
 
         public void RemoveAllListeners() => calls.Clear();
 
-        public int GetPersistentEventCount() => persistentCalls.Count;
-        public Object GetPersistentTarget(int index) => index >= 0 && index < persistentCalls.Count ? persistentCalls[index].target : null;
-        public string GetPersistentMethodName(int index) => index >= 0 && index < persistentCalls.Count ? persistentCalls[index].methodName : null;
-        public void SetPersistentListenerState(int index, UnityEventCallState state)
-        {
-            if (index >= 0 && index < persistentCalls.Count) persistentCalls[index].callState = state;
-        }
-
         // Persistent calls run first, then runtime listeners; changes made during an invocation apply to the next one.
         // Listeners whose target Unity object has been destroyed are skipped.
         internal Delegate[] BeginInvoke(object[] args)
@@ -54,7 +41,7 @@ namespace UnityEngine.Events
             if (persistentCalls.Count == 0) return runtime;
             foreach (var p in persistentCalls.ToArray())
             {
-                if (p.callState == UnityEventCallState.Off || p.target == null) continue;
+                if (p.target == null) continue;
                 var method = FindMethod(p);
                 if (method == null)
                 {
@@ -63,7 +50,7 @@ namespace UnityEngine.Events
                 }
                 try
                 {
-                    method.Invoke(p.target, p.hasArgument ? new[] { p.argument } : method.GetParameters().Length == 0 ? null : args);
+                    method.Invoke(p.target, method.GetParameters().Length == 0 ? null : args);
                 }
                 catch (TargetInvocationException e) when (e.InnerException != null)
                 {
@@ -77,12 +64,12 @@ namespace UnityEngine.Events
 
         MethodInfo FindMethod(PersistentCall p)
         {
-            var types = p.hasArgument ? new[] { p.argument?.GetType() ?? typeof(Object) } : ArgumentTypes;
+            var types = ArgumentTypes;
             return GetValidMethodInfo(p.target.GetType(), p.methodName, types)
-                ?? (!p.hasArgument && types.Length > 0 ? GetValidMethodInfo(p.target.GetType(), p.methodName, Type.EmptyTypes) : null);
+                ?? (types.Length > 0 ? GetValidMethodInfo(p.target.GetType(), p.methodName, Type.EmptyTypes) : null);
         }
 
-        public static MethodInfo GetValidMethodInfo(Type objectType, string functionName, Type[] argumentTypes)
+        static MethodInfo GetValidMethodInfo(Type objectType, string functionName, Type[] argumentTypes)
         {
             for (var t = objectType; t != null && t != typeof(object); t = t.BaseType)
             {
@@ -171,8 +158,5 @@ namespace UnityEngine.StandIn
     {
         public static void Add(UnityEventBase unityEvent, Object target, string methodName)
             => unityEvent.persistentCalls.Add(new PersistentCall { target = target, methodName = methodName });
-
-        public static void Add(UnityEventBase unityEvent, Object target, string methodName, object argument)
-            => unityEvent.persistentCalls.Add(new PersistentCall { target = target, methodName = methodName, hasArgument = true, argument = argument });
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI (uGUI) and Canvas / CanvasGroup (UIModule): Graphic, Image, Text, Selectable, Button, Toggle, Slider, Scrollbar, ScrollRect, InputField, Dropdown.
+// Stand-in for UnityEngine.UI (uGUI) and Canvas (UIModule): Graphic, Image, Text, Selectable, Button, Toggle, Slider, Scrollbar, ScrollRect, InputField, Dropdown.
 using System.Collections.Generic;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -9,15 +9,6 @@ namespace UnityEngine
     public sealed class Canvas : Behaviour
     {
         public int sortingOrder { get; set; }
-    }
-
-    public sealed class CanvasGroup : Behaviour
-    {
-        float m_Alpha = 1f;
-        public float alpha { get => m_Alpha; set => m_Alpha = Mathf.Clamp01(value); }
-        public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
-        public bool ignoreParentGroups { get; set; }
     }
 }
 
@@ -34,7 +25,6 @@ namespace UnityEngine.UI
             get => m_Color;
             set { if (m_Color == value) return; m_Color = value; SetVerticesDirty(); }
         }
-        public virtual bool raycastTarget { get; set; } = true;
         public RectTransform rectTransform => transform as RectTransform;
 
         public virtual void SetAllDirty() { SetLayoutDirty(); SetVerticesDirty(); SetMaterialDirty(); }
@@ -110,47 +100,24 @@ namespace UnityEngine.UI
         }
         public Image image { get => targetGraphic as Image; set => targetGraphic = value; }
 
-        public virtual bool IsInteractable() => m_Interactable && GroupsAllowInteraction();
-
-        bool GroupsAllowInteraction()
-        {
-            for (var t = transform; t != null; t = t.parent)
-            {
-                bool stop = false;
-                foreach (var g in t.GetComponents<CanvasGroup>())
-                {
-                    if (g.enabled && !g.interactable) return false;
-                    if (g.ignoreParentGroups) stop = true;
-                }
-                if (stop) break;
-            }
-            return true;
-        }
+        public virtual bool IsInteractable() => m_Interactable;
     }
 
-    public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Button : Selectable, IPointerClickHandler
     {
         [System.Serializable] public class ButtonClickedEvent : UnityEvent { }
 
         ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
         public ButtonClickedEvent onClick { get => m_OnClick; set => m_OnClick = value; }
 
-        void Press()
-        {
-            if (!IsActive() || !IsInteractable()) return;
-            m_OnClick.Invoke();
-        }
-
         public virtual void OnPointerClick(PointerEventData eventData)
         {
-            if (eventData.button != PointerEventData.InputButton.Left) return;
-            Press();
+            if (eventData.button != PointerEventData.InputButton.Left || !IsActive() || !IsInteractable()) return;
+            m_OnClick.Invoke();
         }
-
-        public virtual void OnSubmit(BaseEventData eventData) => Press();
     }
 
-    public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Toggle : Selectable, IPointerClickHandler
     {
         [System.Serializable] public class ToggleEvent : UnityEvent<bool> { }
 
@@ -167,19 +134,11 @@ namespace UnityEngine.UI
             if (sendCallback) onValueChanged.Invoke(m_IsOn);
         }
 
-        void InternalToggle()
-        {
-            if (!IsActive() || !IsInteractable()) return;
-            isOn = !isOn;
-        }
-
         public virtual void OnPointerClick(PointerEventData eventData)
         {
-            if (eventData.button != PointerEventData.InputButton.Left) return;
-            InternalToggle();
+            if (eventData.button != PointerEventData.InputButton.Left || !IsActive() || !IsInteractable()) return;
+            isOn = !isOn;
         }
-
-        public virtual void OnSubmit(BaseEventData eventData) => InternalToggle();
     }
 
     public class Slider : Selectable
@@ -187,33 +146,19 @@ namespace UnityEngine.UI
         [System.Serializable] public class SliderEvent : UnityEvent<float> { }
 
         float m_MinValue, m_MaxValue = 1f, m_Value;
-        bool m_WholeNumbers;
         SliderEvent m_OnValueChanged = new SliderEvent();
 
         public SliderEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-        public float minValue { get => m_MinValue; set { if (m_MinValue == value) return; m_MinValue = value; Set(m_Value, true); } }
-        public float maxValue { get => m_MaxValue; set { if (m_MaxValue == value) return; m_MaxValue = value; Set(m_Value, true); } }
-        public bool wholeNumbers { get => m_WholeNumbers; set { if (m_WholeNumbers == value) return; m_WholeNumbers = value; Set(m_Value, true); } }
+        public float minValue { get => m_MinValue; set { if (m_MinValue == value) return; m_MinValue = value; Set(m_Value); } }
+        public float maxValue { get => m_MaxValue; set { if (m_MaxValue == value) return; m_MaxValue = value; Set(m_Value); } }
+        public virtual float value { get => m_Value; set => Set(value); }
 
-        public virtual float value
-        {
-            get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value;
-            set => Set(value, true);
-        }
-        public float normalizedValue
-        {
-            get => Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, value);
-            set => this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value);
-        }
-        public virtual void SetValueWithoutNotify(float input) => Set(input, false);
-
-        protected virtual void Set(float input, bool sendCallback)
+        void Set(float input)
         {
             float v = Mathf.Clamp(input, m_MinValue, m_MaxValue);
-            if (m_WholeNumbers) v = Mathf.Round(v);
             if (m_Value == v) return;
             m_Value = v;
-            if (sendCallback) m_OnValueChanged.Invoke(v);
+            m_OnValueChanged.Invoke(v);
         }
     }
 
@@ -221,20 +166,20 @@ namespace UnityEngine.UI
     {
         [System.Serializable] public class ScrollEvent : UnityEvent<float> { }
 
-        float m_Value, m_Size = 0.2f;
+        float m_Value;
         ScrollEvent m_OnValueChanged = new ScrollEvent();
 
         public ScrollEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-        public float size { get => m_Size; set => m_Size = Mathf.Clamp01(value); }
-        public float value { get => m_Value; set => Set(value, true); }
-        public virtual void SetValueWithoutNotify(float input) => Set(input, false);
-
-        void Set(float input, bool sendCallback)
+        public float value
         {
-            float v = Mathf.Clamp01(input);
-            if (m_Value == v) return;
-            m_Value = v;
-            if (sendCallback) m_OnValueChanged.Invoke(v);
+            get => m_Value;
+            set
+            {
+                float v = Mathf.Clamp01(value);
+                if (m_Value == v) return;
+                m_Value = v;
+                m_OnValueChanged.Invoke(v);
+            }
         }
     }
 
@@ -257,11 +202,6 @@ namespace UnityEngine.UI
                 m_OnValueChanged.Invoke(v);
             }
         }
-        public float horizontalNormalizedPosition
-        {
-            get => m_NormalizedPosition.x;
-            set => normalizedPosition = new Vector2(value, m_NormalizedPosition.y);
-        }
         public float verticalNormalizedPosition
         {
             get => m_NormalizedPosition.y;
@@ -280,15 +220,16 @@ namespace UnityEngine.UI
 
         public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
         public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-        public string text { get => m_Text; set => SetText(value, true); }
-        public void SetTextWithoutNotify(string input) => SetText(input, false);
-
-        void SetText(string value, bool sendCallback)
+        public string text
         {
-            value = value ?? "";
-            if (m_Text == value) return;
-            m_Text = value;
-            if (sendCallback) m_OnValueChanged.Invoke(m_Text);
+            get => m_Text;
+            set
+            {
+                value = value ?? "";
+                if (m_Text == value) return;
+                m_Text = value;
+                m_OnValueChanged.Invoke(m_Text);
+            }
         }
     }
 
@@ -296,30 +237,19 @@ namespace UnityEngine.UI
     {
         [System.Serializable] public class DropdownEvent : UnityEvent<int> { }
 
-        [System.Serializable]
-        public class OptionData
-        {
-            public string text;
-            public Sprite image;
-            public OptionData() { }
-            public OptionData(string text) { this.text = text; }
-            public OptionData(string text, Sprite image) { this.text = text; this.image = image; }
-        }
-
-        List<OptionData> m_Options = new List<OptionData>();
         int m_Value;
         DropdownEvent m_OnValueChanged = new DropdownEvent();
 
-        public List<OptionData> options { get => m_Options; set => m_Options = value; }
         public DropdownEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-        public int value { get => m_Value; set => Set(value, true); }
-        public void SetValueWithoutNotify(int input) => Set(input, false);
-
-        void Set(int input, bool sendCallback)
+        public int value
         {
-            if (input == m_Value || m_Options.Count == 0) return;
-            m_Value = Mathf.Clamp(input, 0, m_Options.Count - 1);
-            if (sendCallback) m_OnValueChanged.Invoke(m_Value);
+            get => m_Value;
+            set
+            {
+                if (value == m_Value) return;
+                m_Value = value;
+                m_OnValueChanged.Invoke(m_Value);
+            }
         }
     }
 }

@@ -16,17 +16,14 @@ namespace UnityEngine.StandIn
         public static Func<string, GameObject> PrefabProvider;
         // The asset database's answer for a path loaded without a type (e.g. an audio file): its type, or null.
         public static Func<string, Type> AssetType;
-        public static Action<string> OpenUrl;
         public static bool QuitRequested;
         public static bool EchoLogs = true;
         public static event Action<string> Logged;
-        public static string ResourcesRoot = Path.Combine(AppContext.BaseDirectory, "Resources");
+        internal static readonly string ResourcesRoot = Path.Combine(AppContext.BaseDirectory, "Resources");
 
         static bool booted;
         static readonly EngineSynchronizationContext context = new EngineSynchronizationContext();
         const int MaxFramesPerRun = 1_000_000;
-
-        public static bool Booted => booted;
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void Boot()
@@ -35,25 +32,14 @@ namespace UnityEngine.StandIn
             InstallContext();
             if (booted) return;
             booted = true;
-            var methods = new List<(MethodInfo m, RuntimeInitializeLoadType t)>();
             foreach (var asm in EngineAssemblies(caller))
                 foreach (var type in LoadableTypes(asm))
                     foreach (var m in type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                        if (m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>() is RuntimeInitializeOnLoadMethodAttribute a && m.GetParameters().Length == 0)
-                            methods.Add((m, a.loadType));
-            int Rank(RuntimeInitializeLoadType t) => t switch
-            {
-                RuntimeInitializeLoadType.SubsystemRegistration => 0,
-                RuntimeInitializeLoadType.AfterAssembliesLoaded => 1,
-                RuntimeInitializeLoadType.BeforeSplashScreen => 2,
-                RuntimeInitializeLoadType.BeforeSceneLoad => 3,
-                _ => 4,
-            };
-            foreach (var (m, _) in methods.OrderBy(x => Rank(x.t)))
-            {
-                try { m.Invoke(null, BindingFlags.DoNotWrapExceptions, null, null, null); }
-                catch (Exception ex) { Debug.LogException(ex); }
-            }
+                    {
+                        if (m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>() == null || m.GetParameters().Length != 0) continue;
+                        try { m.Invoke(null, BindingFlags.DoNotWrapExceptions, null, null, null); }
+                        catch (Exception ex) { Debug.LogException(ex); }
+                    }
         }
 
         public static void Frame()
@@ -111,9 +97,8 @@ namespace UnityEngine.StandIn
             booted = false;
         }
 
-        public static void LoadScene(string name) => SceneManager.LoadNow(name, LoadSceneMode.Single);
+        public static void LoadScene(string name) => SceneManager.LoadNow(name);
         public static T BuildAsset<T>(Func<T> build) => World.BuildAsset(build);
-        public static T Build<T>(Func<T> build) => World.Build(build);
         public static Object CreateBlank(Type type, string name)
         {
             Object o;
@@ -133,7 +118,6 @@ namespace UnityEngine.StandIn
         public static void HoldKey(KeyCode key, bool held) { if (held) Input.holds.Add(key); else Input.holds.Remove(key); }
         public static void SetMouse(Vector3 position) => Input.nextMouse = position;
         public static void Click() => Input.taps.Add(KeyCode.Mouse0);
-        public static void Scroll(float delta) => Input.nextScroll += delta;
 
         internal static void Log(LogType type, string message)
         {
@@ -145,7 +129,6 @@ namespace UnityEngine.StandIn
             };
             if (EchoLogs) Console.Out.WriteLine(line);
             Logged?.Invoke(line);
-            Application.RaiseLog(message, type);
         }
 
         static void InstallContext()
@@ -163,8 +146,6 @@ namespace UnityEngine.StandIn
         }
 
         internal static IEnumerable<Type> AllTypes() => EngineAssemblies(null).SelectMany(LoadableTypes);
-
-        static List<Assembly> engineAssemblies;
 
         static List<Assembly> EngineAssemblies(Assembly caller)
         {
@@ -187,7 +168,6 @@ namespace UnityEngine.StandIn
                     try { queue.Enqueue(Assembly.Load(r)); } catch (Exception) { }
                 }
             }
-            engineAssemblies = result;
             return result;
         }
 
@@ -245,9 +225,6 @@ namespace UnityEngine.LowLevel
         public Type type;
         public PlayerLoopSystem[] subSystemList;
         public UpdateFunction updateDelegate;
-        public IntPtr updateFunction;
-        public IntPtr loopConditionFunction;
-        public override string ToString() => type?.Name;
     }
 
     public class PlayerLoop
@@ -305,7 +282,7 @@ namespace UnityEngine.PlayerLoop
 namespace UnityEngine
 {
     public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
-    public enum SystemLanguage { English = 10, Indonesian = 20, Japanese = 22, Unknown = 42 }
+    public enum SystemLanguage { English = 10, Indonesian = 20, Japanese = 22 }
 
     public static class Time
     {
@@ -315,8 +292,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; private set; }
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
-        public static float realtimeSinceStartup => unscaledTime;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float fixedTime => time;
         public static int frameCount { get; private set; }
 
@@ -339,7 +314,6 @@ namespace UnityEngine
         public static bool isDebugBuild => true;
         public static void Log(object message) => StandIn.Engine.Log(LogType.Log, Text(message));
         public static void Log(object message, Object context) => Log(message);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void LogWarning(object message) => StandIn.Engine.Log(LogType.Warning, Text(message));
         public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => StandIn.Engine.Log(LogType.Error, Text(message));
@@ -352,35 +326,20 @@ namespace UnityEngine
 
     public static class Application
     {
-        public delegate void LogCallback(string condition, string stackTrace, LogType type);
-        public static event LogCallback logMessageReceived;
         internal static string savePath = Environment.GetEnvironmentVariable("HOLOPARADE_SAVE_DIR") is string s && s.Length > 0
             ? s : Path.Combine(Directory.GetCurrentDirectory(), "save");
 
         public static string persistentDataPath => savePath;
         public static string dataPath => AppContext.BaseDirectory;
-        public static bool isPlaying => true;
-        public static bool isEditor => false;
         public static SystemLanguage systemLanguage => SystemLanguage.English;
-        public static int targetFrameRate { get; set; } = -1;
 
-        public static void Quit() => Quit(0);
-        public static void Quit(int exitCode)
+        public static void Quit()
         {
             Debug.Log("Application.Quit");
             StandIn.Engine.QuitRequested = true;
         }
 
-        public static void OpenURL(string url)
-        {
-            Debug.Log("OpenURL: " + url);
-            StandIn.Engine.OpenUrl?.Invoke(url);
-        }
-
-        internal static void RaiseLog(string message, LogType type)
-        {
-            logMessageReceived?.Invoke(message, "", type);
-        }
+        public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
     }
 
     public static class Screen

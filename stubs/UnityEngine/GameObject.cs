@@ -2,7 +2,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -13,16 +12,11 @@ namespace UnityEngine
         internal int sceneHandle;
         string tagValue = "Untagged";
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name)
         {
             this.name = name;
             World.Register(this);
             components.Add(World.CreateComponent(this, typeof(Transform)));
-        }
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (var t in components) AddComponent(t);
         }
 
         public Transform transform => (Transform)components[0];
@@ -40,7 +34,6 @@ namespace UnityEngine
                 return true;
             }
         }
-        public Scene scene => new Scene(sceneHandle);
 
         public void SetActive(bool value)
         {
@@ -61,8 +54,7 @@ namespace UnityEngine
             if (typeof(Transform).IsAssignableFrom(componentType))
                 return componentType.IsInstanceOfType(transform) ? transform : ReplaceTransform(componentType);
             foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (t != null && GetComponent(t) is null) AddComponent(t);
+                if (GetComponent(req.m_Type0) is null) AddComponent(req.m_Type0);
             var c = World.CreateComponent(this, componentType);
             components.Add(c);
             if (c is MonoBehaviour mb && World.Live(this) && activeInHierarchy) World.AwakeAndEnable(mb);
@@ -98,7 +90,6 @@ namespace UnityEngine
             return default;
         }
         public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
-        public Component[] GetComponents(Type type) => components.FindAll(type.IsInstanceOfType).ToArray();
         public T[] GetComponents<T>()
         {
             var l = new List<T>();
@@ -106,7 +97,7 @@ namespace UnityEngine
             return l.ToArray();
         }
 
-        public Component GetComponentInChildren(Type type, bool includeInactive = false)
+        public Component GetComponentInChildren(Type type, bool includeInactive)
         {
             if (!includeInactive && !activeInHierarchy) return null;
             var c = GetComponent(type);
@@ -118,30 +109,9 @@ namespace UnityEngine
             }
             return null;
         }
-        public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
-        public T GetComponentInChildren<T>(bool includeInactive)
-        {
-            var l = new List<T>();
-            CollectChildren(l, includeInactive, true);
-            return l.Count > 0 ? l[0] : default;
-        }
-        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
-        public T[] GetComponentsInChildren<T>(bool includeInactive) { var l = new List<T>(); CollectChildren(l, includeInactive, false); return l.ToArray(); }
+        public T GetComponentInChildren<T>(bool includeInactive) => (T)(object)GetComponentInChildren(typeof(T), includeInactive);
 
-        void CollectChildren<T>(List<T> into, bool includeInactive, bool firstOnly)
-        {
-            if (!includeInactive && !activeInHierarchy) return;
-            foreach (var c in components)
-                if (c is T t) { into.Add(t); if (firstOnly) return; }
-            foreach (var child in transform.children)
-            {
-                child.gameObject.CollectChildren(into, includeInactive, firstOnly);
-                if (firstOnly && into.Count > 0) return;
-            }
-        }
-
-        public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
         public T GetComponentInParent<T>(bool includeInactive)
         {
             for (var t = transform; !(t is null); t = t.parentTransform)
@@ -153,13 +123,6 @@ namespace UnityEngine
             }
             return default;
         }
-
-        public static GameObject Find(string name)
-        {
-            foreach (var go in World.objects)
-                if (!go.isDestroyed && World.Live(go) && go.activeInHierarchy && go.name == name) return go;
-            return null;
-        }
     }
 
     public class Component : Object
@@ -169,22 +132,12 @@ namespace UnityEngine
 
         public GameObject gameObject => go;
         public Transform transform => go?.transform;
-        public string tag { get => go.tag; set => go.tag = value; }
-        public bool CompareTag(string tag) => go.CompareTag(tag);
         internal override string GetName() => go is null ? base.GetName() : go.name;
         internal override void SetName(string value) { if (go is null) base.SetName(value); else go.name = value; }
 
-        public Component GetComponent(Type type) => go.GetComponent(type);
         public T GetComponent<T>() => go.GetComponent<T>();
-        public bool TryGetComponent<T>(out T component) => go.TryGetComponent(out component);
-        public Component[] GetComponents(Type type) => go.GetComponents(type);
-        public T[] GetComponents<T>() => go.GetComponents<T>();
-        public Component GetComponentInChildren(Type type) => go.GetComponentInChildren(type);
         public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>();
         public T GetComponentInChildren<T>(bool includeInactive) => go.GetComponentInChildren<T>(includeInactive);
-        public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>();
-        public T[] GetComponentsInChildren<T>(bool includeInactive) => go.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
     }
 
     public class Behaviour : Component
@@ -207,7 +160,6 @@ namespace UnityEngine
     {
         internal bool awoken, enabledNow, started;
 
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             if (routine == null) throw new NullReferenceException("routine is null");
@@ -216,15 +168,6 @@ namespace UnityEngine
             Coroutines.Step(co);
             return co;
         }
-        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (var co in Coroutines.running) if (co.owner == this && co.root == routine) co.done = true;
-        }
-        public void StopAllCoroutines()
-        {
-            foreach (var co in Coroutines.running) if (co.owner == this) co.done = true;
-        }
     }
 
     public class YieldInstruction { }
@@ -232,35 +175,17 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal readonly MonoBehaviour owner;
-        internal readonly IEnumerator root;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal Func<bool> waiting;
         internal int stepFrame;
         internal bool done;
-        internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; root = routine; stack.Push(routine); }
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; stack.Push(routine); }
     }
 
     public sealed class WaitForSeconds : YieldInstruction
     {
         internal float seconds;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
-    }
-
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        float until = -1f;
-        public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float time) { waitTime = time; }
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (until < 0f) until = Time.realtimeSinceStartup + waitTime;
-                if (Time.realtimeSinceStartup < until) return true;
-                until = -1f;
-                return false;
-            }
-        }
     }
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
@@ -272,20 +197,6 @@ namespace UnityEngine
         public object Current => null;
         public bool MoveNext() => keepWaiting;
         public virtual void Reset() { }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => !predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => predicate();
     }
 
     internal static class Coroutines

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Input (InputLegacyModule): keys, mouse buttons and position, axes, touches; fed each frame by the engine driver.
+// Stand-in for UnityEngine.Input (InputLegacyModule): keys, mouse buttons and position, the wheel axis, touches; fed each frame by the engine driver.
 using System;
 using System.Collections.Generic;
 
@@ -34,9 +34,7 @@ namespace UnityEngine
         internal static readonly HashSet<KeyCode> holds = new HashSet<KeyCode>(), taps = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
         internal static Vector3? nextMouse;
-        internal static float nextScroll;
-        static Vector3 mouse, mouseDelta;
-        static float scroll;
+        static Vector3 mouse;
 
         internal static void NewFrame()
         {
@@ -49,45 +47,27 @@ namespace UnityEngine
             foreach (var k in held) if (!want.Contains(k)) up.Add(k);
             held.Clear();
             held.UnionWith(want);
-            var m = nextMouse ?? mouse;
+            mouse = nextMouse ?? mouse;
             nextMouse = null;
-            mouseDelta = m - mouse;
-            mouse = m;
-            scroll = nextScroll;
-            nextScroll = 0f;
         }
 
         internal static void Reset()
         {
             holds.Clear(); taps.Clear(); held.Clear(); down.Clear(); up.Clear();
-            nextMouse = null; nextScroll = scroll = 0f; mouse = mouseDelta = Vector3.zero;
+            nextMouse = null; mouse = Vector3.zero;
         }
 
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => up.Contains(key);
         public static bool GetMouseButton(int button) => held.Contains(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => down.Contains(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => up.Contains(KeyCode.Mouse0 + button);
         public static Vector3 mousePosition => mouse;
-        public static bool anyKeyDown => down.Count > 0;
         public static int touchCount => 0;
         public static Touch GetTouch(int index) => throw new ArgumentException("Index out of bounds.");
 
-        public static float GetAxis(string axisName)
-        {
-            switch (axisName)
-            {
-                case "Mouse ScrollWheel": return scroll;
-                case "Mouse X": return mouseDelta.x * 0.1f;
-                case "Mouse Y": return mouseDelta.y * 0.1f;
-                case "Horizontal": return Axis(KeyCode.RightArrow, KeyCode.D, KeyCode.LeftArrow, KeyCode.A);
-                case "Vertical": return Axis(KeyCode.UpArrow, KeyCode.W, KeyCode.DownArrow, KeyCode.S);
-                default: throw new ArgumentException("Input Axis " + axisName + " is not setup.");
-            }
-        }
-
-        static float Axis(KeyCode pos, KeyCode altPos, KeyCode neg, KeyCode altNeg) =>
-            (GetKey(pos) || GetKey(altPos) ? 1f : 0f) - (GetKey(neg) || GetKey(altNeg) ? 1f : 0f);
+        // The host has no mouse wheel: the wheel axis stays at rest.
+        public static float GetAxis(string axisName) =>
+            axisName == "Mouse ScrollWheel" ? 0f : throw new ArgumentException("Input Axis " + axisName + " is not setup.");
     }
 }

@@ -15,27 +15,24 @@ namespace UnityEngine
         const int MaxDepth = 10;
         static readonly Dictionary<Type, FieldInfo[]> fieldCache = new Dictionary<Type, FieldInfo[]>();
 
-        public static string ToJson(object obj) => ToJson(obj, false);
-        public static string ToJson(object obj, bool prettyPrint)
+        public static string ToJson(object obj)
         {
             if (obj == null) return "";
             var type = obj.GetType();
             if (type.IsPrimitive || obj is string || type.IsArray || obj is IList) return "{}";
             using var ms = new MemoryStream();
-            using (var w = new Utf8JsonWriter(ms, new JsonWriterOptions { Indented = prettyPrint, IndentSize = 4, Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping }))
+            using (var w = new Utf8JsonWriter(ms, new JsonWriterOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping }))
                 WriteObject(w, obj, 0);
             return Encoding.UTF8.GetString(ms.ToArray());
         }
 
-        public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
-        public static object FromJson(string json, Type type)
+        public static T FromJson<T>(string json)
         {
-            if (string.IsNullOrEmpty(json)) return null;
-            if (type == null) throw new ArgumentNullException(nameof(type));
-            if (typeof(Object).IsAssignableFrom(type)) throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
-            var obj = Activator.CreateInstance(type, true);
+            if (string.IsNullOrEmpty(json)) return default;
+            if (typeof(Object).IsAssignableFrom(typeof(T))) throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + typeof(T).Name + ".'");
+            var obj = Activator.CreateInstance(typeof(T), true);
             FromJsonOverwrite(json, obj);
-            return obj;
+            return (T)obj;
         }
 
         public static void FromJsonOverwrite(string json, object objectToOverwrite)
@@ -124,13 +121,8 @@ namespace UnityEngine
                 w.WriteEndArray();
                 return;
             }
-            if (value == null)
-            {
-                if (depth > MaxDepth) { w.WriteStartObject(); w.WriteEndObject(); return; }
-                value = Activator.CreateInstance(type, true);
-            }
             if (depth > MaxDepth) { w.WriteStartObject(); w.WriteEndObject(); return; }
-            WriteObject(w, value, depth);
+            WriteObject(w, value ?? Activator.CreateInstance(type, true), depth);
         }
 
         static void ReadInto(object target, JsonElement el, int depth)

@@ -4,27 +4,11 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class Texture : Object
-    {
-        public virtual int width { get; set; }
-        public virtual int height { get; set; }
-    }
-
-    public sealed class Texture2D : Texture
-    {
-        public Texture2D(int width, int height) { this.width = width; this.height = height; }
-        Texture2D() { }
-    }
+    public class Texture : Object { }
 
     public sealed class Sprite : Object
     {
         Sprite() { }
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; } = 100f;
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) =>
-            new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit };
     }
 
     public sealed class Shader : Object
@@ -42,12 +26,9 @@ namespace UnityEngine
             shader = source.shader;
             name = source.name;
             foreach (var kv in source.floats) floats[kv.Key] = kv.Value;
-            mainTexture = source.mainTexture;
         }
         public Shader shader { get; set; }
-        public Texture mainTexture { get; set; }
         public void SetFloat(string name, float value) => floats[name] = value;
-        public float GetFloat(string name) => floats.TryGetValue(name, out var v) ? v : 0f;
     }
 
     public sealed class AudioClip : Object
@@ -56,16 +37,12 @@ namespace UnityEngine
         public float length => frequency > 0 ? (float)samples / frequency : 0f;
         public int samples { get; private set; }
         public int frequency { get; private set; }
-        public int channels { get; private set; } = 1;
     }
 
     public class TextAsset : Object
     {
-        public TextAsset() : this("") { }
         public TextAsset(string text) { this.text = text; }
         public string text { get; }
-        public byte[] bytes => System.Text.Encoding.UTF8.GetBytes(text);
-        public override string ToString() => text;
     }
 
     public class Renderer : Component
@@ -91,7 +68,6 @@ namespace UnityEngine
 
     public sealed class SpriteRenderer : Renderer
     {
-        public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
     }
 
@@ -104,18 +80,14 @@ namespace UnityEngine
         float startedAt, oneShotUntil;
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
-        public float pitch { get; set; } = 1f;
         public float panStereo { get; set; }
-        public bool loop { get; set; }
         public bool playOnAwake { get; set; } = true;
         public bool bypassEffects { get; set; }
         public bool bypassListenerEffects { get; set; }
         public bool bypassReverbZones { get; set; }
         public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
 
-        float Length => clip is null ? 0f : clip.length / Math.Max(0.01f, Math.Abs(pitch));
-
-        public bool isPlaying => (playing && (loop || Time.unscaledTime - startedAt < Length)) || Time.unscaledTime < oneShotUntil;
+        public bool isPlaying => (playing && !(clip is null) && Time.unscaledTime - startedAt < clip.length) || Time.unscaledTime < oneShotUntil;
 
         public void Play() { playing = true; startedAt = Time.unscaledTime; }
         public void Stop() { playing = false; oneShotUntil = 0f; }
@@ -123,7 +95,7 @@ namespace UnityEngine
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {
             if (clip is null) return;
-            oneShotUntil = Math.Max(oneShotUntil, Time.unscaledTime + clip.length / Math.Max(0.01f, Math.Abs(pitch)));
+            oneShotUntil = Math.Max(oneShotUntil, Time.unscaledTime + clip.length);
         }
     }
 
@@ -136,16 +108,13 @@ namespace UnityEngine.Audio
     {
         readonly Dictionary<string, float> values = new Dictionary<string, float>();
         AudioMixer() { }
-        public AudioMixerGroup outputAudioMixerGroup { get; set; }
         public bool SetFloat(string name, float value) { values[name] = value; return true; }
         public bool GetFloat(string name, out float value) => values.TryGetValue(name, out value);
-        public bool ClearFloat(string name) => values.Remove(name);
     }
 
     public class AudioMixerGroup : Object
     {
         AudioMixerGroup() { }
-        public AudioMixer audioMixer { get; set; }
     }
 }
 
@@ -154,40 +123,34 @@ namespace UnityEngine.Rendering
     public class VolumeParameter<T>
     {
         protected T m_Value;
-        public bool overrideState;
-        public VolumeParameter() { }
-        public VolumeParameter(T value, bool overrideState) { m_Value = value; this.overrideState = overrideState; }
+        public VolumeParameter(T value) { m_Value = value; }
         public virtual T value { get => m_Value; set => m_Value = value; }
     }
 
     public class FloatParameter : VolumeParameter<float>
     {
-        public FloatParameter(float value, bool overrideState = false) : base(value, overrideState) { }
+        public FloatParameter(float value) : base(value) { }
     }
 
     public class MinFloatParameter : FloatParameter
     {
         public float min;
-        public MinFloatParameter(float value, float min, bool overrideState = false) : base(value, overrideState) { this.min = min; }
+        public MinFloatParameter(float value, float min) : base(value) { this.min = min; }
         public override float value { get => m_Value; set => m_Value = Math.Max(value, min); }
     }
 
-    public class VolumeComponent : ScriptableObject
-    {
-        public bool active = true;
-    }
+    public class VolumeComponent : ScriptableObject { }
 
     public sealed class VolumeProfile : ScriptableObject
     {
         public List<VolumeComponent> components = new List<VolumeComponent>();
-        public T Add<T>(bool overrides = false) where T : VolumeComponent
+        public T Add<T>() where T : VolumeComponent
         {
             var c = CreateInstance<T>();
             c.name = typeof(T).Name;
             components.Add(c);
             return c;
         }
-        public bool Has<T>() where T : VolumeComponent => components.Exists(c => c is T);
         public bool TryGet<T>(out T component) where T : VolumeComponent
         {
             foreach (var c in components)
@@ -200,9 +163,6 @@ namespace UnityEngine.Rendering
     public class Volume : Behaviour
     {
         VolumeProfile instanceProfile;
-        public bool isGlobal = true;
-        public float weight = 1f;
-        public float priority;
         public VolumeProfile sharedProfile;
         public VolumeProfile profile
         {

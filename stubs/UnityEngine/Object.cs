@@ -7,8 +7,6 @@ using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
-
     public class Object
     {
         static int lastId;
@@ -19,7 +17,6 @@ namespace UnityEngine
         public string name { get => GetName(); set => SetName(value ?? ""); }
         internal virtual string GetName() => objectName;
         internal virtual void SetName(string value) { objectName = value; }
-        public HideFlags hideFlags { get; set; }
         public int GetInstanceID() => instanceId;
         internal void NewIdentity() { instanceId = ++lastId; isDestroyed = false; }
 
@@ -41,25 +38,16 @@ namespace UnityEngine
         public override int GetHashCode() => instanceId;
         public override string ToString() => name + " (" + GetType().FullName + ")";
 
-        public static Object Instantiate(Object original) => World.Instantiate(original, null, true, false, default, default);
-        public static Object Instantiate(Object original, Transform parent) => World.Instantiate(original, parent, false, false, default, default);
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => World.Instantiate(original, parent, instantiateInWorldSpace, false, default, default);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => World.Instantiate(original, null, true, true, position, rotation);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => World.Instantiate(original, parent, true, true, position, rotation);
+        public static Object Instantiate(Object original) => World.Instantiate(original, null);
+        public static Object Instantiate(Object original, Transform parent) => World.Instantiate(original, parent);
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Instantiate((Object)original, parent);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Instantiate((Object)original, parent, worldPositionStays);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Instantiate((Object)original, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Instantiate((Object)original, position, rotation, parent);
 
-        public static void Destroy(Object obj) => Destroy(obj, 0f);
-        public static void Destroy(Object obj, float t) => World.QueueDestroy(obj, t);
+        public static void Destroy(Object obj) => World.QueueDestroy(obj);
         public static void DestroyImmediate(Object obj) => World.DestroyNow(obj);
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => World.DestroyNow(obj);
         public static void DontDestroyOnLoad(Object target) => World.DontDestroyOnLoad(target);
         public static Object FindObjectOfType(Type type) => World.FindObjects(type, true) is var l && l.Count > 0 ? l[0] : null;
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
-        public static Object[] FindObjectsOfType(Type type) => World.FindObjects(type, false).ToArray();
         public static T[] FindObjectsOfType<T>() where T : Object => World.FindObjects(typeof(T), false).ConvertAll(o => (T)o).ToArray();
     }
 
@@ -80,7 +68,7 @@ namespace UnityEngine
     {
         internal static readonly List<GameObject> objects = new List<GameObject>();
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
-        internal static readonly List<(Object obj, float time)> destroyQueue = new List<(Object, float)>();
+        internal static readonly List<Object> destroyQueue = new List<Object>();
         internal static readonly List<WeakReference<ScriptableObject>> scriptables = new List<WeakReference<ScriptableObject>>();
         internal static readonly List<GameObject> pendingObjects = new List<GameObject>();
         internal static int pendingDepth, assetDepth;
@@ -235,19 +223,17 @@ namespace UnityEngine
         }
 
         // ---- destroy ----
-        internal static void QueueDestroy(Object obj, float delay)
+        internal static void QueueDestroy(Object obj)
         {
-            if (obj is null || obj.isDestroyed) return;
-            float when = Time.time + Math.Max(0f, delay);
-            foreach (var (o, _) in destroyQueue) if (ReferenceEquals(o, obj) && delay <= 0f) return;
-            destroyQueue.Add((obj, when));
+            if (obj is null || obj.isDestroyed || destroyQueue.Exists(o => ReferenceEquals(o, obj))) return;
+            destroyQueue.Add(obj);
         }
 
         internal static void ProcessDestroyQueue()
         {
-            var due = destroyQueue.FindAll(e => e.time <= Time.time + 1e-6f);
-            destroyQueue.RemoveAll(e => e.time <= Time.time + 1e-6f);
-            foreach (var (o, _) in due) DestroyNow(o);
+            var due = destroyQueue.ToArray();
+            destroyQueue.Clear();
+            foreach (var o in due) DestroyNow(o);
         }
 
         internal static void DestroyNow(Object o)
@@ -342,16 +328,16 @@ namespace UnityEngine
         }
 
         // ---- Instantiate ----
-        internal static Object Instantiate(Object original, Transform parent, bool worldSpace, bool setPose, Vector3 position, Quaternion rotation)
+        internal static Object Instantiate(Object original, Transform parent)
         {
             if (original is null || original.isDestroyed) throw new ArgumentException("The Object you want to instantiate is null.");
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
             switch (original)
             {
                 case GameObject go:
-                    return CloneGameObject(go, parent, worldSpace, setPose, position, rotation, map);
+                    return CloneGameObject(go, parent, map);
                 case Component c:
-                    CloneGameObject(c.gameObject, parent, worldSpace, setPose, position, rotation, map);
+                    CloneGameObject(c.gameObject, parent, map);
                     return (Object)map[c];
                 case ScriptableObject so:
                     var copy = (ScriptableObject)Activator.CreateInstance(so.GetType(), true);
@@ -370,7 +356,7 @@ namespace UnityEngine
 
         static object CloneShallow(object o) => typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(o, null);
 
-        static GameObject CloneGameObject(GameObject src, Transform parent, bool worldSpace, bool setPose, Vector3 position, Quaternion rotation, Dictionary<object, object> map)
+        static GameObject CloneGameObject(GameObject src, Transform parent, Dictionary<object, object> map)
         {
             return Build(() =>
             {
@@ -379,17 +365,7 @@ namespace UnityEngine
                 foreach (var (s, d) in pairs) CopyFields(s, d, map);
                 root.name = src.name + "(Clone)";
                 var rt = root.transform;
-                if (setPose)
-                {
-                    if (parent != null) rt.SetParent(parent, false);
-                    rt.position = position;
-                    rt.rotation = rotation;
-                }
-                else if (parent != null)
-                {
-                    if (worldSpace) { rt.SetParent(parent, false); rt.position = src.transform.position; rt.rotation = src.transform.rotation; }
-                    else rt.SetParent(parent, false);
-                }
+                if (parent != null) rt.SetParent(parent, false);
                 else if (!(src.transform.parent is null))
                 {
                     rt.position = src.transform.position;
@@ -524,8 +500,6 @@ namespace UnityEngine
             CopyFields(v, obj, map);
             return obj;
         }
-
-        internal static void CopySerializedFields(object src, object dst) => CopyFields(src, dst, new Dictionary<object, object>(ReferenceEqualityComparer.Instance));
     }
 
     internal sealed class Messages

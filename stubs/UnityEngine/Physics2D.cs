@@ -40,27 +40,18 @@ namespace UnityEngine
 
     public sealed class Rigidbody2D : Component { }
 
-    public class Collision2D
-    {
-        public Collider2D collider { get; internal set; }
-        public Collider2D otherCollider { get; internal set; }
-    }
+    public class Collision2D { }
 
     public struct RaycastHit2D
     {
         public Collider2D collider { get; internal set; }
-        public Vector2 point { get; internal set; }
-        public Vector2 normal { get; internal set; }
-        public float distance { get; internal set; }
-        public float fraction { get; internal set; }
         public Transform transform => collider is null ? null : collider.transform;
         public static implicit operator bool(RaycastHit2D hit) => !(hit.collider is null);
     }
 
     public static class Physics2D
     {
-        public const int IgnoreRaycastLayer = 2;
-        public const int DefaultRaycastLayers = ~(1 << IgnoreRaycastLayer);
+        const int IgnoreRaycastLayer = 2;
         static readonly HashSet<(Collider2D a, Collider2D b)> contacts = new HashSet<(Collider2D, Collider2D)>();
 
         // The project's layer collision matrix (Project Settings > Physics 2D); the host sets it as the game's settings had it.
@@ -74,7 +65,7 @@ namespace UnityEngine
             else { ignored[layer1] &= ~(1u << layer2); ignored[layer2] &= ~(1u << layer1); }
         }
 
-        public static bool GetIgnoreLayerCollision(int layer1, int layer2) => (ignored[layer1] & (1u << layer2)) != 0;
+        static bool GetIgnoreLayerCollision(int layer1, int layer2) => (ignored[layer1] & (1u << layer2)) != 0;
 
         static List<Collider2D> ActiveColliders()
         {
@@ -142,22 +133,21 @@ namespace UnityEngine
                 }
         }
 
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction) => Raycast(origin, direction, float.PositiveInfinity, DefaultRaycastLayers);
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask)
+        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction)
         {
             var best = new RaycastHit2D();
             float bestT = float.PositiveInfinity;
             var dir = direction.normalized;
             foreach (var col in ActiveColliders())
             {
-                if ((layerMask & (1 << col.gameObject.layer)) == 0) continue;
+                if (col.gameObject.layer == IgnoreRaycastLayer) continue;
                 var b = col.bounds;
                 if (!Slab(origin.x, dir.x, b.min.x, b.max.x, out float t0x, out float t1x)) continue;
                 if (!Slab(origin.y, dir.y, b.min.y, b.max.y, out float t0y, out float t1y)) continue;
                 float tEnter = Math.Max(Math.Max(t0x, t0y), 0f), tExit = Math.Min(t1x, t1y);
-                if (tEnter > tExit || tEnter > distance || tEnter >= bestT) continue;
+                if (tEnter > tExit || tEnter >= bestT) continue;
                 bestT = tEnter;
-                best = new RaycastHit2D { collider = col, point = origin + dir * tEnter, distance = tEnter, fraction = float.IsInfinity(distance) ? 0f : tEnter / distance, normal = -dir };
+                best = new RaycastHit2D { collider = col };
             }
             return best;
         }
@@ -175,16 +165,13 @@ namespace UnityEngine
         }
     }
 
-
     public sealed class Camera : Behaviour
     {
+        const float NearClipPlane = 0.3f;
         internal static readonly List<Camera> all = new List<Camera>();
         public Camera() { all.Add(this); }
 
-        public bool orthographic { get; set; } = true;
         public float orthographicSize { get; set; } = 5f;
-        public float nearClipPlane { get; set; } = 0.3f;
-                public float aspect => (float)Screen.width / Screen.height;
 
         public static Camera main
         {
@@ -207,18 +194,18 @@ namespace UnityEngine
             get
             {
                 float h = orthographicSize;
-                return new Vector2(h * aspect, h);
+                return new Vector2(h * Screen.width / Screen.height, h);
             }
         }
 
-        public Vector3 ViewportToWorldPoint(Vector3 v)
+        Vector3 ViewportToWorldPoint(Vector3 v)
         {
             var e = HalfExtents;
             var t = transform;
             var local = new Vector3((v.x * 2f - 1f) * e.x, (v.y * 2f - 1f) * e.y, v.z);
             return t.position + t.rotation * local;
         }
-        public Vector3 WorldToViewportPoint(Vector3 w)
+        Vector3 WorldToViewportPoint(Vector3 w)
         {
             var e = HalfExtents;
             var local = Quaternion.Inverse(transform.rotation) * (w - transform.position);
@@ -228,7 +215,7 @@ namespace UnityEngine
         public Vector3 WorldToScreenPoint(Vector3 w) { var v = WorldToViewportPoint(w); return new Vector3(v.x * Screen.width, v.y * Screen.height, v.z); }
         public Ray ScreenPointToRay(Vector3 p)
         {
-            var near = ScreenToWorldPoint(new Vector3(p.x, p.y, nearClipPlane));
+            var near = ScreenToWorldPoint(new Vector3(p.x, p.y, NearClipPlane));
             return new Ray(near, transform.forward);
         }
     }

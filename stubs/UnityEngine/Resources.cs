@@ -23,8 +23,6 @@ namespace UnityEngine
 
         public bool isDone => done;
         public float progress { get; internal set; }
-        public int priority { get; set; }
-        public bool allowSceneActivation { get; set; } = true;
         public event Action<AsyncOperation> completed
         {
             add { if (done) value?.Invoke(this); else onCompleted += value; }
@@ -112,7 +110,7 @@ namespace UnityEngine
                 }
                 if (type.IsAssignableFrom(typeof(TextAsset))) return new TextAsset(text) { name = name };
             }
-            if (type == typeof(Sprite) || type == typeof(AudioClip) || type == typeof(Texture) || type == typeof(Texture2D))
+            if (type == typeof(Sprite) || type == typeof(AudioClip))
                 return StandIn.Engine.CreateBlank(type, name);
             if (type.IsAssignableFrom(typeof(GameObject)) || typeof(Component).IsAssignableFrom(type))
             {
@@ -139,17 +137,14 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single = 0, Additive = 1 }
+    public enum LoadSceneMode { Single = 0 }
 
-    public struct Scene : IEquatable<Scene>
+    public struct Scene
     {
         readonly int m_Handle;
         internal Scene(int handle) { m_Handle = handle; }
         public int handle => m_Handle;
         public string name => World.sceneNames.TryGetValue(handle, out var n) ? n : handle == World.DontDestroyScene ? "DontDestroyOnLoad" : null;
-        public bool isLoaded => World.sceneNames.ContainsKey(handle);
-        public bool IsValid() => handle != 0;
-        public int rootCount => GetRootGameObjects().Length;
         public GameObject[] GetRootGameObjects()
         {
             var roots = new List<GameObject>();
@@ -157,59 +152,32 @@ namespace UnityEngine.SceneManagement
                 if (!go.isDestroyed && go.sceneHandle == handle && go.transform.parent is null) roots.Add(go);
             return roots.ToArray();
         }
-        public static bool operator ==(Scene a, Scene b) => a.handle == b.handle;
-        public static bool operator !=(Scene a, Scene b) => a.handle != b.handle;
-        public bool Equals(Scene o) => handle == o.handle;
-        public override bool Equals(object o) => o is Scene s && Equals(s);
-        public override int GetHashCode() => handle;
     }
 
     public static class SceneManager
     {
         public static Scene GetActiveScene() => new Scene(World.activeScene);
-        public static Scene GetSceneByName(string name)
-        {
-            foreach (var kv in World.sceneNames) if (kv.Value == name) return new Scene(kv.Key);
-            return new Scene(0);
-        }
-
-        public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
-        public static void LoadScene(string sceneName, LoadSceneMode mode) => LoadSceneAsync(sceneName, mode);
-        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
-        {
-            bool loaded = false;
-            return new AsyncOperation(op =>
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) =>
+            new AsyncOperation(op =>
             {
                 if (op.progress < 0.9f) { op.progress = 0.9f; return false; }
-                if (!op.allowSceneActivation) return false;
-                if (!loaded) { loaded = true; LoadNow(sceneName, mode); }
+                LoadNow(sceneName);
                 return true;
             });
-        }
 
-        internal static void LoadNow(string sceneName, LoadSceneMode mode)
+        internal static void LoadNow(string sceneName)
         {
             int handle = ++World.lastScene;
             World.sceneNames[handle] = sceneName;
-            int previousActive = World.activeScene;
             World.activeScene = handle;
-            if (mode == LoadSceneMode.Single)
-                foreach (var old in new List<int>(World.sceneNames.Keys))
-                    if (old != handle)
-                    {
-                        World.UnloadScene(old);
-                        World.sceneNames.Remove(old);
-                    }
+            foreach (var old in new List<int>(World.sceneNames.Keys))
+                if (old != handle)
+                {
+                    World.UnloadScene(old);
+                    World.sceneNames.Remove(old);
+                }
             var builder = StandIn.Engine.SceneBuilder;
-            try
-            {
-                if (builder != null) World.Build(() => builder(sceneName));
-            }
-            finally
-            {
-                if (mode == LoadSceneMode.Additive) World.activeScene = previousActive;
-            }
+            if (builder != null) World.Build(() => builder(sceneName));
         }
     }
 }

@@ -5,8 +5,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum Space { World = 0, Self = 1 }
-
     public class Transform : Component, IEnumerable
     {
         internal Transform parentTransform;
@@ -41,8 +39,6 @@ namespace UnityEngine
         }
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 lossyScale => parentTransform is null ? localScl : Vector3.Scale(parentTransform.lossyScale, localScl);
-        public Vector3 right { get => rotation * Vector3.right; }
-        public Vector3 up { get => rotation * Vector3.up; }
         public Vector3 forward { get => rotation * Vector3.forward; }
 
         public Vector3 TransformPoint(Vector3 p)
@@ -55,47 +51,16 @@ namespace UnityEngine
             if (!(parentTransform is null)) p = parentTransform.InverseTransformPoint(p);
             return Divide(Quaternion.Inverse(localRot) * (p - localPos), localScl);
         }
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
 
         static Vector3 Divide(Vector3 a, Vector3 b) =>
             new Vector3(b.x == 0f ? 0f : a.x / b.x, b.y == 0f ? 0f : a.y / b.y, b.z == 0f ? 0f : a.z / b.z);
 
-        public void Translate(Vector3 translation) => Translate(translation, Space.Self);
-        public void Translate(Vector3 translation, Space relativeTo) =>
-            position += relativeTo == Space.World ? translation : TransformDirection(translation);
-
         public Transform parent { get => parentTransform; set => SetParent(value, true); }
-        public Transform root { get { var t = this; while (!(t.parentTransform is null)) t = t.parentTransform; return t; } }
         public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
-        public int GetSiblingIndex() => parentTransform is null ? 0 : parentTransform.children.IndexOf(this);
-        public void SetSiblingIndex(int index)
-        {
-            if (parentTransform is null) return;
-            var l = parentTransform.children;
-            l.Remove(this);
-            l.Insert(Math.Max(0, Math.Min(index, l.Count)), this);
-        }
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
         public bool IsChildOf(Transform p)
         {
             for (var t = this; !(t is null); t = t.parentTransform) if (ReferenceEquals(t, p)) return true;
             return false;
-        }
-
-        public Transform Find(string n)
-        {
-            var t = this;
-            foreach (var part in n.Split('/'))
-            {
-                if (part.Length == 0) continue;
-                Transform next = null;
-                foreach (var c in t.children) if (c.name == part) { next = c; break; }
-                if (next is null) return null;
-                t = next;
-            }
-            return t;
         }
 
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
@@ -135,7 +100,6 @@ namespace UnityEngine
 
     public sealed class RectTransform : Transform
     {
-
         Vector2 m_anchorMin = new Vector2(0.5f, 0.5f), m_anchorMax = new Vector2(0.5f, 0.5f), m_pivot = new Vector2(0.5f, 0.5f), m_sizeDelta = new Vector2(100f, 100f);
 
         internal override void CopyFrom(Transform src)
@@ -186,28 +150,5 @@ namespace UnityEngine
                 return new Rect(-m_pivot.x * w, -m_pivot.y * h, w, h);
             }
         }
-
-        public Vector2 offsetMin
-        {
-            get => anchoredPosition - Vector2.Scale(m_sizeDelta, m_pivot);
-            set
-            {
-                var d = value - offsetMin;
-                m_sizeDelta -= d;
-                anchoredPosition += Vector2.Scale(d, Vector2.one - m_pivot);
-            }
-        }
-        public Vector2 offsetMax
-        {
-            get => anchoredPosition + Vector2.Scale(m_sizeDelta, Vector2.one - m_pivot);
-            set
-            {
-                var d = value - offsetMax;
-                m_sizeDelta += d;
-                anchoredPosition += Vector2.Scale(d, m_pivot);
-            }
-        }
-
-
     }
 }

@@ -51,11 +51,6 @@ namespace Pooler
         /// </summary>
         public GameObject GetPooledObject(PooledListEnum which)
         {
-            if (!pooledObjects.ContainsKey(which))
-            {
-                pooledObjects[which] = new List<GameObject>();
-            }
-
             GameObject retObj = null;
             foreach (var obj in pooledObjects[which])
             {
