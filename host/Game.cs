@@ -71,7 +71,7 @@ namespace HoloParade.Host
             try
             {
                 string Arg(int i) => i < words.Length ? words[i]
-                    : throw new Usage("usage: " + Commands.Split(", ").FirstOrDefault(c => c.StartsWith(words[0] + " ", StringComparison.OrdinalIgnoreCase)));
+                    : throw new Refused("usage: " + Commands.Split(", ").FirstOrDefault(c => c.StartsWith(words[0] + " ", StringComparison.OrdinalIgnoreCase)));
                 switch (words[0].ToLowerInvariant())
                 {
                     case "click": return Click(Arg(1), words.Length > 2 ? Count(words[2]) : 1);
@@ -105,7 +105,7 @@ namespace HoloParade.Host
                     default: return "Unknown command: " + words[0] + ". Commands: " + Commands;
                 }
             }
-            catch (Usage e)
+            catch (Refused e)
             {
                 return e.Message;
             }
@@ -117,13 +117,14 @@ namespace HoloParade.Host
             }
         }
 
-        sealed class Usage : Exception
+        // A command turned down before it acts (wrong words, a covered control); its message is the answer.
+        sealed class Refused : Exception
         {
-            public Usage(string message) : base(message) { }
+            public Refused(string message) : base(message) { }
         }
 
-        static float Number(string s) => float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out var v) ? v : throw new Usage("Not a number: " + s);
-        static int Count(string s) => int.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out var v) && v >= 0 ? v : throw new Usage("Not a whole number: " + s);
+        static float Number(string s) => float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out var v) ? v : throw new Refused("Not a number: " + s);
+        static int Count(string s) => int.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out var v) && v >= 0 ? v : throw new Refused("Not a whole number: " + s);
         static PointerEventData LeftClick() => new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
 
         string Settle(string answer)
@@ -132,13 +133,19 @@ namespace HoloParade.Host
             return answer;
         }
 
-        // Buttons inside the top UI layer come first, as the layer's raycast blocker lets only them be hit.
+        // The active controls of that name that input reaches: while a UI layer shows, its raycast blocker lets through only the
+        // top layer's controls and those of a canvas the scene draws above the layers (a higher sorting order).
         static List<T> Active<T>(string name) where T : Component
         {
-            var top = UnityEngine.Object.FindObjectOfType<UiLayerManager>()?.GetCurrentLayer();
-            return UnityEngine.Object.FindObjectsOfType<T>().Where(c => c.name == name)
-                .OrderBy(c => top != null && c.transform.IsChildOf(top.transform) ? 0 : 1).ToList();
+            var all = UnityEngine.Object.FindObjectsOfType<T>().Where(c => c.name == name).ToList();
+            var layers = UnityEngine.Object.FindObjectOfType<UiLayerManager>();
+            var top = layers?.GetCurrentLayer();
+            if (top == null || !top.activeInHierarchy) return all;
+            var reached = all.Where(c => c.transform.IsChildOf(top.transform) || SortingOrder(c) > SortingOrder(layers)).ToList();
+            return reached.Count > 0 || all.Count == 0 ? reached : throw new Refused(name + " is covered by the layer " + Plain(top.name));
         }
+
+        static int SortingOrder(Component c) => c.gameObject.GetComponentInParent<Canvas>(false)?.sortingOrder ?? 0;
 
         string Click(string name, int n)
         {
@@ -193,11 +200,18 @@ namespace HoloParade.Host
             var images = UnityEngine.Object.FindObjectsOfType<Image>()
                 .Where(i => i.IsActive() && i.color.a > 0f && i.GetComponent<Selectable>() == null).Select(i => i.name);
             if (images.Any()) sb.Append("images: ").AppendLine(string.Join(", ", images));
-            var spines = UnityEngine.Object.FindObjectsOfType<Spine.Unity.SkeletonAnimation>().Where(k => k.AnimationState != null)
-                .Select(k => k.name + "=" + string.Join("+", Enumerable.Range(0, 128).Select(i => k.AnimationState.GetCurrent(i)?.Animation.Name).Where(n => n != null)))
-                .Where(x => !x.EndsWith("="));
+            var spines = UnityEngine.Object.FindObjectsOfType<Spine.Unity.SkeletonAnimation>().Select(k => Animations(k, k.AnimationState, k.skeleton))
+                .Concat(UnityEngine.Object.FindObjectsOfType<Spine.Unity.SkeletonGraphic>().Where(g => g.IsActive()).Select(g => Animations(g, g.AnimationState, g.Skeleton)))
+                .Where(x => x != null);
             if (spines.Any()) sb.Append("animations: ").AppendLine(string.Join(", ", spines));
             return sb.ToString().TrimEnd();
+        }
+
+        // name=animation+animation of each track playing, and the skin where one is set; null while nothing plays.
+        static string Animations(Component c, Spine.AnimationState state, Spine.Skeleton skeleton)
+        {
+            var playing = Enumerable.Range(0, 128).Select(i => state.GetCurrent(i)?.Animation.Name).Where(n => n != null).ToList();
+            return playing.Count == 0 ? null : c.name + "=" + string.Join("+", playing) + Option(skeleton?.Skin?.Name);
         }
 
         static string Value(Selectable s) => s switch

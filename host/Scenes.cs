@@ -161,7 +161,7 @@ namespace HoloParade.Host
             return ids.ToDictionary(id => id, id => Blank<Sprite>("FaceIcon_" + id));
         }
 
-        // A tutorial's talk box: its face icons, its parts under their boxes, the skip dialog closed.
+        // A tutorial's talk box: its face icons, its parts under their boxes, the skip dialog closed, its canvas above the layers.
         static TalkScenarioModule TalkBox(TalkScenarioModule talk)
         {
             talk.imageIconDictionary = FaceIcons();
@@ -170,6 +170,7 @@ namespace HoloParade.Host
             Parent(talk.faceIconContainer, talk.faceIcon);
             Parent(talk.skipConfirmDialog, talk.skipCancelButton, talk.skipDetermineButton);
             talk.skipConfirmDialog.SetActive(false);
+            talk.gameObject.AddComponent<Canvas>().sortingOrder = 1;
             return talk;
         }
 

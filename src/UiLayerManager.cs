@@ -22,7 +22,6 @@ namespace Veldarex.Ixveto.Utility
 			public bool Active;
 			public bool Visible = true;
 			public bool Closed;
-			public bool DeactivatedBelow;                                   // 開いた時に下のレイヤーを非アクティブにした
 			public readonly List<LayerEntry> HiddenBelow = new List<LayerEntry>();  // 開いた時に非表示にした下のレイヤー
 		}
 
@@ -91,7 +90,6 @@ namespace Veldarex.Ixveto.Utility
 					Obj = obj,
 					Layer = layer,
 					Interactive = interactive,
-					DeactivatedBelow = deactivateBelow,
 				};
 				_layers.Add(entry);
 
@@ -134,11 +132,11 @@ namespace Veldarex.Ixveto.Utility
 		/// <summary>
 		/// 一番上のレイヤーを閉じる
 		/// </summary>
-		/// <param name="backEnable">true: 下のレイヤーを再アクティブ化（ActivateLogic を再実行して表示を更新）する。閉じる・キャンセル時 / false: 確定後など、下を更新しない（開いた時に非アクティブにしていた場合は再アクティブ化する）</param>
+		/// <param name="backEnable">閉じる・キャンセル時は true、確定後などは false。どちらでも一番上に戻ったレイヤーは再アクティブ化（ActivateLogic を再実行して表示を更新）する</param>
 		/// <param name="customLogic">true: 閉じるレイヤー自身の DeactivateLogic / ToInvisiblePreLogic を実行する / false: 実行せずに破棄する（初期化失敗時など）</param>
 		public UniTask<Unit> CloseLayer(bool backEnable = true, bool customLogic = true)
 		{
-			return CloseLayers(1, backEnable, customLogic);
+			return CloseLayers(1, customLogic);
 		}
 
 		/// <summary>
@@ -146,10 +144,10 @@ namespace Veldarex.Ixveto.Utility
 		/// </summary>
 		public UniTask<Unit> CloseLayer(int closeLayerNum, bool backEnable = true)
 		{
-			return CloseLayers(closeLayerNum, backEnable, true);
+			return CloseLayers(closeLayerNum, true);
 		}
 
-		private async UniTask<Unit> CloseLayers(int closeLayerNum, bool backEnable, bool customLogic)
+		private async UniTask<Unit> CloseLayers(int closeLayerNum, bool customLogic)
 		{
 			var closing = new List<LayerEntry>();
 			while (closing.Count < closeLayerNum && _layers.Count > 0)
@@ -161,10 +159,8 @@ namespace Veldarex.Ixveto.Utility
 				closing.Add(entry);
 			}
 
-			var reactivate = backEnable;
 			foreach (var entry in closing)
 			{
-				if (entry.DeactivatedBelow) reactivate = true;
 				if (entry.Obj == null) continue;
 
 				if (customLogic)
@@ -195,7 +191,7 @@ namespace Veldarex.Ixveto.Utility
 			}
 
 			var top = CurrentEntry;
-			if (top != null && top.Interactive && (reactivate || !top.Active))
+			if (top != null && top.Interactive)
 			{
 				top.Active = true;
 				await top.Layer.Activate();

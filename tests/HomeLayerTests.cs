@@ -145,6 +145,18 @@ public class HomeLayerTests
         Assert.Empty(s.Errors());
     }
 
+    // An open layer's raycast blocker: what it covers answers so and nothing under it acts; the layer's own controls still work.
+    [Fact]
+    public void AnOpenLayerCoversTheControlsBeneathIt()
+    {
+        using var s = Home();
+        s.Do("click ConfigButton", "wait 1");
+        Assert.Equal("ParadeButton is covered by the layer ULConfig", s.Do("click ParadeButton"));
+        Assert.Contains("layers: ULConfig\n", s.Do("wait 1", "show"));
+        Assert.Contains("layers: none", s.Do("click CloseButton", "wait 1", "show"));
+        Assert.Equal("clicked ParadeButton", s.Do("click ParadeButton"));
+    }
+
     [Fact]
     public void J21_EncyclopediaListsUnitsLockedByStageAndPagesThroughTheOpenOnes()
     {
@@ -164,13 +176,9 @@ public class HomeLayerTests
         Assert.Contains("NameText: " + open[0].Name, s.Do("click NextButton", "wait 1", "show"));
         Assert.Contains("NameText: " + open[1].Name, s.Do("click NextButton", "wait 1", "show"));
 
-        var detail = Find<ULZukanUnitDetail>();
-        var unit = Serialized.Get<GameObject>(detail, "UnitContainerObj").GetComponentInChildren<SkeletonGraphic>();
-        s.Do("click WalkButton");
-        Assert.Equal("Walk", unit.AnimationState.GetCurrent(0).Animation.Name);
-        var dome = Serialized.Get<SkeletonGraphic>(detail, "SnowDomeAnim");
-        s.Do("click WinterButton");
-        Assert.Equal(("Winter", "0_Awake"), (dome.Skeleton.Skin.Name, dome.AnimationState.GetCurrent(0).Animation.Name));
+        var animations = Session.Listed(s.Do("click WalkButton", "click WinterButton", "show"), "animations");
+        Assert.Contains("UIUnit_" + open[1].Id + "(Clone)=Walk", animations);
+        Assert.Contains("SnowDomeAnim=0_Awake+1_GlassKiraKira+2_Loop (Winter)", animations);
         Assert.Contains("layers: ULZukanUnit\n", s.Do("click CloseButton", "wait 1", "show"));
         Assert.Empty(s.Errors());
     }

@@ -1,6 +1,5 @@
 using System.Linq;
 using Cysharp.Threading.Tasks;
-using Spine.Unity;
 using UnityEngine;
 using Veldarex.Ixveto.Utility;
 using Xunit;
@@ -41,11 +40,10 @@ public class SpecialStageTests
         Assert.Contains("layers: ULConfig", s.Do("click ConfigButton", "wait 1", "show"));
         s.Do("click CloseButton", "wait 1");
 
-        s.Do("wait 12");
-        var parade = Object.FindObjectsOfType<SkeletonGraphic>().Select(u => u.name).ToList();
-        Assert.Equal(data.UsrUnitList.Select(u => "UIUnit_" + u.MstUnitId + "(Clone)").OrderBy(n => n), parade.OrderBy(n => n));
-        Assert.All(Object.FindObjectsOfType<SkeletonGraphic>(), u => Assert.Equal("Walk", u.AnimationState.GetCurrent(0).Animation.Name));
-        Assert.Contains("ProdStaffText2:", s.Show());
+        show = s.Do("wait 12", "show");
+        var parade = Session.Listed(show, "animations").Where(a => a.StartsWith("UIUnit_"));
+        Assert.Equal(data.UsrUnitList.Select(u => "UIUnit_" + u.MstUnitId + "(Clone)=Walk").OrderBy(n => n), parade.OrderBy(n => n));
+        Assert.Contains("ProdStaffText2:", show);
         Assert.DoesNotContain(Const.STAGE_ID_ENDROLL, s.Saved().UsrStages.UsrStageFirstCleared);
 
         s.Do("wait 34");

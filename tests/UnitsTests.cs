@@ -133,7 +133,9 @@ public class UnitsTests
         var offered = s.Text("newAbilityText");
         s.Do("click gainAbilityButtonBtn", "wait 1");
         var ability = MasterDataManager.Instance.MstAbility.GetEntityFromId(Assert.Single(s.Saved().UsrUnitList[3].MstAbilityIdList));
-        Assert.Contains(ability.Name + " + " + Mathf.FloorToInt(ability.Ratio * 100) + "%", offered);
+        var gained = ability.Name + " + " + Mathf.FloorToInt(ability.Ratio * 100) + "%";
+        Assert.Contains(gained, offered);
+        Assert.Contains(gained, s.Texts("AbilityText")[0]);  // the level-up layer beneath shows the ability as soon as the gain closes
         Assert.Equal("10", s.Text("LevelText"));
         Assert.Equal("LevelupButtonBtn is not interactable", s.Do("click LevelupButtonBtn"));
         Assert.Equal(100, s.Saved().Coin);
@@ -153,10 +155,10 @@ public class UnitsTests
         s.Do("click LevelResetButton", "wait 1");
         var save = s.Saved();
         Assert.Equal((1, 0, 20000 + refund, 0), (save.UsrUnitList[3].Level, save.UsrUnitList[3].MstAbilityIdList.Count, save.Coin, save.LevResetPt));
-        Assert.Contains("layers: ULUnitLevelUp\n", s.Show());
-        s.Do("click CloseButton", "wait 1", "click SelectUnitButton 4", "wait 1", "click UnitLevelUpBtn", "wait 1");
-        Assert.Equal("1", s.Text("LevelText"));
+        Assert.Contains("layers: ULUnitLevelUp\n", s.Show());  // the level-up layer shows the reset unit and the save at once
+        Assert.Equal(("1", (20000 + refund).ToString("N0", System.Globalization.CultureInfo.InvariantCulture), "0"), (s.Text("LevelText"), s.Text("CurrentCoinText"), s.Text("CurrLevResetPtText")));
         Assert.Equal("LevelResetButton is not interactable", s.Do("click LevelResetButton"));  // no point left
+        Assert.Equal("clicked LevelupButtonBtn", s.Do("click LevelupButtonBtn"));
         Assert.Empty(s.Errors());
     }
 
