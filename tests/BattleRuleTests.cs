@@ -111,7 +111,7 @@ public class BattleRuleTests
     static int Enemies(int mstUnitId) => Object.FindObjectsOfType<UnitCore>().Count(u => u.IsInitialized && u.MstUnitEntity.Id == mstUnitId);
 
     [Fact]
-    public void EnemiesSpawnOnTheirStageScheduleAndWhenTheRedBaseWeakens()
+    public void EnemiesSpawnOnTheirStageScheduleAndWhenTheRedBaseWeakensWithTheStatsOfTheirAura()
     {
         using var s = new Session();
         SceneLoadManager.Instance.LoadScene(Scenes.Name.Battle, new BattleSceneParameter(Scenes.Name.Home, 1, 10));
@@ -135,5 +135,17 @@ public class BattleRuleTests
         Assert.Equal(1, Enemies(boss.MstUnitId));
         s.Do("wait 10");
         Assert.Equal(1, Enemies(boss.MstUnitId));
+        // The boss's bar, shown once its HP is set, hides when a hit knocks it out.
+        Assert.Contains("BossHpBar(Clone)=1", s.Show());
+        var bossHp = Object.FindObjectsOfType<UnitCore>().Single(u => u.IsBoss).HealthManager;
+        bossHp.MinusHP(bossHp.MaxHP.Value);
+        Assert.DoesNotContain("BossHpBar", s.Do("wait 0.2", "show"));
+
+        // Stage 550's enemies draw their aura (blue or red): their stats are those of the aura drawn.
+        SceneLoadManager.Instance.LoadScene(Scenes.Name.Battle, new BattleSceneParameter(Scenes.Name.Home, 4, 550));
+        s.Do("wait 5");
+        var drawn = Object.FindObjectOfType<RedTeamSpawner>().CycleSpawnInfos.Values;
+        Assert.Equal(4, drawn.Count);
+        Assert.All(drawn, i => Assert.Equal(StatusCalculator.CalcUnitParameterWithAura(i.MstUnitEntity, i.Level, i.Aura).HP, i.Parameter.HP));
     }
 }

@@ -191,8 +191,9 @@ public class CameraControl : SingletonMonoBehaviour<CameraControl>
 
     public void SetSpecificChaseTarget(GameObject targetObj, float duration, float zoomRetio = 0.8f)
     {
-        chaseTarget = targetObj;
+        chaseTarget.transform.position = targetObj.transform.position;
         _specificZoomRetio = zoomRetio;
+        chaseTarget.transform.localScale = Vector3.one * (_initialCameraSize * _specificZoomRetio);
     }
 
 

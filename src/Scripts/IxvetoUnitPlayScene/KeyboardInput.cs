@@ -15,7 +15,7 @@ public class KeyboardInput : AbstractInput
     
     public override void SetMagic(int skillId)
     {
-        int tmpSeqId = _incrementedSkillSeqId;
+        int tmpSeqId = _incrementedMagicSeqId;
         this.MagicList.Add(tmpSeqId, skillId);
         this.InputMagic.Add(tmpSeqId,false);
     }

@@ -30,7 +30,7 @@ namespace GameModels.Unit
         /// ------------------------------------------------------
         public override void SetMagic(int skillId)
         {
-            var id = _incrementedSkillSeqId;
+            var id = _incrementedMagicSeqId;
             MagicList.Add(id, skillId);
             InputMagic.Add(id, false);
         }

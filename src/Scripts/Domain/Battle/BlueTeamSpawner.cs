@@ -115,6 +115,7 @@ public class BlueTeamSpawner : SingletonMonoBehaviour<BlueTeamSpawner>
         SpawnCoolTimeDict = new ReactiveDictionary<int, float>();
         SpawnedUnitList = new List<UnitCore>();
         SupportInfoList = new Dictionary<int, SupportCardSpawnInfo>();
+        SupportCoolTimeDict = new ReactiveDictionary<int, float>();
         ParamWithoutTrophyBonus = new Dictionary<int, Parameter>();
 
         MasterDataManager = MasterDataManager.Instance;
@@ -202,7 +203,7 @@ public class BlueTeamSpawner : SingletonMonoBehaviour<BlueTeamSpawner>
             }
         }
 
-        AverageUnitLevel = TotalUnitLevel / usrParty.PartyUnitIdList.Count;
+        AverageUnitLevel = Utility.Devide(TotalUnitLevel, usrParty.PartyUnitIdList.Count);
 
         // 拠点準備
         var baseUnitEntity = MasterDataManager.MstUnit.GetEntityFromId(4000);

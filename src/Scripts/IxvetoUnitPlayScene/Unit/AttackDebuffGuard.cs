@@ -33,11 +33,11 @@ namespace GameModels.Unit
                     {
                         var targetUnitCore = sortedTargets.Last().Value;
                         targetUnitCore.BuffManager.AddBuff(
-                            new Buff(10, "Def Debuff", BuffType.Buff,
+                            new Buff(10, "Def Debuff", BuffType.Debuff,
                                 _unitCore.MstUnitEntity.BuffTime,
                                 new Parameter
                                 {
-                                    ParameterType = ParameterType.SkillBuff,
+                                    ParameterType = ParameterType.SkillDebuff,
                                     Defense = -0.3f -
                                               _unitCore.ParameterManager.GetTotalParameter(ParameterType.Unit).Power *
                                               0.02f * 0.01f

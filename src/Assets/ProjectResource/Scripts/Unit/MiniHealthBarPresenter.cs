@@ -89,9 +89,9 @@ namespace GameModels.Unit
             if (HealthBarText != null)
                 HealthBarText.HealthText.text = $"{current} / {max}";
 
-            if (current <= 0 && !KnockOut)
+            KnockOut = current <= 0;
+            if (KnockOut)
             {
-                KnockOut = true;
                 ProgressBarPro.gameObject.SetActive(false);
                 return;
             }

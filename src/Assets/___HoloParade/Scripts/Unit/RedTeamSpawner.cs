@@ -217,7 +217,7 @@ public class RedTeamSpawner : SingletonMonoBehaviour<RedTeamSpawner>
                 );
             }
             
-            var enemyParameter = Unit.StatusCalculator.CalcUnitParameterWithAura(mstUnitEntity, mstStageEnemyEntity.Level, mstStageEnemyEntity.Aura);
+            var enemyParameter = Unit.StatusCalculator.CalcUnitParameterWithAura(mstUnitEntity, mstStageEnemyEntity.Level, aura);
             
             var spawnInfo = new Unit.SpawnInfo
             {

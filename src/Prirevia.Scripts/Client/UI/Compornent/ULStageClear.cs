@@ -118,6 +118,7 @@ public class ULStageClear : UiLayerWithSlide
 
             // tour
             case Enums.FloorType.Tour:
+            case Enums.FloorType.Challenge:
                 nextStageEntity =
                     StageModel
                     .GetNextStage(LayerParam.MstStageEntity);

@@ -43,6 +43,7 @@ public class ULStageFail : UiLayerWithSlide
                 RetryButton.onClick.AddListener(() => Retry());
                 break;
             case Enums.FloorType.Tour:
+            case Enums.FloorType.Challenge:
                 RetryButton.onClick.AddListener(() => RetryFromFirstStage());
                 break;
         }

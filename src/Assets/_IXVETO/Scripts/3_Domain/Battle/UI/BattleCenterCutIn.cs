@@ -21,7 +21,7 @@ public class BattleCenterCutIn : SingletonMonoBehaviour<BattleCenterCutIn>
 
     public void ShowCutIn(string cutInString, float duration)
     {
-        duration = duration != 0 ? DefaultDuration : duration;
+        duration = duration == 0 ? DefaultDuration : duration;
         this.PrepareCutIn(cutInString);
         this.AnimateNewText(duration);
     }
