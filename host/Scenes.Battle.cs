@@ -160,7 +160,13 @@ namespace HoloParade.Host
             var symphony = New<SymphonyManager>("SymphonyManager", ("instIconPrefabDictionary", icons));
             Serialized.Set(symphony._symphonyIcons, "slotObjList", 8);
 
-            var tutorial = New<BattleTutorial>("BattleTutorial", ("SummonUnitSe", new AudioClass()), ("UL_UnitList", Layer<ULTalentList>(TalentList)));
+            Tutorial(("SummonUnitSe", new AudioClass()), ("UL_UnitList", Layer<ULTalentList>(TalentList)));
+        }
+
+        // The battle tutorial (the runner's tutorial plays on it too), its talk box hidden until a tutorial starts.
+        static void Tutorial(params (string, object)[] given)
+        {
+            var tutorial = New<BattleTutorial>("BattleTutorial", given);
             var talk = TalkBox(tutorial.TalkScenarioModule);
             talk.talkBoxContainer.AddComponent<RectTransform>();
             foreach (var hidden in new Component[] { talk, tutorial.Arrow, tutorial.TapFingerScreenBottom, tutorial.BackgroundMaskImage }) hidden.gameObject.SetActive(false);

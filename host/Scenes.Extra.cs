@@ -121,6 +121,7 @@ namespace HoloParade.Host
             MainCamera(new Vector3(0f, 0f, -10f));
             New<ElasticObjectPooler>("ElasticObjectPooler");
             Serialized.Get<TextMeshProUGUI>(New<BattleCenterCutIn>("BattleCenterCutIn"), "Text").name = "CutInText";
+            Tutorial();
 
             var field = New<RunMikoFieldLoop>("Field");
             field.FieldObjB.localPosition = new Vector3(-RunPiece, 0f, 0f);

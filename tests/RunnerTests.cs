@@ -40,6 +40,11 @@ public class RunnerTests
         data.PlayerLevel = 10;
         using var s = Session.AtHome(data);
         s.Do("click GameButton", "wait 1", "click RunMikochiButton", "click NextButtonBtn", "wait 5");
+        // A first run opens with the runner's tutorial; skipping it records it and starts the run (a retry has none).
+        var tutorial = MasterDataManager.Instance.MstTutorialText.GetEntityListFromId(Enums.Tutorial.MiniGameRunMikoti);
+        Assert.Equal(tutorial.First().Text, Session.Texts(s.Show(), "talkTextUi").Single());
+        s.Do("click skipButton", "click skipDetermineButton", "wait 3");
+        Assert.Contains((int)Enums.Tutorial.MiniGameRunMikoti, s.Saved().PlayedTutorials);
         Assert.Equal(new[] { "Life1", "Life2", "Life3", "Life4", "Life5" }, Lives(s.Show()));
 
         Assert.Contains("layers: ULPauseMikoRun", s.Do("key Escape", "show"));

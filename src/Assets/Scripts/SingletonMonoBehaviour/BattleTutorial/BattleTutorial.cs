@@ -228,7 +228,10 @@ public partial class BattleTutorial : SingletonMonoBehaviour<BattleTutorial>
         // チュートリアルを終了
         SaveDataManager.Instance.GetUsrSaveData().AddToPlayedTutorials(_tutorial);
         await SaveDataManager.Instance.SaveUsrData();
-        BattleSceneManager.Instance.StartStage().Forget();
+        if (_tutorial == Enums.Tutorial.MiniGameRunMikoti)
+            RunMikotiManager.Instance.StartStage().Forget();
+        else
+            BattleSceneManager.Instance.StartStage().Forget();
         return Unit.Default;
     }
 

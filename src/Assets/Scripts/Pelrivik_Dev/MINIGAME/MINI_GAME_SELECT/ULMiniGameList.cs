@@ -87,6 +87,7 @@ public class ULMiniGameList : UiLayerWithSlide
 		await RunMikotiNode.Initialize(isogeMikochiParam);
 		RunMikotiNode.Button.onClick.RemoveAllListeners();
 		RunMikotiNode.Button.onClick.AddListener(()=>{SelectGame(isogeMikochiName).Forget();} );
+		CloseButton.onClick.RemoveAllListeners();
 		CloseButton.onClick.AddListener( CloseLayer );
 
 		NodeList.Add(isogeMikochiName, RunMikotiNode);

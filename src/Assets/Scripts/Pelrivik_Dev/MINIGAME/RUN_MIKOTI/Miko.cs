@@ -92,7 +92,7 @@ public class Miko : MonoBehaviour
         var targetPos = _laneMidPos;
         // CompositesRendererをlayearでフィールド(11, 21, 31)と一緒にして、Sorting Layerで前後感を出す
         meshRenderer.sortingOrder = 21;
-        if (!Input.GetKey(KeyCode.W) || !Input.GetKey(KeyCode.D))
+        if (!Input.GetKey(KeyCode.W) || !Input.GetKey(KeyCode.S))
         {
             if (Input.GetKey(KeyCode.W) || Input.GetKey(KeyCode.UpArrow))
             {

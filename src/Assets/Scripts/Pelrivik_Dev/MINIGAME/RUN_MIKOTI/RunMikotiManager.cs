@@ -130,7 +130,7 @@ public class RunMikotiManager : SingletonMonoBehaviour<RunMikotiManager>
         SingletonMonoBehaviour<SceneLoadManager>.Instance.OpenScene();
         await SingletonMonoBehaviour<SceneLoadManager>.Instance.OnSceneOpenCompleted.ToUniTask();
 
-        if ( SaveData.IsTutorialPlayed( Enums.Tutorial.MiniGameRunMikoti ) )
+        if ( ! SaveData.IsTutorialPlayed( Enums.Tutorial.MiniGameRunMikoti ) )
         {
             SingletonMonoBehaviour<BattleTutorial>.Instance.PlayTutorial( Enums.Tutorial.MiniGameRunMikoti ).Forget();
         }
