@@ -184,13 +184,14 @@ public class UnitsTests
     }
 
     [Fact]
-    public void AbilityDrawsSkipOwnedAbilitiesAndFollowRarityWeights()
+    public void AbilityDrawsSkipOwnedAbilitiesFollowRarityWeightsAndFindNoneWhenAllAreOwned()
     {
         using var s = new Session();
         var all = MasterDataManager.Instance.MstAbility.Entities;
         UnityEngine.Random.InitState(7);
         var owned = all.Skip(1).Select(a => a.Id).ToList();
         for (int i = 0; i < 50; i++) Assert.Equal(all[0].Id, AbilityModel.GetRandomAbility(owned).Id);
+        Assert.Null(AbilityModel.GetRandomAbility(all.Select(a => a.Id).ToList()));
         const int draws = 20000;
         var counts = Enumerable.Range(0, draws).Select(_ => AbilityModel.GetRandomAbility(new List<int>()).Rarity).GroupBy(r => r).ToDictionary(g => g.Key, g => g.Count());
         float total = all.Sum(a => Const.ABILITY_PROBABILITY[a.Rarity]);

@@ -116,6 +116,8 @@ public static class AbilityModel
             }
         }
 
+        if (weightedArray.Count == 0) return null;
+
         var mstAbilityId = weightedArray[Random.Range(0, weightedArray.Count)];
         
         return allAbilityEntities.FirstOrDefault(data => data.Id == mstAbilityId);

@@ -217,6 +217,7 @@ public class ULPartyUnitEdit : UiLayerWithSlide
 
     private Color _btnDisabledColor = new Color(1,1,1,0.5f);
     private Color _btnEnabledColor = new Color(1, 1, 1, 1.0f);
+    private bool _changingParty; // パーティ切り替えの更新中
     private MstUnitEntity PrevMstUnitEntity = null;
     private UsrUnit PrevUsrUnit = null;
 
@@ -1077,7 +1078,7 @@ public class ULPartyUnitEdit : UiLayerWithSlide
         if (withGraphic)
         {
             GameObject unitGraphPrefab = await Resources.LoadAsync<GameObject>(Const.RESOURCE_UIUNIT_DIR + "UIUnit_" + mstUnitEntity.Id) as GameObject;
-            if (!Unity.VisualScripting.UnityObjectUtility.IsUnityNull(unitGraphPrefab))
+            if (!Unity.VisualScripting.UnityObjectUtility.IsUnityNull(unitGraphPrefab) && PrevUsrUnit == usrUnit)
             {
                 GameObject unitObj = Instantiate(unitGraphPrefab, UnitPrevUnitContainer.transform);
             }
@@ -1109,7 +1110,7 @@ public class ULPartyUnitEdit : UiLayerWithSlide
         UnitPrevPenetrationText.color = Color.clear;
         UnitPrevPenetrationText.text = "";
 
-        foreach (Transform child in UnitPrevUnitContainer.transform)
+        foreach (Transform child in UnitPrevUnitContainer.transform.Cast<Transform>().ToList())
         {
             GameObject.DestroyImmediate(child.gameObject);
         }
@@ -1175,10 +1176,11 @@ public class ULPartyUnitEdit : UiLayerWithSlide
     async UniTask<UniRx.Unit> ChangeParty(int partySeq) {
 
         int PT_COUNT_MAX = 5;
-        if (partySeq < 1 || PT_COUNT_MAX < partySeq)
+        if (partySeq < 1 || PT_COUNT_MAX < partySeq || _changingParty)
         {
             return UniRx.Unit.Default;
         }
+        _changingParty = true;
 
         SelectedSupportId = 0;
         SelectedPartySupportNodeSeqNum = 0;
@@ -1191,6 +1193,7 @@ public class ULPartyUnitEdit : UiLayerWithSlide
 
         await SaveDataManager.Instance.SaveUsrData();
         await ActivateLogic();
+        _changingParty = false;
 
         return UniRx.Unit.Default;
     }

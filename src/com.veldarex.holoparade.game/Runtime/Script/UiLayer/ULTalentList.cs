@@ -280,6 +280,9 @@ public class ULTalentList : UiLayerWithSlide
 			SEManager.Instance.Play(SEManager.RegularSE.Tap);
 		}
 
+		this.SelectedUsrUnitId = usrUnitId;
+		if (usrUnitId > 0) this.SelectedSupportId = 0;
+
 		// 詳細情報表示
 		this.DisplayUnitPreview(usrUnitId).Forget();
 
@@ -292,6 +295,9 @@ public class ULTalentList : UiLayerWithSlide
 		{
 			SEManager.Instance.Play(SEManager.RegularSE.Tap);
 		}
+
+		this.SelectedSupportId = mstSuppId;
+		if (mstSuppId > 0) this.SelectedUsrUnitId = 0;
 
 		// 詳細情報表示
 		this.DisplaySuppCardPreview(mstSuppId).Forget();
@@ -495,7 +501,7 @@ public class ULTalentList : UiLayerWithSlide
 		this.UnitPrevBox.SetActive(true);
 
 		GameObject prefab = await Resources.LoadAsync<GameObject>(Const.RESOURCE_UIUNIT_DIR + "UIUnit_" + mstUnitEntity.Id) as GameObject;
-		if (prefab != null)
+		if (prefab != null && this.PrevUsrUnit == usrUnit && this.UnitPrevUnitContainer.transform.childCount == 0)
 		{
 			Instantiate(prefab, this.UnitPrevUnitContainer.transform);
 		}

@@ -125,6 +125,9 @@ public class ULGainAbility : UiLayerWithSlide
                         Debug.LogError("Unknown mstAbilityId found in usrAbilityIdList. Id:" + _usrUnit.MstAbilityIdList[i - 1]);
                         node.UpdateEnabled(true);
                         param.AbilityText = LocalizationManager.Instance.Localize("AbilitySlotEmpty");
+                        await node.Initialize(param);
+                        node.SelectAbilityButton.onClick.AddListener(() => SelectAbilityList(slotNum));
+                        AbilityNodeList.Add(i, node);
                         continue;
                     }
                     node.UpdateEnabled(true);

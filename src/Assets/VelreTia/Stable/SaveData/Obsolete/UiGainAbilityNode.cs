@@ -42,6 +42,7 @@ public class UiGainAbilityNode : UiNodeBase
         if (enable)
         {
             NodeBgImage.color = EnabledBoxColor;
+            AbilityText.color = Color.white;
         }
         else
         {

@@ -178,6 +178,7 @@ public class ULUnitLevelUp : UiLayerWithSlide
 					Debug.LogError("Unknown mstAbilityId found in usrAbilityIdList. Id:" + _usrUnit.MstAbilityIdList[i - 1]);
 					node.UpdateEnabled(true);
 					param.AbilityText = SingletonMonoBehaviour<LocalizationManager>.Instance.Localize("AbilitySlotEmpty");
+					await node.Initialize(param);
 					continue;
 				}
 
@@ -337,6 +338,7 @@ public class ULUnitLevelUp : UiLayerWithSlide
 		if (Const.ABILITY_GET_TIMING.Contains(_usrUnit.Level) | isLevelMax)
         {
 			var mstAbility = AbilityModel.GetRandomAbility(_usrUnit.MstAbilityIdList);
+			if (mstAbility == null) return UniRx.Unit.Default;
 			
 			// ability獲得時の演出
 			UiLayerManager.Instance.AddLayer(ULGainAbilityPrefab,
