@@ -49,6 +49,9 @@ public class HomeCameraControl : SingletonMonoBehaviour<HomeCameraControl> {
 
     void Update() {
         //カメラ追跡対象の位置更新
+        if (Unity.VisualScripting.UnityObjectUtility.IsUnityNull(chaseTarget)) {
+            return;
+        }
         var targetPos = chaseTarget.transform.position;
         if (Input.GetKey(KeyCode.LeftArrow)) {
             //カメラを左に移動

@@ -109,6 +109,7 @@ public class SnowDomeTester : MonoBehaviour
 
     void Next()
     {
+        if (UnitSkeletonAnimation == null) return;
         int tmpIndex = unitIndex;
         unitIndex+=1;
         if (unitIndex >= Units.Count)
@@ -129,6 +130,7 @@ public class SnowDomeTester : MonoBehaviour
     
     void Prev()
     {
+        if (UnitSkeletonAnimation == null) return;
         
         int tmpIndex = unitIndex;
         unitIndex-=1;
@@ -148,6 +150,7 @@ public class SnowDomeTester : MonoBehaviour
 
     void Attack()
     {
+        if (UnitSkeletonAnimation == null) return;
         UnitSkeletonAnimation.AnimationState.SetAnimation(
             0, CommonAnims.Attack.ToString(), false);
         UnitSkeletonAnimation.Skeleton.SetToSetupPose();
@@ -158,6 +161,7 @@ public class SnowDomeTester : MonoBehaviour
     
     void Standby()
     {
+        if (UnitSkeletonAnimation == null) return;
         UnitSkeletonAnimation.AnimationState.SetAnimation(
             0, CommonAnims.Standby.ToString(), true);
         UnitSkeletonAnimation.Skeleton.SetToSetupPose();
@@ -165,6 +169,7 @@ public class SnowDomeTester : MonoBehaviour
     
     void Knockback()
     {
+        if (UnitSkeletonAnimation == null) return;
         UnitSkeletonAnimation.AnimationState.SetAnimation(
             0,  CommonAnims.Knockback.ToString(), false);
         UnitSkeletonAnimation.Skeleton.SetToSetupPose();
@@ -174,6 +179,7 @@ public class SnowDomeTester : MonoBehaviour
     
     void Walk()
     {
+        if (UnitSkeletonAnimation == null) return;
         UnitSkeletonAnimation.AnimationState.SetAnimation(
             0,  CommonAnims.Walk.ToString(), true);
         UnitSkeletonAnimation.Skeleton.SetToSetupPose();

@@ -45,7 +45,7 @@ public class AchanRandomEvent : MonoBehaviour
     {
         _homeRandomEventManager = SingletonMonoBehaviour<HomeRandomEventManager>.Instance;
 
-        MessageBroker.Default.Receive<NodokaRandomEvent.AnimEvent>().Subscribe(NodokaWokeUp);
+        MessageBroker.Default.Receive<NodokaRandomEvent.AnimEvent>().Subscribe(NodokaWokeUp).AddTo(this);
 
         LoopAnimRandomAchan(null);
 

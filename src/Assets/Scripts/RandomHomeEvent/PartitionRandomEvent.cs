@@ -51,12 +51,12 @@ public class PartitionRandomEvent : MonoBehaviour
 
         if (CurrAnimName == AnimEnum.OkaKoro.ToString() || CurrAnimName == AnimEnum.Mio.ToString())
         {
-            MessageBroker.Default.Receive<NodokaRandomEvent.AnimEvent>().Subscribe(NodokaSlept);
+            MessageBroker.Default.Receive<NodokaRandomEvent.AnimEvent>().Subscribe(NodokaSlept).AddTo(this);
         }
 
         if (CurrAnimName == AnimEnum.Mio.ToString())
         {
-            MessageBroker.Default.Receive<NodokaRandomEvent.AnimEvent>().Subscribe(NodokaWokeUp);
+            MessageBroker.Default.Receive<NodokaRandomEvent.AnimEvent>().Subscribe(NodokaWokeUp).AddTo(this);
         }
     }
     // Nodoka関連のアニメイベントを受け取るやつ

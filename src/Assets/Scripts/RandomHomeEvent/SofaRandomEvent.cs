@@ -43,7 +43,7 @@ public class SofaRandomEvent : SerializedMonoBehaviour
         _homeRandomEventManager = SingletonMonoBehaviour<HomeRandomEventManager>.Instance;
         PlayAnimRandom(SkeletonAnimation, RandomAnims);
 
-        MessageBroker.Default.Receive<PartitionRandomEvent.AnimEvent>().Subscribe(PartitionEventSubscriber);
+        MessageBroker.Default.Receive<PartitionRandomEvent.AnimEvent>().Subscribe(PartitionEventSubscriber).AddTo(this);
 
         return UniRx.Unit.Default;
     }

@@ -58,7 +58,7 @@ public class NodokaRandomEvent : MonoBehaviour
             NodokaChanSkeletonAnimation.AnimationState.ClearTrack(0);
             NodokaChanSkeletonAnimation.AnimationState.SetAnimation(0, AnimEnum.Standby.ToString(), false).Complete += LoopAnimRandomNodoka;
 
-            MessageBroker.Default.Receive<PartitionRandomEvent.AnimEvent>().Subscribe(PartitionSubscriber);
+            MessageBroker.Default.Receive<PartitionRandomEvent.AnimEvent>().Subscribe(PartitionSubscriber).AddTo(this);
         }
         else
         {

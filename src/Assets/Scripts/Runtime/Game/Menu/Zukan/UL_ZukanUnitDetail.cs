@@ -67,6 +67,7 @@ public class ULZukanUnitDetail : UiLayerWithSlide
     private List<MstUnitEntity> _unitEntities;
     private int _unitIndex;
     private SkeletonGraphic _unitSkeletonGraphic;
+    private int _unitGraphicRequest;
     private bool _unitOwned;
     private Dictionary<Enums.InstrumentType, Sprite> _instrumentIcons;
 
@@ -226,8 +227,9 @@ public class ULZukanUnitDetail : UiLayerWithSlide
         }
         _unitSkeletonGraphic = null;
 
+        var request = ++_unitGraphicRequest;
         var unitObj = await Resources.LoadAsync<GameObject>(Const.RESOURCE_UIUNIT_DIR + "UIUnit_" + _unitEntities[_unitIndex].Id.ToString());
-        if (!unitObj.IsUnityNull())
+        if (!unitObj.IsUnityNull() && request == _unitGraphicRequest)
         {
             var obj = Instantiate((GameObject)unitObj, UnitContainerObj.transform);
             _unitSkeletonGraphic = obj.GetComponent<SkeletonGraphic>();
