@@ -35,7 +35,7 @@ public class ScoutTests
         Assert.Equal(2, names.Length);
         Assert.NotEqual(names[0], names[1]);
 
-        s.Do("click SelectButton " + keep, "wait 1");
+        s.Do("click SelectButton " + keep, "click SelectButton " + keep, "wait 1");  // a second tap before the layer closes changes nothing
         Assert.Contains("layers: ULScoutGacha\n", s.Show());
         Assert.Equal("ScoutGachaButton is not interactable", s.Do("click ScoutGachaButton"));  // no ticket left
         var after = s.Saved();
@@ -68,6 +68,8 @@ public class ScoutTests
 
         s.Do("click SelectUnitButton 1", "wait 1");  // Pekora, not owned yet
         Assert.Equal(Player.Mst(1021).Name, s.Text("UnitPrevName"));
+        s.Do("click GachaButton", "wait 1", "click CloseButton", "wait 1");  // the confirm, cancelled, leaves the choice shown
+        Assert.Equal(Player.Mst(1021).Name, s.Text("UnitPrevName"));
         Assert.Equal(Mathf.RoundToInt(StatusCalculator.CalcUnitParameter(Player.Mst(1021), 1).Power / Player.Mst(1021).AtkDuration).ToString(), s.Text("UnitPrevDPS"));
         s.Do("click GachaButton", "wait 1", "click GachaButton", "wait 1");
         Assert.Contains("layers: ULSelectScoutConfirm > ULSelectScoutResult", s.Show());
@@ -99,7 +101,7 @@ public class ScoutTests
     }
 
     [Fact]
-    public void LotteryRanksFollowTheBordersAndThePityGivesTheTopRank()
+    public void LotteryRanksFollowTheBordersThePityGivesTheTopRankAndARankWithNothingUnlockedDrawsNothing()
     {
         using var s = new Session();
         var (scout, save) = Fresh();
@@ -128,6 +130,8 @@ public class ScoutTests
             var rank = ScoutModel.Lottery(scout, false).Rank;  // the second draw of a scout does not count
             Assert.Equal(rank == 3 ? 0 : 5, save.ScoutNumForLimit);
         }
+        save.UsrStages.UsrStageStatusList.Clear();  // with no stage cleared no top-rank unit of the scout is unlocked: nothing to draw
+        Assert.Null(ScoutModel.LotteryByRank(scout, 3, false));
     }
 
     [Fact]

@@ -180,7 +180,7 @@ namespace GameModels.Unit
                 gachaUnitList.Add(mstScoutUnitEntity);
             }
 
-            if (targetScoutUnitCount == 0)
+            if (gachaUnitList.Count == 0)
             {
                 Debug.LogError("No Gacha target.. MstScoutId:" + mstScoutEntity.Id);
                 return null;

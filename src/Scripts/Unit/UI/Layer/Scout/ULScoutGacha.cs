@@ -51,6 +51,7 @@ public class ULScoutGacha : UiLayerWithSlide
 	private List<MstUnitEntity> PickupMstUnits;
 	private float PickupChangeTimer;
 	private float PickupChangeCycle = 5f;
+	private int DisplayGachaInfoSeq;
 	Veldarex.Ixveto.Utility.UiLayerManager UiLayerManager;
 	MasterDataManager MasterDataManager;
 	private UsrSaveData saveData;
@@ -152,7 +153,7 @@ public class ULScoutGacha : UiLayerWithSlide
 				GachaNodeList[scoutId].UpdateSelectedColor(true).Forget();
 			}
 			SelectedScoutId = scoutId;
-			if (GachaNodeList[scoutId].NodeInfo.ScoutId > 0)
+			if (GachaNodeList.ContainsKey(scoutId) && GachaNodeList[scoutId].NodeInfo.ScoutId > 0)
 			{
 				DisplayGachaInfo(GachaNodeList[scoutId].NodeInfo).Forget();
 			}
@@ -185,6 +186,7 @@ public class ULScoutGacha : UiLayerWithSlide
 	private async UniTask<UniRx.Unit> DisplayGachaInfo(UiGachaListNode.Params uiFloorNodeInfo)
 	{
 		HideUnitPreview();
+		int displaySeq = ++DisplayGachaInfoSeq;
 		MstScoutEntity mstScoutEntity = this.GachaNodeList[SelectedScoutId].NodeInfo.MstScoutEntity;
 		UsrScout usrScout = Unit.ScoutModel.GetScoutStatus(mstScoutEntity.Id);
 		List<MstScoutUnitEntity> mstScoutUnitEntities = this.MasterDataManager.MstScoutUnit.GetEntityFromGachaId(mstScoutEntity.Id);
@@ -222,6 +224,8 @@ public class ULScoutGacha : UiLayerWithSlide
 			{
 				this.PickupMstUnits.Add(mstUnitEntity);
 				GameObject prefab = (GameObject)await Resources.LoadAsync<GameObject>(Const.RESOURCE_UIUNIT_DIR + "UIUnit_" + mstUnitEntity.Id);
+				// 読み込み中に別のスカウトが選ばれたら、そちらに任せる
+				if (displaySeq != DisplayGachaInfoSeq) return UniRx.Unit.Default;
 				if (!Unity.VisualScripting.UnityObjectUtility.IsUnityNull(prefab))
 				{
 					GameObject UIUnitObj = Instantiate(prefab, UnitContainerObj.transform);
@@ -281,8 +285,8 @@ public class ULScoutGacha : UiLayerWithSlide
 		{
 			this.PickupUnitObjs[newSeq].SetActive(true);
 		}
-		this.PickupRankText.text = Const.UNIT_RANK_TEXT[this.PickupMstUnits[newSeq].Rank];
-		this.PickupUnitNameText.text = this.PickupMstUnits[newSeq].Name;
+		this.PickupRankText.text = this.PickupMstUnits.Count > newSeq ? Const.UNIT_RANK_TEXT[this.PickupMstUnits[newSeq].Rank] : "";
+		this.PickupUnitNameText.text = this.PickupMstUnits.Count > newSeq ? this.PickupMstUnits[newSeq].Name : "";
 
 		CurrentPickupUnitSeq = newSeq;
 		PickupChangeTimer = 0;

@@ -135,7 +135,7 @@ public class ULScoutGachaConfirm : UiLayerWithSlide
 			});
 		}
 
-		this.saveData.ScoutTicket -= 1;
+		this.saveData.ScoutTicket -= LayerParam.MstScoutEntity.Ticket;
 
 		// ノエルミルク判定
 		bool gotNoelMilk = false;

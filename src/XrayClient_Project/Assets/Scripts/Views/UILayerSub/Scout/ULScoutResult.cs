@@ -17,6 +17,7 @@ public class ULScoutResult : UiLayerWithSlide
     private MasterDataManager MasterDataManager;
     private UsrSaveData saveData;
     private Dictionary<Enums.InstrumentType, Sprite> _instrumentIcons;
+    private bool _unitSelected;
 
     private readonly Dictionary<int, UiScoutResultUnitNode> ScoutUnitNodeList = new();
 
@@ -93,6 +94,8 @@ public class ULScoutResult : UiLayerWithSlide
 
     public async UniTask<UniRx.Unit> SelectUnit(int selectedSeqFromZero)
     {
+        if (_unitSelected) return UniRx.Unit.Default;
+        _unitSelected = true;
         SingletonMonoBehaviour<SEManager>.Instance.Play(SEManager.RegularSE.OK2);
 
         var selectedUnitNode = ScoutUnitNodeList[selectedSeqFromZero].NodeInfo;

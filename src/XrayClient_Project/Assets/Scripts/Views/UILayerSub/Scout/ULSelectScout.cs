@@ -155,6 +155,7 @@ public class ULSelectScout : UiLayerWithSlide
     private async UniTask<UniRx.Unit> SelectUnitList(int mstUnitId, bool withSE = true)
     {
         if (withSE) SingletonMonoBehaviour<SEManager>.Instance.Play(SEManager.RegularSE.Tap);
+        SelectedMstUnitId = mstUnitId;
 
         DisplayUnitPreview(mstUnitId).Forget();
 
@@ -223,7 +224,7 @@ public class ULSelectScout : UiLayerWithSlide
 
         // Unit Irust
         var prefab = await Resources.LoadAsync<GameObject>(Const.RESOURCE_UIUNIT_DIR + "UIUnit_" + unitEntity.Id);
-        if (!prefab.IsUnityNull())
+        if (!prefab.IsUnityNull() && PrevMstUnitEntity == unitEntity && UnitPrevUnitContainer.transform.childCount == 0)
         {
             Instantiate(prefab as GameObject, UnitPrevUnitContainer.transform);
         }
