@@ -148,7 +148,7 @@ public class PromotionTests
      InlineData(40, Enums.Season.Summer), InlineData(53, Enums.Season.Fall), InlineData(0, Enums.Season.Fall)]
     public void TheSeasonTurnsEveryThirteenWeeks(int week, Enums.Season season) => Assert.Equal(season, Utility.GetSeasonByTotalWeek(week));
 
-    // Each process totals 5 plus its desks' final scores (score × 0.2 × growth rolls, doubled by a fire-up during the week).
+    // Each process totals 5 plus its desks' final scores (score × 0.2 × growth rolls, doubled by a fire-up during the week, rounded up), however unevenly its desks grow.
     [Fact]
     public void PromScoreCalcTotalsEachProcessFromItsDesksFinalScores()
     {
@@ -163,14 +163,14 @@ public class PromotionTests
         };
         var images = Enumerable.Range(7, 4).ToDictionary(i => i, i => (Sprite)null);
         var done = false;
-        calc.Play(new List<PromScoreCalc.GrowInfo> { Desk(0, 7, 10, 5, false), Desk(1, 8, 20, 3, true) }, images, 3, 8, 1f, new Dictionary<int, UiPromHolotterNode>())
+        calc.Play(new List<PromScoreCalc.GrowInfo> { Desk(0, 7, 10, 5, false), Desk(1, 8, 20, 3, true), Desk(2, 7, 7, 3, false) }, images, 3, 8, 1f, new Dictionary<int, UiPromHolotterNode>())
             .ContinueWith(_ => done = true).Forget();
         for (int i = 0; i < 60 && !done; i++) s.Do("wait 1");
         Assert.True(done);
         var show = s.Show();
-        Assert.Contains("TotalProduceScoreText: 15", show);
+        Assert.Contains("TotalProduceScoreText: 20", show);
         Assert.Contains("TotalMovieScoreText: 29", show);
-        Assert.Contains("TotalSummaryScoreText: 54", show);
+        Assert.Contains("TotalSummaryScoreText: 59", show);
     }
 
     // The week's seed (renewed by each battle clear) fixes the campaign: the same save gives the same tweets and gains, another seed others.

@@ -367,7 +367,7 @@ public partial class PromScoreCalc : SerializedMonoBehaviour
                         var calcScore = 0f;
                         if (item.GrowNum <= i)
                         {
-                            calcScore = item.Score*0.2f * item.GrowNum;
+                            calcScore = item.AfterFire ? item.Score*0.2f * item.GrowNum : item.FinalScore;
                         }
                         else
                         {

@@ -144,7 +144,7 @@ public class ULPromotion : UiLayerWithSlide
             tweetListPickUp.Cute += mstTweetEntity.Cute;
             tweetListPickUp.Cool += mstTweetEntity.Cool;
             tweetListPickUp.Locale += mstTweetEntity.Locale;
-            tweetListPickUp.Cute += mstTweetEntity.Cute;
+            tweetListPickUp.Season += mstTweetEntity.Season;
             tweetListPickUp.Plan += mstTweetEntity.Plan;
             tweetListPickUp.Movie += mstTweetEntity.Movie;
             tweetListPickUp.Sound += mstTweetEntity.Sound;
