@@ -151,13 +151,11 @@ public class FromVeldarexManager : SingletonMonoBehaviour<FromVeldarexManager>
         PrevButton.onClick.AddListener(() => ToPrevText());
 
         RefreshPageNumberText();
-        RefreshTextControllButtonEnable();
 
         ShowObj(MessageBox);
         await ChangeText(0);
 
-        NextButton.enabled = true;
-        PrevButton.enabled = true;
+        RefreshTextControllButtonEnable();
 
 
 
@@ -196,13 +194,11 @@ public class FromVeldarexManager : SingletonMonoBehaviour<FromVeldarexManager>
 
         seq += 1;
 
-        RefreshTextControllButtonEnable();
         RefreshPageNumberText();
 
         await ChangeText(seq);
 
-        NextButton.enabled = true;
-        PrevButton.enabled = true;
+        RefreshTextControllButtonEnable();
 
         return Unit.Default;
     }
@@ -221,14 +217,12 @@ public class FromVeldarexManager : SingletonMonoBehaviour<FromVeldarexManager>
 
         seq -= 1;
 
-        RefreshTextControllButtonEnable();
         RefreshPageNumberText();
 
 
         await ChangeText(seq);
 
-        NextButton.enabled = true;
-        PrevButton.enabled = true;
+        RefreshTextControllButtonEnable();
 
         return Unit.Default;
     }
