@@ -132,8 +132,7 @@ namespace HoloParade.Host
             auraList.NodePrefab = AuraNode();
             New(blue, ("UnitObjectPreparator", blue.GetComponent<UnitObjectPreparator>()), ("SpawnPosObjList", SpawnPoints(blue, -1f)),
                 ("_unitButtons", unitButtons), ("_supButtons", supButtons), ("UiAuraVsIconList", auraList),
-                ("BaseUnitCore", SceneUnit(blue, "BlueBase", new Vector3(0f, BlueBaseY, 0f))), ("SubFlagUnitCore", SceneUnit(blue, "BlueSubFlag", Vector3.zero)),
-                ("SummonUnitSe", new AudioClass()), ("SupportCardSe", new AudioClass()), ("VoltageUpSe", new AudioClass()));
+                ("BaseUnitCore", SceneUnit(blue, "BlueBase", new Vector3(0f, BlueBaseY, 0f))), ("SubFlagUnitCore", SceneUnit(blue, "BlueSubFlag", Vector3.zero)));
             Serialized.Get<TextMeshProUGUI>(blue, "MotivationCurrentText").name = "Voltage";
             Serialized.Get<TextMeshProUGUI>(blue, "VoltageLvText").name = "VoltageLevel";
 
@@ -160,7 +159,7 @@ namespace HoloParade.Host
             var symphony = New<SymphonyManager>("SymphonyManager", ("instIconPrefabDictionary", icons));
             Serialized.Set(symphony._symphonyIcons, "slotObjList", 8);
 
-            Tutorial(("SummonUnitSe", new AudioClass()), ("UL_UnitList", Layer<ULTalentList>(TalentList)));
+            Tutorial(("UL_UnitList", Layer<ULTalentList>(TalentList)));
         }
 
         // The battle tutorial (the runner's tutorial plays on it too), its talk box hidden until a tutorial starts.
@@ -318,8 +317,7 @@ namespace HoloParade.Host
                 box.size = new Vector2(2f, 3f);
                 box.isTrigger = true;
                 var c = (Component)go.AddComponent(effect);
-                foreach (var (field, value) in new (string, object)[] { ("_skeletonAnimation", skeleton), ("_collider2D", box),
-                             ("_audioClass", new AudioClass()), ("ImpactAudio", new AudioClass()), ("WarpAudio", new AudioClass()) })
+                foreach (var (field, value) in new (string, object)[] { ("_skeletonAnimation", skeleton), ("_collider2D", box) })
                     if (c.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public) != null) Serialized.Set(c, field, value);
                 Serialized.Fill(c);
                 Serialized.Fill(skeleton);
@@ -354,11 +352,11 @@ namespace HoloParade.Host
 
         static void StageClear(ULStageClear layer, bool tour)
         {
-            var floorClear = Layer<ULFloorClear>(null, ("FloorClearSE", new AudioClass()));
+            var floorClear = Layer<ULFloorClear>();
             Serialized.Set(layer, "ULFloorClearPrefab", floorClear);
             Serialized.Set(layer, "ULTourFloorClearPrefab", floorClear);
             Serialized.Set(layer, "ULUnitUnlockedPrefab", Layer<ULUnitUnlocked>(u =>
-                Serialized.Get<UiNodeList>(u, "UiUnitListComponent").NodePrefab = UnitNode(), ("SE", new AudioClass())));
+                Serialized.Get<UiNodeList>(u, "UiUnitListComponent").NodePrefab = UnitNode()));
             Serialized.Set(layer, "UiTicketGetBoxPrefab", ListNode<UiTicketGetBox>());
             foreach (var pos in new[] { "TicketGetBoxPosSingle", "TicketGetBoxPosMulti1", "TicketGetBoxPosMulti2" })
                 Serialized.Get<GameObject>(layer, pos).AddComponent<RectTransform>();

@@ -75,7 +75,7 @@ namespace HoloParade.Host
         {
             SceneBasics(true);
             var opening = New<OpeningSceneManager>("OpeningSceneManager", ("TextList", 17), ("VoiceList", 17),
-                ("ULConfirmSkipOpening", Layer<ULSkippOpeningConfirm>()));
+                ("ULConfirmSkipOpening", Layer<ULSkipOpeningConfirm>()));
             Serialized.Get<Volume>(opening, "Volume").sharedProfile.Add<Bloom>();
         }
 

@@ -50,8 +50,9 @@ namespace Veldarex.Ixveto.Utility
 		public override async UniTask<Unit> ToInvisible()
 		{
 			await ToInvisiblePreLogic();
+			var seq = _slideSeq + 1;
 			await Slide(0f, SLIDE_DISTANCE);
-			if (this == null) return Unit.Default;
+			if (this == null || seq != _slideSeq) return Unit.Default; // 隠し終える前に再表示された
 			gameObject.SetActive(false);
 			return Unit.Default;
 		}

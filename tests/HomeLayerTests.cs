@@ -2,10 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using Cysharp.Threading.Tasks;
 using Spine.Unity;
 using TMPro;
 using UnityEngine;
 using UnityEngine.StandIn;
+using Veldarex.Ixveto.Utility;
 using Xunit;
 
 // J19–J24 and J32: Home's hub layers and room, played through the host's commands; then the rules they rest on.
@@ -155,6 +157,17 @@ public class HomeLayerTests
         Assert.Contains("layers: ULConfig\n", s.Do("wait 1", "show"));
         Assert.Contains("layers: none", s.Do("click CloseButton", "wait 1", "show"));
         Assert.Equal("clicked ParadeButton", s.Do("click ParadeButton"));
+    }
+
+    // Layers hidden (as for the scout's movie) and woken before their hiding slide ends are shown again.
+    [Fact]
+    public void ALayerWokenWhileItIsStillHidingIsShown()
+    {
+        using var s = Home();
+        s.Do("click ConfigButton", "wait 1");
+        UiLayerManager.Instance.HideAllLayer().Forget();
+        UiLayerManager.Instance.WakeFromHide().Forget();
+        Assert.Contains("layers: ULConfig\n", s.Do("wait 1", "show"));
     }
 
     [Fact]

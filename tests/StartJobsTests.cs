@@ -24,7 +24,7 @@ public class StartJobsTests
         s.Do("click StartButton", "wait 3");
         if (skip)
         {
-            Assert.Contains("layers: ULSkippOpeningConfirm", s.Do("click SkipButton", "show"));
+            Assert.Contains("layers: ULSkipOpeningConfirm", s.Do("click SkipButton", "show"));
             s.Do("click SkipButton", "wait 5");
         }
         else

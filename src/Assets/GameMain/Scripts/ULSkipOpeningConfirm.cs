@@ -4,7 +4,7 @@ using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
 
-public class ULSkippOpeningConfirm : UiLayerWithSlide
+public class ULSkipOpeningConfirm : UiLayerWithSlide
 {
     [SerializeField]
     private Button SkipButton;

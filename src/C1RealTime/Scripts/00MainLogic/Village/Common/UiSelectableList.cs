@@ -68,7 +68,7 @@ public class UiSelectableList :
             SequenceList.Add(node.Key, DOTween.Sequence());
         }
 
-        SelectedNode.Value = initialSelect;
+        SelectedNode.SetValueAndForceNotify(initialSelect);
     }
 
     public void SelectNode(int nodeId)
