@@ -48,10 +48,10 @@ public class UiNodeList :
         if(!Initialized) Initialize();
 
         GameObject obj = Instantiate(NodePrefab, ContentWrapperObj.transform);
-        UiNodeBase uiSkill = obj.GetComponent<UiNodeBase>();
+        UiNodeBase uiNode = obj.GetComponent<UiNodeBase>();
 
         NodeList.Add(obj);
 
-        return uiSkill;
+        return uiNode;
     }
 }
