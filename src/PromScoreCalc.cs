@@ -443,8 +443,7 @@ public partial class PromScoreCalc : SerializedMonoBehaviour
             var avarageScore = growUnitInfos.Count > 0 ? growUnitInfos.Average(x => x.Score) : 0;
             var avarageFinalScore = growUnitInfos.Count > 0 ? growUnitInfos.Average(x => x.FinalScore) : 0;
 
-            var value = Utility.Devide(avarageFinalScore, avarageScore);
-            return value;
+            return Utility.Devide(avarageFinalScore, avarageScore);
         }
 
         public async UniTask<Unit> ToBitBiggerTotalScoreBox(int processId)

@@ -184,9 +184,7 @@ public class UiPromUnit : UiNodeBase
     {
         var operation = Resources.LoadAsync<GameObject>(path);
 
-        var resultObj = (GameObject)await operation;
-
-        return resultObj;
+        return (GameObject)await operation;
     }
 
 	/// <summary>

@@ -64,8 +64,7 @@ namespace GameModels.Unit
             }
 
             var cost = StatusCalculator.CalcTotalScoreByFloat(parameter, mstUnitEntity);
-            var result = Mathf.CeilToInt(cost * 0.2f) + levelAndLb;
-            return result;
+            return Mathf.CeilToInt(cost * 0.2f) + levelAndLb;
         }
 
         /// ------------------------------------------------------ 
@@ -120,8 +119,7 @@ namespace GameModels.Unit
                 MasterDataManager = MasterDataManager.Instance;
             }
 
-            var gainFollower = 1500 + Mathf.CeilToInt(Utility.Devide(currentFollowers, 3000) * 40f);
-            return gainFollower;
+            return 1500 + Mathf.CeilToInt(Utility.Devide(currentFollowers, 3000) * 40f);
         }
 
         /// ------------------------------------------------------ 
@@ -143,8 +141,7 @@ namespace GameModels.Unit
                 MasterDataManager = MasterDataManager.Instance;
             }
 
-            var gainFollowerBase = 1500 + Mathf.CeilToInt(Utility.Devide(currentFollowers, 3000) * 15f);
-            return gainFollowerBase;
+            return 1500 + Mathf.CeilToInt(Utility.Devide(currentFollowers, 3000) * 15f);
         }
 
         /// ------------------------------------------------------
@@ -156,8 +153,7 @@ namespace GameModels.Unit
         /// ------------------------------------------------------
         public static float CalcIncome(float voteNum)
         {
-            var income = Mathf.Sqrt(voteNum) * Mathf.Sqrt(Mathf.Sqrt(voteNum)) * 0.5f;
-            return income;
+            return Mathf.Sqrt(voteNum) * Mathf.Sqrt(Mathf.Sqrt(voteNum)) * 0.5f;
         }
 
         /// ------------------------------------------------------
@@ -236,8 +232,7 @@ namespace GameModels.Unit
             }
 
             var randomKey = UnityEngine.Random.Range(0, lotteryList.Count);
-            var selectedTweet = tweets.FirstOrDefault(data => data.Id == lotteryList[randomKey]);
-            return selectedTweet;
+            return tweets.FirstOrDefault(data => data.Id == lotteryList[randomKey]);
         }
 
         /// ------------------------------------------------------
@@ -357,8 +352,7 @@ namespace GameModels.Unit
             }
 
             var randomKey = UnityEngine.Random.Range(0, lotteryList.Count);
-            var selectedEvent = events.FirstOrDefault(data => data.Id == lotteryList[randomKey]);
-            return selectedEvent;
+            return events.FirstOrDefault(data => data.Id == lotteryList[randomKey]);
         }
 
         public static void AddMyTweet(UsrTweetHistory tweet)
