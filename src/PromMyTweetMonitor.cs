@@ -102,9 +102,9 @@ public class PromMyTweetMonitor : SerializedMonoBehaviour
         #endregion
 
         UiPromMyHolotterNode thisTweetNode = UiPromMyTweetList.First();
-        Vector2 orgTotalScoreBoxScale = thisTweetNode.RectTransform.sizeDelta;
-        thisTweetNode.RectTransform.sizeDelta = new Vector2(orgTotalScoreBoxScale.x, 0);
-        thisTweetNode.gameObject.gameObject.transform.localScale = Vector3.zero;
+        Vector2 orgTweetNodeSize = thisTweetNode.RectTransform.sizeDelta;
+        thisTweetNode.RectTransform.sizeDelta = new Vector2(orgTweetNodeSize.x, 0);
+        thisTweetNode.gameObject.transform.localScale = Vector3.zero;
         thisTweetNode.ToYellow();
         thisTweetNode.GoodText.text = "0";
         thisTweetNode.RepostText.text = "0";
@@ -126,8 +126,8 @@ public class PromMyTweetMonitor : SerializedMonoBehaviour
         SerifText.DOText(tweetResponseInfos.First().EventEntity.News, 1f);
 
         //投稿ノードを表示
-        DOTween.To(() => thisTweetNode.RectTransform.sizeDelta, (vec2) => thisTweetNode.RectTransform.sizeDelta = vec2, orgTotalScoreBoxScale, 0.3f);
-        thisTweetNode.gameObject.gameObject.transform.DOScale(Vector3.one, 0.3f);
+        DOTween.To(() => thisTweetNode.RectTransform.sizeDelta, (vec2) => thisTweetNode.RectTransform.sizeDelta = vec2, orgTweetNodeSize, 0.3f);
+        thisTweetNode.gameObject.transform.DOScale(Vector3.one, 0.3f);
 
         //ツイート音を再生
         SingletonMonoBehaviour<SEManager>.Instance.Play(PostTweet);
@@ -191,7 +191,7 @@ public class PromMyTweetMonitor : SerializedMonoBehaviour
             float newCommetNum = prevResponseInfo.LandingComment + (tweetInfo.LandingComment - prevResponseInfo.LandingComment) / growTime * (i + 1);
 
 
-            float notifYell = newGoodNum * 0.02f * UnityEngine.Random.Range(0.9f,1.0f);
+            float notifBell = newGoodNum * 0.02f * UnityEngine.Random.Range(0.9f,1.0f);
             float notifMail = newRepostNum * 0.01f * UnityEngine.Random.Range(0.9f, 1.0f);
             float notifFollower = (prevResponseInfo.LandingFollower + (tweetInfo.LandingFollower - prevResponseInfo.LandingFollower) / growTime * (i + 1)) * 0.02f * UnityEngine.Random.Range(0.9f, 1.0f);
 
@@ -202,7 +202,7 @@ public class PromMyTweetMonitor : SerializedMonoBehaviour
             BellNotification.SetActive(true);
             MailNotification.SetActive(true);
             FollowerNotification.SetActive(true);
-            BellNotifNumText.text = Utility.IntWithComma(Mathf.CeilToInt(notifYell));
+            BellNotifNumText.text = Utility.IntWithComma(Mathf.CeilToInt(notifBell));
             MailNotifNumText.text = Utility.IntWithComma(Mathf.CeilToInt(notifMail));
             FollowerNotifNumText.text = Utility.IntWithComma(Mathf.CeilToInt(notifFollower));
 
