@@ -172,7 +172,7 @@ namespace Pooler
 
         GameObject InstantiateEffect(){
             PooledObject.SetActive(false);
-            GameObject InsObj = Instantiate(PooledObject,transform) as GameObject;
+            GameObject InsObj = Instantiate(PooledObject,transform);
             PooledObject.SetActive(true);
 
             ObjectUsingFlag OUF = InsObj.AddComponent<ObjectUsingFlag>();

@@ -50,7 +50,7 @@ namespace GameModels.Unit
             {
                 BuffList[key].Duration -= Time.deltaTime * UnitCore.LocalTimeScale;
 
-                if (BuffList[key].Duration <= 0 || (int)UnitCore.HealthManager.CurrentHP.Value <= 0) RemoveBuff(key);
+                if (BuffList[key].Duration <= 0 || UnitCore.HealthManager.CurrentHP.Value <= 0) RemoveBuff(key);
             }
         }
 

@@ -50,7 +50,7 @@ namespace GameModels.Unit
 
         public virtual void KnockOutLateUpdate()
         {
-            if ((int)UnitCore.HealthManager.CurrentHP.Value <= 0 && knockOutFlag == false)
+            if (UnitCore.HealthManager.CurrentHP.Value <= 0 && knockOutFlag == false)
             {
                 KnockedOut(false);
             }
