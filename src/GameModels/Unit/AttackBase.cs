@@ -38,8 +38,8 @@ namespace GameModels.Unit
 
             _seManager = SEManager.Instance;
 
-            EnemySearchArea.gameObject.layer = (int)_unitCore.TeamColor == 0 ? 8 : 9;
-            AttackArea.gameObject.layer = (int)_unitCore.TeamColor == 0 ? 8 : 9;
+            EnemySearchArea.gameObject.layer = _unitCore.TeamColor == Enums.TeamColor.TeamBlue ? 8 : 9;
+            AttackArea.gameObject.layer = _unitCore.TeamColor == Enums.TeamColor.TeamBlue ? 8 : 9;
 
             InitPostLogic();
         }
@@ -142,7 +142,7 @@ namespace GameModels.Unit
         protected virtual float GetSymphonyPowerRatio()
         {
             var symphonyAtkBonus = 0f;
-            if ((int)_unitCore.TeamColor == 0)
+            if (_unitCore.TeamColor == Enums.TeamColor.TeamBlue)
             {
                 symphonyAtkBonus = _symphonyManager.GetSymphonyBuffPower(Enums.InstrumentType.Horn);
 

@@ -75,7 +75,7 @@ namespace GameModels.Unit
             damageNum *= (1f + symAtkBonusSum);
 
             var symphonyDefenseBonus = 0f;
-            if ((int)UnitCore.TeamColor == 0)
+            if (UnitCore.TeamColor == Enums.TeamColor.TeamBlue)
             {
                 symphonyDefenseBonus = _symphonyManager.GetSymphonyBuffPower(Enums.InstrumentType.Trombone);
 

@@ -91,7 +91,7 @@ namespace GameModels.Unit
             UnitCore.BuffManager.RemoveAllBuff();
             UnitCore.DamageReceiver.SetState(false);
 
-            if ((int)UnitCore.TeamColor == 0)
+            if (UnitCore.TeamColor == Enums.TeamColor.TeamBlue)
             {
                 BlueTeamSpawner.Instance.RemoveKnockedUnitFromList(UnitCore);
             }
@@ -103,7 +103,7 @@ namespace GameModels.Unit
 
             if (!withoutKB)
             {
-                if ((int)UnitCore.TeamColor == 0)
+                if (UnitCore.TeamColor == Enums.TeamColor.TeamBlue)
                 {
                     SEManager.Instance.Play(SEManager.RegularSE.KnockOutBlue);
                 }
