@@ -227,8 +227,7 @@ namespace GameModels.Unit
         public int ApplyDoTDamage(Damage damage)
         {
             var damageRatio = damage.DamageNum / (float)UnitCore.HealthManager.MaxHP.Value;
-            var minusHP = UnitCore.HealthManager.MinusHP(damage.DamageNum);
-            return minusHP;
+            return UnitCore.HealthManager.MinusHP(damage.DamageNum);
         }
 
         public int ApplyHeal(int healNum)

@@ -38,8 +38,7 @@ namespace GameModels.Unit
             }
 
             this.CurrentHP.Value = value;
-            int amountIncResistance = beforeHP-this.CurrentHP.Value;
-            return amountIncResistance;
+            return beforeHP-this.CurrentHP.Value;
 
         }
     }
