@@ -63,15 +63,15 @@ namespace GameModels.Unit
 
         public virtual bool IsTargetInsideRange()
         {
-            var targetPos = false;
+            var hasTarget = false;
             foreach (var col in EnemySearchArea.ColliderList)
                 if (col.gameObject.GetComponent<UnitCore>().DamageReceiver.IsDamageable())
                 {
-                    targetPos = true;
+                    hasTarget = true;
                     break;
                 }
 
-            return targetPos;
+            return hasTarget;
         }
 
         #endregion
