@@ -93,7 +93,7 @@ public class ULGainAbility : UiLayerWithSlide
         int defaultSelectedSlot = 0;
 
         uiNodeList.Initialize();
-        for (int i = 1; i <= 3; ++i)
+        for (int i = 1; i <= Const.ABILITY_MAX_COUNT; ++i)
         {
             var slotNum = i;
             var node = uiNodeList.AddAndGetNode() as UiGainAbilityNode;

@@ -513,13 +513,13 @@ public class ULTalentList : UiLayerWithSlide
 
 	private async void AddAuraVsIcon(VsAuraType vsAuraType, float ratio)
 	{
-		UiAuraIconNode uiShiniNode = (UiAuraIconNode)this.UiAuraVsIconList.AddAndGetNode();
+		UiAuraIconNode auraIconNode = (UiAuraIconNode)this.UiAuraVsIconList.AddAndGetNode();
 		UiAuraIconNode.Params param = new UiAuraIconNode.Params()
 		{
 			ratio = ratio,
 			vsAuraType = vsAuraType
 		};
-		await uiShiniNode.Initialize(param);
+		await auraIconNode.Initialize(param);
 	}
 
 	private void HideUnitPreview()

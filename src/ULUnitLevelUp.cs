@@ -82,7 +82,7 @@ public class ULUnitLevelUp : UiLayerWithSlide
 		LevelupButtonBtn.onClick.AddListener(() => LevelUp().Forget());
 
 		// LevelResetButton
-		LevelResetButton.onClick.AddListener(OpenMailBoxLayer);
+		LevelResetButton.onClick.AddListener(OpenLevelResetConfirm);
 
 		// CloseButton
 		CloseButton.onClick.AddListener(() => CloseLayer());
@@ -93,7 +93,7 @@ public class ULUnitLevelUp : UiLayerWithSlide
 	public override async UniTask<UniRx.Unit> ActivateLogic()
 	{		
 		//CoinText
-		CurrentCoinText.text = Utility.IntWithComma((int)SingletonMonoBehaviour<SaveDataManager>.Instance.GetUsrSaveData().Coin);
+		CurrentCoinText.text = Utility.IntWithComma(SingletonMonoBehaviour<SaveDataManager>.Instance.GetUsrSaveData().Coin);
 		//Name&LevelText
 		NameText.text = _mstUnitEntity.Name;
 		LevelText.text = _usrUnit.Level.ToString();
@@ -381,7 +381,7 @@ public class ULUnitLevelUp : UiLayerWithSlide
 		return UniRx.Unit.Default;
 	}
 
-	private void OpenMailBoxLayer()
+	private void OpenLevelResetConfirm()
 	{
 		SEManager.Instance.Play(SEManager.RegularSE.Tap, 1.0f);
 		UiLayerManager.Instance.AddLayer(ULLevelResetConfirmPrefab, new ULLevelResetConfirm.Param
