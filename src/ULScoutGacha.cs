@@ -183,7 +183,7 @@ public class ULScoutGacha : UiLayerWithSlide
 	/// <summary>
 	/// 選択中のスカウト情報を表示
 	/// </summary>
-	private async UniTask<UniRx.Unit> DisplayGachaInfo(UiGachaListNode.Params uiFloorNodeInfo)
+	private async UniTask<UniRx.Unit> DisplayGachaInfo(UiGachaListNode.Params gachaNodeInfo)
 	{
 		HideUnitPreview();
 		int displaySeq = ++DisplayGachaInfoSeq;
@@ -191,12 +191,12 @@ public class ULScoutGacha : UiLayerWithSlide
 		UsrScout usrScout = Unit.ScoutModel.GetScoutStatus(mstScoutEntity.Id);
 		List<MstScoutUnitEntity> mstScoutUnitEntities = this.MasterDataManager.MstScoutUnit.GetEntityFromGachaId(mstScoutEntity.Id);
 		List<MstUnitEntity> MstUnitEntities = this.MasterDataManager.MstUnit.Entities
-			.Where(data => ((int)data.UnitDivision == (int)Enums.UnitDivision.Character) || ((int)data.UnitDivision == (int)Enums.UnitDivision.Mascot))
+			.Where(data => (data.UnitDivision == Enums.UnitDivision.Character) || (data.UnitDivision == Enums.UnitDivision.Mascot))
 			.OrderByDescending(data => data.Rank)
 			.ToList();
 
-		List<string> mashinaListUR = new List<string>();
-		List<string> mashinaListSR = new List<string>();
+		List<string> talentListUR = new List<string>();
+		List<string> talentListSR = new List<string>();
 		this.PickupUnitObjs = new List<GameObject>();
 		this.PickupMstUnits = new List<MstUnitEntity>();
 
@@ -212,11 +212,11 @@ public class ULScoutGacha : UiLayerWithSlide
 			// 排出状況表示用
 			if (mstUnitEntity.Rank == 3)
 			{
-				mashinaListUR.Add(mstUnitEntity.Name);
+				talentListUR.Add(mstUnitEntity.Name);
 			}
 			else if (mstUnitEntity.Rank == 2)
 			{
-				mashinaListSR.Add(mstUnitEntity.Name);
+				talentListSR.Add(mstUnitEntity.Name);
 			}
 
 			// ピックアップ欄表示用
@@ -241,9 +241,9 @@ public class ULScoutGacha : UiLayerWithSlide
 
 
 		// 表示
-		GachaName.text = uiFloorNodeInfo.MstScoutEntity.Name;
-		TalentListText_UR.text = string.Join(", ", mashinaListUR);
-		TalentListText_SR.text = string.Join(", ", mashinaListSR);
+		GachaName.text = gachaNodeInfo.MstScoutEntity.Name;
+		TalentListText_UR.text = string.Join(", ", talentListUR);
+		TalentListText_SR.text = string.Join(", ", talentListSR);
 		RankPercentR.text = (Mathf.RoundToInt(Const.SCOUT_RANK_BORDER[2] * 100)).ToString() + "%";
 		RankPercentSR.text = (Mathf.RoundToInt((Const.SCOUT_RANK_BORDER[3] - Const.SCOUT_RANK_BORDER[2]) * 100)).ToString() + "%";
 		RankPercentSSR.text = (Mathf.RoundToInt((1 - Const.SCOUT_RANK_BORDER[3]) * 100)).ToString() + "%";

@@ -213,12 +213,12 @@ public class ULSelectScoutResult : UiLayerWithSlide
 
         prevSupportValueColorDark.a = unitParameterNow.Defense > 0 ? 1.0f : 0.5f;
         UnitPrevGuardText.color = prevSupportValueColorDark;
-        UnitPrevGuardText.text = (Mathf.FloorToInt(unitParameterNow.Defense * 100).ToString() + "%").ToString();
+        UnitPrevGuardText.text = Mathf.FloorToInt(unitParameterNow.Defense * 100).ToString() + "%";
         UnitPrevGuardIcon.color = unitParameterNow.Defense > 0 ? Color.white : new Color(1, 1, 1, 0.5f);
 
         prevSupportValueColorDark.a = unitParameterNow.Penetration > 0 ? 1.0f : 0.5f;
         UnitPrevPenetrationText.color = prevSupportValueColorDark;
-        UnitPrevPenetrationText.text = (Mathf.FloorToInt(unitParameterNow.Penetration * 100).ToString() + "%").ToString();
+        UnitPrevPenetrationText.text = Mathf.FloorToInt(unitParameterNow.Penetration * 100).ToString() + "%";
         UnitPrevPenetrationIcon.color = unitParameterNow.Penetration > 0 ? Color.white : new Color(1, 1, 1, 0.5f);
 
         NewTextObj.SetActive(LayerParam.GotNow);

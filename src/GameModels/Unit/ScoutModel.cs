@@ -124,8 +124,7 @@ namespace GameModels.Unit
             }
 
             //ユニット抽選実行
-            var lotteryByRank = LotteryByRank(mstScoutEntity, rank, isUr);
-            return lotteryByRank;
+            return LotteryByRank(mstScoutEntity, rank, isUr);
         }
 
         /// ------------------------------------------------------
