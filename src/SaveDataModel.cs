@@ -17,9 +17,9 @@ public static class SaveDataModel
             PlayerName = "",
             PlayerLevel = 1,
             UsrUnitList = new List<UsrUnit>(){
-                new UsrUnit{UsrUnitId = 1, MstUnitId = 1000, Level = 1, MstAbilityIdList = new List<int>() }, // ナギ
-                new UsrUnit{UsrUnitId = 2, MstUnitId = 1001, Level = 1, MstAbilityIdList = new List<int>() }, // アシュア
-                new UsrUnit{UsrUnitId = 3, MstUnitId = 1002, Level = 1, MstAbilityIdList = new List<int>() }, // リジー
+                new UsrUnit{UsrUnitId = 1, MstUnitId = Const.PEKOMON_MST_ID, Level = 1, MstAbilityIdList = new List<int>() }, // ぺこモン
+                new UsrUnit{UsrUnitId = 2, MstUnitId = Const.DANINSAN_MST_ID, Level = 1, MstAbilityIdList = new List<int>() }, // だんいんさん
+                new UsrUnit{UsrUnitId = 3, MstUnitId = Const.ELFRIEND_MST_ID, Level = 1, MstAbilityIdList = new List<int>() }, // エルフレンド
             },
             UsrBattlePartyList = new List<UsrParty> {
                 new UsrParty() {

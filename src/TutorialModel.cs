@@ -41,7 +41,7 @@ public static class TutorialModel
             return Enums.Tutorial.HomeGacha;
 
         }
-        else if (!saveData.IsTutorialPlayed(Enums.Tutorial.HomePromotion) && StageModel.CheckStageClearedFlag(saveData, 200)) {
+        else if (!saveData.IsTutorialPlayed(Enums.Tutorial.HomePromotion) && StageModel.CheckStageClearedFlag(saveData, Const.STAGE_ID_UNLOCK_PROMOTION)) {
             return Enums.Tutorial.HomePromotion;
         }
         else if (!saveData.IsTutorialPlayed(Enums.Tutorial.HomePartySummary) && StageModel.CheckStageClearedFlag(saveData, 250)) {
