@@ -22,8 +22,8 @@ public static class TrophyModel
 
         var _totalBonusEntity = new MstTrophyBonusEntity();
 
-        foreach (var _saveData in SaveData.UsrTrophyNumList) {
-            _totalBonusEntity.SumBonus(MasterDataManager.MstTrophyBonus.SumTrophyBonus(_saveData.Type, _saveData.Num));
+        foreach (var _usrTrophyNum in SaveData.UsrTrophyNumList) {
+            _totalBonusEntity.SumBonus(MasterDataManager.MstTrophyBonus.SumTrophyBonus(_usrTrophyNum.Type, _usrTrophyNum.Num));
         }
 
         return _totalBonusEntity;
@@ -42,19 +42,19 @@ public static class TrophyModel
             MasterDataManager = SingletonMonoBehaviour<MasterDataManager>.Instance;
         }
 
-        var _usrSaveData = SaveData.UsrTrophyNumList.FirstOrDefault(data => data.Type == type);
-        if (_usrSaveData == null) {
-            _usrSaveData = new UsrTrophyNum() { Type = type, Num = 0 };
-            SaveData.UsrTrophyNumList.Add(_usrSaveData);
+        var _usrTrophyNum = SaveData.UsrTrophyNumList.FirstOrDefault(data => data.Type == type);
+        if (_usrTrophyNum == null) {
+            _usrTrophyNum = new UsrTrophyNum() { Type = type, Num = 0 };
+            SaveData.UsrTrophyNumList.Add(_usrTrophyNum);
         }
 
-        _usrSaveData.Num++;
+        _usrTrophyNum.Num++;
 
         // 報酬がある場合は通知
-        if (MasterDataManager.MstTrophyBonus.GetEntityFromTypeAndNum(type, _usrSaveData.Num) != null) {
+        if (MasterDataManager.MstTrophyBonus.GetEntityFromTypeAndNum(type, _usrTrophyNum.Num) != null) {
             SaveData.HaveNewTrophyBonus = true;
         }
 
-        return _usrSaveData.Num;
+        return _usrTrophyNum.Num;
     }
 }
