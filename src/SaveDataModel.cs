@@ -12,7 +12,7 @@ public static class SaveDataModel
     public static UsrSaveData GetNewUserData()
     {
 
-        var _usrSaveData = new UsrSaveData()
+        return new UsrSaveData()
         {
             PlayerName = "",
             PlayerLevel = 1,
@@ -65,7 +65,6 @@ public static class SaveDataModel
             PromRoomLevel = 1,
             Followers = 3000,
         };
-        return _usrSaveData;
     }
 
     // ユーザーデータ初期化
