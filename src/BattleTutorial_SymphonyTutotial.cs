@@ -69,18 +69,18 @@ public partial class BattleTutorial
 
                     var Unit = SingletonMonoBehaviour<MasterDataManager>.Instance.MstUnit.GetEntityFromId(Const.PEKOMON_MST_ID);
                     var SymphonyIcons = SingletonMonoBehaviour<SymphonyManager>.Instance.TutorialGetSymphonyIcons();
-                    SymphonyIcons.RefreshButtons((Enums.InstrumentType)Unit.InstrumentType, 1);
+                    SymphonyIcons.RefreshButtons(Unit.InstrumentType, 1);
 
                     await UniTask.Delay(600);
 
-                    var endValue = SymphonyIcons.TutorialGetSymphonyIconPos((Enums.InstrumentType)Unit.InstrumentType);
+                    var endValue = SymphonyIcons.TutorialGetSymphonyIconPos(Unit.InstrumentType);
                     TapFingerScreenBottom.gameObject.SetActive(true);
                     await TapFingerScreenBottom.FingerObj.gameObject.transform.DOMove(endValue, 1f);
                     await UniTask.Delay(500);
 
                     TapFingerScreenBottom.Tap();
-                    SymphonyIcons.EnableDescription((Enums.InstrumentType)Unit.InstrumentType);
-                    SymphonyIcons.TutorialRefreshDescriptionBox((Enums.InstrumentType)Unit.InstrumentType, 1);
+                    SymphonyIcons.EnableDescription(Unit.InstrumentType);
+                    SymphonyIcons.TutorialRefreshDescriptionBox(Unit.InstrumentType, 1);
                     await UniTask.Delay(200);
                     TapFingerScreenBottom.UnTap();
 
@@ -114,20 +114,20 @@ public partial class BattleTutorial
                     var PekoUnitEntity = SingletonMonoBehaviour<MasterDataManager>.Instance.MstUnit.GetEntityFromId(Const.PEKOMON_MST_ID);
                     var ELFKUnitEntity = SingletonMonoBehaviour<MasterDataManager>.Instance.MstUnit.GetEntityFromId(Const.ELFRIEND_MST_ID);
                     var SymphonyIcons = SingletonMonoBehaviour<SymphonyManager>.Instance.TutorialGetSymphonyIcons();
-                    SymphonyIcons.RefreshButtons((Enums.InstrumentType)ELFKUnitEntity.InstrumentType, 2);
-                    SymphonyIcons.RefreshButtons((Enums.InstrumentType)PekoUnitEntity.InstrumentType, 2);
-                    SymphonyIcons.TutorialRefreshDescriptionBox((Enums.InstrumentType)PekoUnitEntity.InstrumentType, 2);
+                    SymphonyIcons.RefreshButtons(ELFKUnitEntity.InstrumentType, 2);
+                    SymphonyIcons.RefreshButtons(PekoUnitEntity.InstrumentType, 2);
+                    SymphonyIcons.TutorialRefreshDescriptionBox(PekoUnitEntity.InstrumentType, 2);
 
                     await UniTask.Delay(1500);
 
-                    var endValue = SymphonyIcons.TutorialGetSymphonyIconPos((Enums.InstrumentType)ELFKUnitEntity.InstrumentType);
+                    var endValue = SymphonyIcons.TutorialGetSymphonyIconPos(ELFKUnitEntity.InstrumentType);
                     TapFingerScreenBottom.gameObject.SetActive(true);
                     await TapFingerScreenBottom.FingerObj.gameObject.transform.DOMove(endValue, 0.5f);
                     await UniTask.Delay(500);
 
                     TapFingerScreenBottom.Tap();
                     SEManager.Instance.Play(SEManager.RegularSE.Tap);
-                    SymphonyIcons.TutorialRefreshDescriptionBox((Enums.InstrumentType)ELFKUnitEntity.InstrumentType, 2);
+                    SymphonyIcons.TutorialRefreshDescriptionBox(ELFKUnitEntity.InstrumentType, 2);
                     await UniTask.Delay(200);
                     TapFingerScreenBottom.UnTap();
 
@@ -162,21 +162,21 @@ public partial class BattleTutorial
                     var ELFKUnitEntity = SingletonMonoBehaviour<MasterDataManager>.Instance.MstUnit.GetEntityFromId(Const.ELFRIEND_MST_ID);
                     var DanUnitEntity = SingletonMonoBehaviour<MasterDataManager>.Instance.MstUnit.GetEntityFromId(Const.DANINSAN_MST_ID);
                     var SymphonyIcons = SingletonMonoBehaviour<SymphonyManager>.Instance.TutorialGetSymphonyIcons();
-                    SymphonyIcons.RefreshButtons((Enums.InstrumentType)ELFKUnitEntity.InstrumentType, 3);
-                    SymphonyIcons.RefreshButtons((Enums.InstrumentType)PekoUnitEntity.InstrumentType, 3);
-                    SymphonyIcons.RefreshButtons((Enums.InstrumentType)DanUnitEntity.InstrumentType, 3);
-                    SymphonyIcons.TutorialRefreshDescriptionBox((Enums.InstrumentType)ELFKUnitEntity.InstrumentType, 3);
+                    SymphonyIcons.RefreshButtons(ELFKUnitEntity.InstrumentType, 3);
+                    SymphonyIcons.RefreshButtons(PekoUnitEntity.InstrumentType, 3);
+                    SymphonyIcons.RefreshButtons(DanUnitEntity.InstrumentType, 3);
+                    SymphonyIcons.TutorialRefreshDescriptionBox(ELFKUnitEntity.InstrumentType, 3);
 
                     await UniTask.Delay(1500);
 
-                    var endValue = SymphonyIcons.TutorialGetSymphonyIconPos((Enums.InstrumentType)DanUnitEntity.InstrumentType);
+                    var endValue = SymphonyIcons.TutorialGetSymphonyIconPos(DanUnitEntity.InstrumentType);
                     TapFingerScreenBottom.gameObject.SetActive(true);
                     await TapFingerScreenBottom.FingerObj.gameObject.transform.DOMove(endValue, 0.5f);
                     await UniTask.Delay(500);
 
                     TapFingerScreenBottom.Tap();
                     SEManager.Instance.Play(SEManager.RegularSE.Tap);
-                    SymphonyIcons.TutorialRefreshDescriptionBox((Enums.InstrumentType)DanUnitEntity.InstrumentType, 3);
+                    SymphonyIcons.TutorialRefreshDescriptionBox(DanUnitEntity.InstrumentType, 3);
                     await UniTask.Delay(200);
                     TapFingerScreenBottom.UnTap();
 
