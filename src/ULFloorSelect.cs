@@ -158,7 +158,7 @@ public class ULFloorSelect : UiLayerWithSlide
 					.Count(status => (status.TrophyGot));
 
 				//全体のステージ数
-				int seiCountInFloor = MasterDataManager.MstStage.Entities
+				int stageCountInFloor = MasterDataManager.MstStage.Entities
 					.Count(data => data.FloorId == entity.Id);
 
                 // 前提フロアIdがある場合で未クリアは表示しない
@@ -193,14 +193,14 @@ public class ULFloorSelect : UiLayerWithSlide
 						FloorId = entity.Id,
 						FloorCleared = isFloorRewardedMax,
 						StageCleared = stageClearCount.ToString(),
-						StageAll = seiCountInFloor.ToString(),
+						StageAll = stageCountInFloor.ToString(),
 						BonusCoin = entity.BonusCoin,
 						BonusTicket = entity.BonusTicket,
 						BonusUnitEntity = unitEntity,
 						BonusSuppEntity = suppEntity,
 						BonusGetStatus = isFloorRewarded,
 						TrophyCurrent = trophyCount.ToString(),
-						TrophyAll = seiCountInFloor.ToString()
+						TrophyAll = stageCountInFloor.ToString()
 					}
 				);
 
