@@ -185,15 +185,15 @@ public static class StageModel
 
         var _validMstFloorEntries = new List<MstFloorEntity>();
         var _storyList = MasterDataManager.MstFloor.Entities.Where(a => a.FloorType == Enums.FloorType.Story);
-        var _tips = 0;
+        var _validIndex = 0;
         var _selectedFloorIdIndex = 0;
         foreach (var _item in _storyList) {
             if (_item.CondFloorId <= 0 || IsFloorCleared(saveData, _item.CondFloorId)) {
                 if (selectedFloorId == _item.Id) {
-                    _selectedFloorIdIndex = _tips;
+                    _selectedFloorIdIndex = _validIndex;
                 }
                 _validMstFloorEntries.Add(_item);
-                _tips++;
+                _validIndex++;
             }
         }
         var _difference = _validMstFloorEntries.Count - _selectedFloorIdIndex - 1;
