@@ -13,9 +13,6 @@ using Veldarex.Ixveto.Utility;
 using MyConst = Const;
 using Scenes = Veldarex.Ixveto.Utility.Scenes;
 
-using scenes=Veldarex.Ixveto.Utility.Scenes;
-using UtilN = Veldarex.Ixveto.Utility;
-
 public class RunMikotiManager : SingletonMonoBehaviour<RunMikotiManager>
 {
 	public bool IsInGame {get; private set;}
@@ -185,7 +182,7 @@ public class RunMikotiManager : SingletonMonoBehaviour<RunMikotiManager>
     public async UniTask<Unit> StartStage()
     {
         SingletonMonoBehaviour<BattleCenterCutIn>.Instance.ShowCutIn("Start!!", 2.0f);
-        await UniTask.Delay((int)1000 * 2);
+        await UniTask.Delay(1000 * 2);
 
         PauseButton.onClick.AddListener(() => { Pause().Forget(); });
 
