@@ -7,12 +7,12 @@ public class ZukanX : MonoBehaviour
     [SerializeField] private GameObject X_ZukanUnitDetail;
     void Start()
     {
-        List<MstUnitEntity> umaEnts = SingletonMonoBehaviour<MasterDataManager>.Instance.MstUnit
+        List<MstUnitEntity> unitEntities = SingletonMonoBehaviour<MasterDataManager>.Instance.MstUnit
             .GetCharacterAndMascot();
 
         SingletonMonoBehaviour<Veldarex.Ixveto.Utility.UiLayerManager>.Instance.AddLayer(X_ZukanUnitDetail,new ULZukanUnitDetail.Param()
         {
-            MstUnitEntities = umaEnts,
+            MstUnitEntities = unitEntities,
             UnitListIndex =  0
         } ).Forget();
        
