@@ -496,7 +496,7 @@ public class BlueTeamSpawner : SingletonMonoBehaviour<BlueTeamSpawner>
 
         // モチベーション減少
         _motivCurrent -= SpawnReadyList[mstUnitId].MstUnitEntity.Cost;
-        ((TMP_Text)MotivationCurrentText).text = _motivCurrent.ToString();
+        MotivationCurrentText.text = _motivCurrent.ToString();
 
         var uObj = UnitObjectPreparator.GetObject(SpawnReadyList[mstUnitId].PreparedSeq);
 
@@ -708,7 +708,7 @@ public class BlueTeamSpawner : SingletonMonoBehaviour<BlueTeamSpawner>
         {
             float currentCameraSize = camera.GetCameraComponent().orthographicSize;
             float initialCameraSize = camera.InitialCameraSize();
-            return  (float) Utility.Devide(currentCameraSize, initialCameraSize);
+            return Utility.Devide(currentCameraSize, initialCameraSize);
         }
     }
 
@@ -728,7 +728,7 @@ public class BlueTeamSpawner : SingletonMonoBehaviour<BlueTeamSpawner>
                                         .Append(MotivationCurrentText.rectTransform.DOScale(new Vector3(1, 1, 1), 0.1f));
         }
 
-        ((TMP_Text)MotivationCurrentText).text = motiv.ToString();
+        MotivationCurrentText.text = motiv.ToString();
 
         MotivationBar.SetValue(_motivCurrent % 1);
 
@@ -740,7 +740,7 @@ public class BlueTeamSpawner : SingletonMonoBehaviour<BlueTeamSpawner>
 
     private void RefreshVoltageText()
     {
-        ((TMP_Text)VoltageLvText).text = "Lv." + _voltageLv;
+        VoltageLvText.text = "Lv." + _voltageLv;
     }
 
     private void RefreshUnitButton()
@@ -809,7 +809,7 @@ public class BlueTeamSpawner : SingletonMonoBehaviour<BlueTeamSpawner>
 
     public void SubFlagBroken()
     {
-        var useActionCountBonus = (int)Mathf.RoundToInt(UsrSaveData.PlayerLevel * 0.3f);
+        var useActionCountBonus = Mathf.RoundToInt(UsrSaveData.PlayerLevel * 0.3f);
 
         if(useActionCountBonus > 20)
         {
