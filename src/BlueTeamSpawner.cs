@@ -234,8 +234,7 @@ public class BlueTeamSpawner : SingletonMonoBehaviour<BlueTeamSpawner>
                                           mstFlagEntity, 0, subFlagParam, Aura.None, _symphonyManager);
         }
 
-        var symphanyManager = SymphonyManager.Instance;
-        symphanyManager.InitializeAsync().Forget();
+        SymphonyManager.Instance.InitializeAsync().Forget();
 
         foreach (var usrSupportCard in usrParty.UsrSupportCardList)
         {
@@ -282,18 +281,14 @@ public class BlueTeamSpawner : SingletonMonoBehaviour<BlueTeamSpawner>
                 break;
             }
 
-            var faceIcon = await Resources.LoadAsync<Sprite>(Const.RESOURCE_UI_UNITICON_DIR + "UnitIcon_" + keypair.Key);
-
-            var unitFaceIcon = (Sprite)faceIcon;
+            var unitFaceIcon = (Sprite)await Resources.LoadAsync<Sprite>(Const.RESOURCE_UI_UNITICON_DIR + "UnitIcon_" + keypair.Key);
 
             if (unitFaceIcon.IsUnityNull())
             {
                 Debug.LogError("FaceIcon not fount for unit id : " + keypair.Key);
             }
 
-            var instrumentIcon = await Resources.LoadAsync<Sprite>(Const.RESOURCE_INSTRUMENT_ICON_DIR + keypair.Value.InstrumentType);
-
-            var instrumentIconSprite = (Sprite)instrumentIcon;
+            var instrumentIconSprite = (Sprite)await Resources.LoadAsync<Sprite>(Const.RESOURCE_INSTRUMENT_ICON_DIR + keypair.Value.InstrumentType);
 
             if (instrumentIconSprite.IsUnityNull())
             {
@@ -335,10 +330,7 @@ public class BlueTeamSpawner : SingletonMonoBehaviour<BlueTeamSpawner>
         // 実際の枠に割り当てを決定していく
         foreach (var keypair in SupportInfoList)
         {
-            var supportCardIconSp = await Resources.LoadAsync<Sprite>(Const.RESOURCE_SUPPORT_ICON_DIR + "SupportIcon_" + keypair.Key);
-
-            var supportCardIconSprite =
-                (Sprite)supportCardIconSp;
+            var supportCardIconSprite = (Sprite)await Resources.LoadAsync<Sprite>(Const.RESOURCE_SUPPORT_ICON_DIR + "SupportIcon_" + keypair.Key);
 
             if (supportCardIconSprite == null)
             {
@@ -512,8 +504,7 @@ public class BlueTeamSpawner : SingletonMonoBehaviour<BlueTeamSpawner>
 
         // 召喚した分の素体を順次補充する
         var unitInfo = SpawnReadyList[mstUnitId];
-        var preparedSeq = await UnitObjectPreparator.PrepareObject(mstUnitId, SpawnReadyList[mstUnitId], false);
-        unitInfo.PreparedSeq = preparedSeq;
+        unitInfo.PreparedSeq = await UnitObjectPreparator.PrepareObject(mstUnitId, SpawnReadyList[mstUnitId], false);
         
         return true;
     }
