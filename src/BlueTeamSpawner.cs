@@ -864,13 +864,13 @@ public class BlueTeamSpawner : SingletonMonoBehaviour<BlueTeamSpawner>
     [SerializeField]
     protected void Button1()
     {
-        SpawnPartyUnit(1000).Forget();
+        SpawnPartyUnit(Const.PEKOMON_MST_ID).Forget();
     }
 
     [SerializeField]
     protected void Button2()
     {
-        SpawnPartyUnit(1001).Forget();
+        SpawnPartyUnit(Const.DANINSAN_MST_ID).Forget();
     }
 
     [SerializeField]
