@@ -170,9 +170,9 @@ public class ULStageClear : UiLayerWithSlide
         var randomTicket = LayerParam.GotRandomTicket ? 1 : 0;
 
         // count the ticket boxes to show
-        var q = 0;
-        if (firstCleardTicket > 0) q++;
-        if (randomTicket > 0) q++;
+        var ticketBoxCount = 0;
+        if (firstCleardTicket > 0) ticketBoxCount++;
+        if (randomTicket > 0) ticketBoxCount++;
 
         if (firstCleardTicket > 0)
         {
@@ -183,7 +183,7 @@ public class ULStageClear : UiLayerWithSlide
             ticketBox.TitleFirstCleared.SetActive(true);
             ticketBox.TitleRandomBonus.SetActive(false);
 
-            if (q >= 2)
+            if (ticketBoxCount >= 2)
             {
                 o.GetComponent<RectTransform>().anchoredPosition =
                     TicketGetBoxPosMulti1.GetComponent<RectTransform>().anchoredPosition;
@@ -203,7 +203,7 @@ public class ULStageClear : UiLayerWithSlide
             ticketBox.TitleFirstCleared.SetActive(false);
             ticketBox.TitleRandomBonus.SetActive(true);
 
-            if (q >= 2)
+            if (ticketBoxCount >= 2)
             {
                 o.GetComponent<RectTransform>().anchoredPosition =
                     TicketGetBoxPosMulti2.GetComponent<RectTransform>().anchoredPosition;

@@ -55,7 +55,7 @@ public class ULUnitUnlocked : UiLayerWithSlide
             var sprite = (Sprite)await Resources.LoadAsync<Sprite>(Const.RESOURCE_INSTRUMENT_ICON_DIR + mstUnit.InstrumentType.ToString());
 
             var nodeComponent = (UiUnitNode)UiUnitListComponent.AddAndGetNode();
-            var uiUnit3Param = new UiUnitNode.Params()
+            var uiUnitParam = new UiUnitNode.Params()
                                     {
                                         MstUnitId = mstUnit.Id,
                                         UsrUnitId = 9999,
@@ -63,7 +63,7 @@ public class ULUnitUnlocked : UiLayerWithSlide
                                         InstrumentIconImage = sprite,
                                     };
 
-            await nodeComponent.Initialize(uiUnit3Param);
+            await nodeComponent.Initialize(uiUnitParam);
         }
 
         return Unit.Default;
