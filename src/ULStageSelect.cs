@@ -112,9 +112,9 @@ public class ULStageSelect : UiLayerWithSlide
 		CloseButton.enabled = true;
 
 		// 引数に更新する
-		var stageEntity = MasterDataManager.MstFloor.GetEntityFromId( LayerParam.FloorId );
+		var floorEntity = MasterDataManager.MstFloor.GetEntityFromId( LayerParam.FloorId );
 
-		List<MstStageEntity> StageList = StageModel.GetChallengeableStageList( saveData, stageEntity );
+		List<MstStageEntity> StageList = StageModel.GetChallengeableStageList( saveData, floorEntity );
 
 		foreach( var stage in StageList )
 		{
@@ -143,10 +143,10 @@ public class ULStageSelect : UiLayerWithSlide
 
 		StageListRect.verticalNormalizedPosition = 0;
 
-		var preFloorId = SelectedId;
+		var preStageId = SelectedId;
 		SelectedId = 0;
 
-		SelectStage( preFloorId, false ).Forget();
+		SelectStage( preStageId, false ).Forget();
 
 		return Unit.Default;
 	}
