@@ -82,20 +82,20 @@ public class SymphonyManager : SingletonMonoBehaviour<SymphonyManager>
     public void UpdateLogic()
     {
         // 前線兵士リスト作る
-        var unitCoreList = new List<MstUnitEntity>();
+        var unitEntityList = new List<MstUnitEntity>();
         foreach (var unitCore in BlueTeamSpawner.SpawnedUnitList)
         {
-            if (unitCoreList.Contains(unitCore.MstUnitEntity))
+            if (unitEntityList.Contains(unitCore.MstUnitEntity))
             {
                 continue;
             }
 
-            unitCoreList.Add(unitCore.MstUnitEntity);
+            unitEntityList.Add(unitCore.MstUnitEntity);
         }
 
         // 交響ジェネレート
         symphonyBuffsDictionary.Clear();
-        foreach (var unit in unitCoreList)
+        foreach (var unit in unitEntityList)
         {
             if (unit.InstrumentType is Enums.InstrumentType.None)
             {
