@@ -800,14 +800,14 @@ public class BlueTeamSpawner : SingletonMonoBehaviour<BlueTeamSpawner>
 
     public void SubFlagBroken()
     {
-        var useActionCountBonus = Mathf.RoundToInt(UsrSaveData.PlayerLevel * 0.3f);
+        var playerLevelBonus = Mathf.RoundToInt(UsrSaveData.PlayerLevel * 0.3f);
 
-        if(useActionCountBonus > 20)
+        if(playerLevelBonus > 20)
         {
-            useActionCountBonus = 20;
+            playerLevelBonus = 20;
         }
 
-        GainMotivation(10+useActionCountBonus);
+        GainMotivation(10+playerLevelBonus);
         VoltageLvUp();
     }
 
